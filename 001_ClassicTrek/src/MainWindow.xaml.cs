@@ -1,0 +1,2465 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Shapes;
+using WpfGameLib;
+using CommonLib;
+using DorvaLix;
+using static DorvaLix.Utility;
+using Point = System.Windows.Point;
+using DialogResult = System.Windows.Forms.DialogResult;
+using MessageBoxButtons = System.Windows.Forms.MessageBoxButtons;
+using Image = System.Windows.Controls.Image;
+using Brushes = System.Windows.Media.Brushes;
+using NLog;
+
+namespace ClassicTrek
+{
+	/// <summary>
+	/// Interaction logic for MainWindow.xaml
+	/// </summary>
+	public partial class MainWindow : Window
+	{
+		static private Logger logger = LogManager.GetCurrentClassLogger();
+		const string SaveFileName = "save.xml";
+
+		#region WaitStateProcessing
+
+		/// <summary>
+		/// Dispatches on the first item of the list without removing it, and Utility.mState records
+		/// that state. Steps routed through WaitPopper are popped there. The cases that call the
+		/// *List builders and EndGameList start a fresh list instead, so the items after the first
+		/// in aArg are not continued.
+		/// </summary>
+		public void HandleWaitState( object aArg )
+		{
+			WaitStateWithArgList arg = aArg as WaitStateWithArgList;
+			if ( arg == null )
+			{
+				ResultBox.ShowError( "HandleWaitState: invalid arg", null, ResultBox.CenterState.Center );
+				return;
+			}
+			// An empty list is treated as WaitState.none, which ends processing quietly.
+			WaitStateWithArg wa = arg.GetCount() >= 1 ? arg.GetFirstItem() : new WaitStateWithArg( WaitState.none, null );
+			Utility.mState = wa.CurrentState;
+			logger.Info( "HandleWaitState: mState=" + Utility.mState );
+
+			switch ( wa.CurrentState )
+			{
+				case WaitState.boomCheck:
+					{
+						WaitPopper( BoomCheck, arg );
+						break;
+					}
+
+				case WaitState.preGame:
+					{
+						WaitPopper( PreGame, arg );
+						break;
+					}
+
+				case WaitState.startGame:
+					{
+						WaitPopper( StartGame, arg );	
+						break;
+					}
+
+				case WaitState.detonatePWeaponL:
+					{
+						var bc = wa.OtherArg1 as SrScanControl;
+						var gsL = ( wa.OtherArg2 as List<SourceTarget> );
+						// A value that is missing or of another boxed type falls back to 1 damage,
+						// a direct hit and the weapon named by the case.
+						int? damgN = wa.OtherArg3 as int?;
+						HitType? hitType = wa.OtherArg4 as HitType?;
+						EquipmentItem.EquipmentType? eType = wa.OtherArg5 as EquipmentItem.EquipmentType?;
+
+						HDetonatePhaserWeaponList( bc, gsL, damgN ?? 1, hitType ?? HitType.Direct, eType ?? EquipmentItem.EquipmentType.Phaser );
+						break;
+					}
+
+				case WaitState.detonateTWeaponL:
+					{
+						var bc = wa.OtherArg1 as SrScanControl;
+						var gsL = ( wa.OtherArg2 as List<SourceTarget> );
+
+						int? damgN = wa.OtherArg3 as int?;
+						HitType? hitType = wa.OtherArg4 as HitType?;
+						EquipmentItem.EquipmentType? eType = wa.OtherArg5 as EquipmentItem.EquipmentType?;
+
+						HDetonateTorpedoWeaponList( bc, gsL, damgN ?? 1, hitType ?? HitType.Direct, eType ?? EquipmentItem.EquipmentType.Torpedo );
+						break;
+					}
+
+				case WaitState.detonateCPWeaponL:
+					{
+						var bc = wa.OtherArg1 as SrScanControl;
+						var gsL = ( wa.OtherArg2 as List<SourceTarget> );
+
+						int? damgN = wa.OtherArg3 as int?;
+						HitType? hitType = wa.OtherArg4 as HitType?;
+						EquipmentItem.EquipmentType? eType = wa.OtherArg5 as EquipmentItem.EquipmentType?;
+
+						CDetonatePhaserWeaponList( bc, gsL, damgN ?? 1, hitType ?? HitType.Direct, eType ?? EquipmentItem.EquipmentType.Phaser );
+						break;
+					}
+
+				case WaitState.detonateCDWeaponL:
+					{
+						var bc = wa.OtherArg1 as SrScanControl;
+						var gsL = ( wa.OtherArg2 as List<SourceTarget> );
+
+						int? damgN = wa.OtherArg3 as int?;
+						HitType? hitType = wa.OtherArg4 as HitType?;
+						EquipmentItem.EquipmentType? eType = wa.OtherArg5 as EquipmentItem.EquipmentType?;
+
+						CDetonateDisruptorWeaponList( bc, gsL, damgN ?? 1, hitType ?? HitType.Direct, eType ?? EquipmentItem.EquipmentType.Disruptor );
+						break;
+					}
+
+				case WaitState.detonateCGWeaponL:
+					{
+						var bc = wa.OtherArg1 as SrScanControl;
+						var gsL = ( wa.OtherArg2 as List<SourceTarget> );
+
+						int? damgN = wa.OtherArg3 as int?;
+						HitType? hitType = wa.OtherArg4 as HitType?;
+						EquipmentItem.EquipmentType? eType = wa.OtherArg5 as EquipmentItem.EquipmentType?;
+
+						CDetonateGravityList( bc, gsL, damgN ?? 1, hitType ?? HitType.Direct, eType ?? EquipmentItem.EquipmentType.GravityBomb );
+						break;
+					}
+
+				case WaitState.hMove:
+					{
+						var bc = wa.OtherArg1 as SrScanControl;
+						var gsList = wa.OtherArg2 as List<Sector>;
+						string aCost = wa.OtherArg3 as string;
+						HMoveList( bc, gsList, aCost );
+						break;
+					}
+
+				case WaitState.hLrWarp:
+					{
+						var bc = wa.OtherArg1 as SrScanControl;
+						HLrWarpList( bc, wa.OtherArg2, wa.OtherArg3, wa.OtherArg4 as string );
+						break;
+					}
+
+				case WaitState.hGalWarp:
+					{
+						var bc = wa.OtherArg1 as SrScanControl;
+						HGalWarpList( bc, wa.OtherArg2, wa.OtherArg3, wa.OtherArg4 as string );
+						break;
+					}
+
+				case WaitState.endGameL:
+					{
+						EndGameList();
+						break;
+					}
+
+				case WaitState.flashLabel:
+					{
+						WaitPopper( FlashLabel, arg );
+						break;
+					}
+
+				case WaitState.cFirePhaserWeapon:
+					{
+						WaitPopper( FirePhaserWeapon, arg );
+						break;
+					}
+
+				case WaitState.firePhaserWeapon:
+					{
+						WaitPopper( FirePhaserWeapon, arg );
+						break;
+					}
+
+				case WaitState.fireGravityWeapon:
+					{
+						WaitPopper( FireGravityWeapon, arg );
+						break;
+					}
+
+				case WaitState.fireTorpedoWeapon:
+					{
+						WaitPopper( FireTorpedoWeapon, arg );
+						break;
+					}
+				// The disruptor path reuses the torpedo animation; the equipment type on the
+				// SourceTarget is passed on to DoFireTorpedo.
+				case WaitState.cDetonateTorpedoWeapon:
+					{
+						WaitPopper( FireTorpedoWeapon, arg );
+						break;
+					}
+
+				case WaitState.detonateWeapons:
+					{
+						WaitPopper( DetonateWeapons, arg );
+						break;
+					}
+
+				case WaitState.removeBurst:
+					{
+						WaitPopper( RemoveBurst, arg );
+						break;
+					}
+
+				case WaitState.destroyTargets:
+					{
+						WaitPopper( DestroyTargets, arg );
+						break;
+					}
+
+				case WaitState.klingonSetup:
+					{
+						WaitPopper( KlingonsSetup, arg );
+						break;
+					}
+
+				case WaitState.klingonFire:
+					{
+						WaitPopper( KlingonsFire, arg );
+						break;
+					}
+
+				case WaitState.enterpriseSetupL:
+					{
+						WaitPopper( EnterpriseSetupList, arg );
+						break;
+					}
+
+				case WaitState.enterpriseSetup:
+					{
+						WaitPopper( EnterpriseSetup, arg );
+						break;
+					}
+
+				case WaitState.enterpriseFire:
+					{
+						WaitPopper( EnterpriseFire, arg );
+						break;
+					}
+
+				case WaitState.endGame:
+					{
+						WaitPopper( EndGame, arg );
+						break;
+					}
+
+				case WaitState.gameOverMessage:
+					{
+						WaitPopper( GameOverMessage, arg );
+						break;
+					}
+
+				case WaitState.loseGameOverMessage:
+					{
+						WaitPopper( LoseGameOverMessage, arg );
+						break;
+					}
+
+				case WaitState.moveShip:
+					{
+						WaitPopper( HMoveShip, arg );
+						break;
+					}
+
+				case WaitState.teleportShip:
+					{
+						WaitPopper( HTeleportShip, arg );
+						break;
+					}
+
+				case WaitState.warpShipQuadrant:
+					{
+						WaitPopper( HWarpShipQuadrant, arg );
+						break;
+					}
+
+				case WaitState.teleWarpShipQuadrant:
+					{
+						WaitPopper( HTeleWarpShipQuadrant, arg );
+						break;
+					}
+
+				case WaitState.warpShipGalaxy:
+					{
+						WaitPopper( HWarpShipGalaxy, arg );
+						break;
+					}
+
+				case WaitState.resetMainScreen:
+					{
+						WaitPopper( ResetMainScreen, arg );
+						break;
+					}
+
+				case WaitState.checkVictory:
+					{
+						WaitPopper( CheckVictory, arg );
+						break;
+					}
+
+				case WaitState.none:
+					break;
+
+				default:
+					ResultBox.ShowError( "Unidentified Wait state " + wa.CurrentState );
+					break;
+
+			}
+		}
+
+		/// <summary>
+		/// Runs one step of a wait-state list, moving the first item to completed before the
+		/// handler runs. A handler returns true when it has taken over the rest of the list,
+		/// usually by handing aNextStates to an animation that calls HandleWaitState when it
+		/// finishes. Returning false makes this method go on to the next item at once. A handler
+		/// that clears aNextStates and returns false ends the sequence, because the empty list then
+		/// dispatches as WaitState.none.
+		/// </summary>
+		private void WaitPopper( Func<WaitStateWithArg, WaitStateWithArgList, bool> aFunc, WaitStateWithArgList arg )
+		{
+			WaitStateWithArg wa = arg.MoveFirstItemToCompleted();
+			if ( wa == null )
+			{
+				ResultBox.ShowError( aFunc.GetType().Name + ": No current item" );
+				return;
+			}
+			if ( !aFunc.Invoke( wa, arg ) )
+			HandleWaitState( arg ); // next step
+		}
+
+		/// <summary>
+		/// End-of-game sequence: flash, then the lose message when the Enterprise is gone or has
+		/// under 1 energy, otherwise the score screen. After that the controls are re-initialised
+		/// and the map is reset. FlashLabel returns true and hands the remaining steps to
+		/// AllowDrawComplete, so the messages wait for drawing to finish.
+		/// </summary>
+		void EndGameList()
+		{
+			ShipItem mEnterprise = Utility.Work.Ships.GetEnterprise();
+			bool isNull = ( mEnterprise == null || mEnterprise.EnergyValue < 1 );
+			WaitStateWithArgList arg = new WaitStateWithArgList(
+				new WaitStateWithArg( WaitState.flashLabel ),
+				isNull ? new WaitStateWithArg( WaitState.loseGameOverMessage ) : new WaitStateWithArg( WaitState.gameOverMessage ),
+				new WaitStateWithArg( WaitState.endGame ),
+				new WaitStateWithArg( WaitState.preGame ),
+				new WaitStateWithArg( WaitState.none ),
+				null, null, null, null, null // needed for compile
+			);
+			HandleWaitState( arg );
+		}
+
+		/// <summary>
+		/// Player sublight move. gameSquareListArg must hold at least one sector, and only the
+		/// first is used. moveShip animates from the current sector, teleportShip commits the new
+		/// position, and enemy fire runs before victory is checked.
+		/// </summary>
+		private void HMoveList( SrScanControl boardUcArg, List<Sector> gameSquareListArg, string aCost )
+		{
+			if ( Utility.Work.GalaxyMap.GetEnterpriseLocation()?.GetEnterpriseLocation() == null )
+			{
+				ResultBox.ShowError( "HMoveList: Can't find Enterprise" );
+				return;
+			}
+			WaitStateWithArgList arg = new WaitStateWithArgList(
+				new WaitStateWithArg( WaitState.moveShip, boardUcArg, Utility.Work.GalaxyMap.GetEnterpriseLocation().GetEnterpriseLocation(), gameSquareListArg[0], aCost ),
+				new WaitStateWithArg( WaitState.teleportShip, boardUcArg, gameSquareListArg[0] ),
+				new WaitStateWithArg( WaitState.klingonSetup ),
+				new WaitStateWithArg( WaitState.klingonFire, boardUcArg ),  //note: each of these calls sets up a new wait state
+				new WaitStateWithArg( WaitState.checkVictory )
+			);
+			HandleWaitState( arg );
+		}
+
+		/// <summary>
+		/// Sector-range warp. The quadrant and the sector may each arrive as a single object or as
+		/// a list whose first element is used.
+		/// </summary>
+		private void HLrWarpList( SrScanControl boardUcArg, object aQuadrantArg, object aSectorArg, string aCost )
+		{
+			if ( Utility.Work.GalaxyMap.GetEnterpriseLocation()?.GetEnterpriseLocation() == null )
+			{
+				ResultBox.ShowError( "HLrWarpList: Can't find Enterprise" );
+				return;
+			}
+
+			var quadNorm = aQuadrantArg as Quadrant;
+			if ( quadNorm == null )
+			{
+				List<Quadrant> quadL = aQuadrantArg as List<Quadrant>;
+				if ( ( quadL != null ) && ( quadL.Count > 0) )
+					quadNorm = quadL[ 0 ];
+			}
+			if ( quadNorm == null )
+			{
+				ResultBox.ShowError( "HLrWarpList: No quadrant to go to" );
+				return;
+			}
+
+			var sectorNorm = aSectorArg as Sector;
+			if ( sectorNorm == null )
+			{
+				List<Sector> sectorL = aSectorArg as List<Sector>;
+				if ( ( sectorL != null ) && ( sectorL.Count > 0 ) )
+					sectorNorm = sectorL[ 0 ];
+			}
+			if ( sectorNorm == null )
+			{
+				ResultBox.ShowError( "HLrWarpList: No sector to go to" );
+				return;
+			}
+
+			WaitStateWithArgList arg;
+			// Next(100) yields 0..99, so values 51..99 give the Klingons a firing round on arrival
+			// 49 times in 100. Otherwise the arrival is unopposed.
+			if ( Utility.rnd.Next( 100 ) > 50 )
+			{
+				arg = new WaitStateWithArgList(
+					new WaitStateWithArg( WaitState.warpShipQuadrant, boardUcArg, quadNorm, sectorNorm, aCost ),
+					new WaitStateWithArg( WaitState.teleWarpShipQuadrant, boardUcArg, quadNorm, sectorNorm ),
+					new WaitStateWithArg( WaitState.klingonSetup ),
+					new WaitStateWithArg( WaitState.klingonFire, boardUcArg ),  //note: each of these calls sets up a new wait state
+					new WaitStateWithArg( WaitState.checkVictory )
+				);
+			}
+			else
+			{
+				arg = new WaitStateWithArgList(
+					new WaitStateWithArg( WaitState.warpShipQuadrant, boardUcArg, quadNorm, sectorNorm, aCost ),
+					new WaitStateWithArg( WaitState.teleWarpShipQuadrant, boardUcArg, quadNorm, sectorNorm ),
+					new WaitStateWithArg( WaitState.checkVictory )
+				);
+			}
+			HandleWaitState( arg );
+		}
+
+		/// <summary>
+		/// Galaxy-map warp. Unlike HLrWarpList, only a single Quadrant and a single Sector are
+		/// accepted. The animation runs through galMap, and the arrival uses the same
+		/// teleWarpShipQuadrant step.
+		/// </summary>
+		private void HGalWarpList( SrScanControl boardUcArg, object aQuadrantArg, object aSectorArg, string aCost )
+		{
+			if (Utility.Work.GalaxyMap.GetEnterpriseLocation()?.GetEnterpriseLocation() == null )
+			{
+				ResultBox.ShowError( "HGalWarpList: Can't find Enterprise" );
+				return;
+			}
+			Quadrant quadNorm = aQuadrantArg as Quadrant;
+			if ( quadNorm == null )
+			{
+				ResultBox.ShowError( "HGalWarpList: No quadrant to go to" );
+				return;
+			}
+			Sector sectorNorm = aSectorArg as Sector;
+			if ( sectorNorm == null )
+			{
+				ResultBox.ShowError( "HGalWarpList: No sector to go to" );
+				return;
+			}
+			WaitStateWithArgList arg;
+			// Same 49-in-100 chance of an enemy firing round on arrival as in HLrWarpList.
+			if ( Utility.rnd.Next( 100 ) > 50 )
+			{
+				arg = new WaitStateWithArgList(
+					new WaitStateWithArg( WaitState.warpShipGalaxy, boardUcArg, quadNorm, sectorNorm, aCost ),
+					new WaitStateWithArg( WaitState.teleWarpShipQuadrant, boardUcArg, quadNorm, sectorNorm ),
+					new WaitStateWithArg( WaitState.klingonSetup ),
+					new WaitStateWithArg( WaitState.klingonFire, boardUcArg ),  //note: each of these calls sets up a new wait state
+					new WaitStateWithArg( WaitState.checkVictory )
+				);
+			}
+			else
+			{
+				arg = new WaitStateWithArgList(
+					new WaitStateWithArg( WaitState.warpShipGalaxy, boardUcArg, quadNorm, sectorNorm, aCost ),
+					new WaitStateWithArg( WaitState.teleWarpShipQuadrant, boardUcArg, quadNorm, sectorNorm ),
+					new WaitStateWithArg( WaitState.checkVictory )
+				);
+			}
+			HandleWaitState( arg );
+		}
+		/// <summary>
+		/// Player phaser shot. The SourceTarget is rebuilt from the first entry with the damage,
+		/// hit type and weapon type given here. The same st object goes to firePhaserWeapon and
+		/// detonateWeapons, so a target moved by FirePhaserWeapon is where the detonation plays.
+		/// enterpriseFire then takes the next queued Enterprise shot, if any, before the Klingons
+		/// reply.
+		/// </summary>
+		private void HDetonatePhaserWeaponList( SrScanControl boardUcArg, List<SourceTarget> gameSquareListArg, int aDmg, HitType aHType, EquipmentItem.EquipmentType aEType )
+		{
+			if ( Utility.Work.GalaxyMap.GetEnterpriseLocation()?.GetEnterpriseLocation() == null )
+			{
+				ResultBox.ShowError( "HDetonatePhaserWeaponList: Can't find Enterprise" );
+				return;
+			}
+			SourceTarget st = new SourceTarget( gameSquareListArg[ 0 ].From, gameSquareListArg[ 0 ].To, aHType, aDmg, aEType );
+			WaitStateWithArgList arg = new WaitStateWithArgList(
+				new WaitStateWithArg( WaitState.firePhaserWeapon, boardUcArg, st ),
+				new WaitStateWithArg( WaitState.detonateWeapons, boardUcArg, st ),
+				new WaitStateWithArg( WaitState.destroyTargets, boardUcArg, new List<Sector>() { st.To } ),
+				new WaitStateWithArg( WaitState.enterpriseFire, boardUcArg ),
+				new WaitStateWithArg( WaitState.klingonSetup ),
+				new WaitStateWithArg( WaitState.klingonFire, boardUcArg ),
+				new WaitStateWithArg( WaitState.checkVictory )
+			);
+			HandleWaitState( arg );
+		}
+
+		/// <summary>
+		/// Starts an Enterprise attack from its current sector at the first sector of OtherArg2. A
+		/// missing damage defaults to 0, hit type to Direct and weapon to Torpedo. Returns true
+		/// because the new list now carries the turn; the list it was called from is not resumed.
+		/// </summary>
+		private bool EnterpriseSetupList( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
+		{
+			SrScanControl boardUcArg = wa.OtherArg1 as SrScanControl;
+			if ( boardUcArg == null )
+			{
+				aNextStates.Clear();
+				ResultBox.ShowError( "EnterpriseSetupList: BoardUcArg not set" );
+				return false;
+			}
+			List<Sector> targetL = wa.OtherArg2 as List<Sector>;
+			int? damgN = wa.OtherArg3 as int?;
+			int damg = damgN != null ? damgN.Value : 0;
+			HitType? hType = wa.OtherArg4 as HitType?;
+			HitType hitType = hType != null ? hType.Value : HitType.Direct;
+			EquipmentItem.EquipmentType? eType = wa.OtherArg5 as EquipmentItem.EquipmentType?;
+			EquipmentItem.EquipmentType equipType = eType != null ? eType.Value : EquipmentItem.EquipmentType.Torpedo;
+
+			Sector mEnterpriseLocation = Utility.Work.GalaxyMap.GetEnterpriseLocation()?.GetEnterpriseLocation();
+			if ( mEnterpriseLocation == null )
+			{
+				ResultBox.ShowError( "EnterpriseSetupList: Can't find Enterprise" );
+				return false;
+			}
+
+			// targetL must be a non-empty List<Sector>.
+			SourceTarget sourceTarget = new SourceTarget( mEnterpriseLocation, targetL[ 0 ], hitType, damg, equipType );
+			WaitStateWithArgList arg = new WaitStateWithArgList(
+				new WaitStateWithArg( WaitState.enterpriseSetup, sourceTarget ),
+				new WaitStateWithArg( WaitState.enterpriseFire, boardUcArg ),
+				new WaitStateWithArg( WaitState.klingonSetup ),
+				new WaitStateWithArg( WaitState.klingonFire, boardUcArg ),
+				new WaitStateWithArg( WaitState.checkVictory )
+			);
+			HandleWaitState( arg );
+
+			return true;
+		}
+
+		private void HDetonateTorpedoWeaponList( SrScanControl boardUcArg, List<SourceTarget> gameSquareListArg,
+																								int aDmg, HitType aHType, EquipmentItem.EquipmentType aEType )
+		{
+			if ( Utility.Work.GalaxyMap.GetEnterpriseLocation()?.GetEnterpriseLocation() == null )
+			{
+				ResultBox.ShowError( "HDetonateTorpedoWeaponList: Can't find Enterprise" );
+				return;
+			}
+			SourceTarget st = new SourceTarget( gameSquareListArg[ 0 ].From, gameSquareListArg[ 0 ].To, aHType, aDmg, aEType );
+			WaitStateWithArgList arg = new WaitStateWithArgList(
+				new WaitStateWithArg( WaitState.fireTorpedoWeapon, boardUcArg, st ),
+				new WaitStateWithArg( WaitState.detonateWeapons, boardUcArg, st ),
+				new WaitStateWithArg( WaitState.destroyTargets, boardUcArg, new List<Sector>() { st.To } ),
+				new WaitStateWithArg( WaitState.enterpriseFire, boardUcArg ),
+				new WaitStateWithArg( WaitState.klingonSetup ),
+				new WaitStateWithArg( WaitState.klingonFire, boardUcArg ),
+				new WaitStateWithArg( WaitState.checkVictory )
+			);
+			HandleWaitState( arg );
+		}
+
+		/// <summary>
+		/// Enemy phaser-type shot, whose animation step depends on the shooter. A Klingon uses
+		/// cFirePhaserWeapon, a black hole uses fireGravityWeapon (which returns false, so
+		/// detonation follows at once), and anything else uses firePhaserWeapon. No klingonSetup
+		/// follows, so klingonFire keeps taking entries from the queue KlingonsSetup already built.
+		/// </summary>
+		private void CDetonatePhaserWeaponList( SrScanControl boardUcArg, List<SourceTarget> gameSquareListArg,
+																								int aDmg, HitType aHType, EquipmentItem.EquipmentType aEType )
+		{
+			// from must not be null; only to is checked here.
+			Sector from = gameSquareListArg[ 0 ].From;
+			Sector to = gameSquareListArg[ 0 ].To;
+			if ( to == null )
+			{
+				ResultBox.ShowError( "CDetonatePhaserWeaponList: Can't find Enterprise" );
+				return;
+			}
+			bool isKlingon = from.IsKlingon();
+			bool isBlackHole = from.IsBlackHole();
+			SourceTarget st = new SourceTarget( from, to, aHType, aDmg, aEType );
+			WaitStateWithArg wa;
+			if ( isKlingon )
+			{
+				wa = new WaitStateWithArg( WaitState.cFirePhaserWeapon, boardUcArg, st );
+			}
+			else if ( isBlackHole )
+			{
+				wa = new WaitStateWithArg( WaitState.fireGravityWeapon, boardUcArg, st );
+			}
+			else
+			{
+				wa = new WaitStateWithArg( WaitState.firePhaserWeapon, boardUcArg, st );
+			}
+			WaitStateWithArgList arg = new WaitStateWithArgList(
+				 wa,
+				 new WaitStateWithArg( WaitState.detonateWeapons, boardUcArg, st ),
+				 new WaitStateWithArg( WaitState.destroyTargets, boardUcArg, new List<Sector>() { st.To } ),  
+					new WaitStateWithArg( WaitState.klingonFire, boardUcArg ),
+					new WaitStateWithArg( WaitState.checkVictory )
+			);
+			HandleWaitState( arg );
+		}
+
+		/// <summary>
+		/// Enemy disruptor shot. The incoming SourceTarget is used as it stands and animated
+		/// through the torpedo path.
+		/// </summary>
+		private void CDetonateDisruptorWeaponList( SrScanControl boardUcArg, List<SourceTarget> gameSquareListArg,
+																								int aDmg, HitType aHType, EquipmentItem.EquipmentType aEType )
+		{
+			Sector to = gameSquareListArg[ 0 ].To;
+			if ( to == null )
+			{
+				ResultBox.ShowError( "CDetonateDisruptorWeaponList: Can't find target" );
+				return;
+			}
+			SourceTarget st = gameSquareListArg[0];
+			WaitStateWithArg wa = new WaitStateWithArg( WaitState.cDetonateTorpedoWeapon, boardUcArg, st );
+			WaitStateWithArgList arg = new WaitStateWithArgList(
+				 wa,
+				 new WaitStateWithArg( WaitState.detonateWeapons, boardUcArg, st ),
+				 new WaitStateWithArg( WaitState.destroyTargets, boardUcArg, new List<Sector>() { st.To } ),  
+					new WaitStateWithArg( WaitState.klingonFire, boardUcArg ),
+					new WaitStateWithArg( WaitState.checkVictory )
+			);
+			HandleWaitState( arg );
+		}
+
+		/// <summary>
+		/// Gravity shot. fireGravityWeapon does nothing and returns false, so the sequence goes
+		/// straight to detonation.
+		/// </summary>
+		private void CDetonateGravityList( SrScanControl boardUcArg, List<SourceTarget> gameSquareListArg,
+																								int aDmg, HitType aHType, EquipmentItem.EquipmentType aEType )
+		{
+			Sector to = gameSquareListArg[ 0 ].To;
+			if ( to == null )
+			{
+				ResultBox.ShowError( "CDetonateGravityList: Can't find target" );
+				return;
+			}
+			SourceTarget st = gameSquareListArg[ 0 ];
+			WaitStateWithArg wa = new WaitStateWithArg( WaitState.fireGravityWeapon, boardUcArg, st );
+			WaitStateWithArgList arg = new WaitStateWithArgList(
+				 wa,
+				 new WaitStateWithArg( WaitState.detonateWeapons, boardUcArg, st ),
+				 new WaitStateWithArg( WaitState.destroyTargets, boardUcArg, new List<Sector>() { st.To } ),
+					new WaitStateWithArg( WaitState.klingonFire, boardUcArg ),
+					new WaitStateWithArg( WaitState.checkVictory )
+			);
+			HandleWaitState( arg );
+		}
+
+		// below are called by wait states
+		private bool BoomCheck( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
+		{
+			return false;
+		}
+
+		private bool FlashLabel(WaitStateWithArg wa, WaitStateWithArgList aNextStates)
+		{
+			WpfGameLib.SpriteAnimatedSequenceImage.AllowDrawComplete( srScan.gc, aNextStates, HandleWaitState );
+
+			return true;
+		}
+
+		/// <summary>
+		/// Runs after each turn. Timed events are checked first, and the screens are redrawn if the
+		/// events changed the map; then the Save the Federation condition is checked. On success,
+		/// failure or a lost Enterprise, every open condition is timed out and the end sequence
+		/// replaces the rest of this list (return true). Otherwise it returns false so any
+		/// following step runs.
+		/// </summary>
+		private bool CheckVictory( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
+		{
+			ShipItem ship = Utility.Work.Ships.GetEnterprise();
+			bool noEnterprise = ( ship == null || ship.EnergyValue < 1 );
+			List<ResultLine> returnLineL = new List<ResultLine>();
+			bool didUpdate;
+			Utility.Work.Events.CheckEvents( galMap.gc, returnLineL, this, out didUpdate );
+			if ( didUpdate )
+			{
+				srScan.FillCurrentQuad();
+				FillLrGalaxy();
+			}
+			TriState victoryFlag = Utility.Work.Victory.VictorySaveFederation( returnLineL );
+			bool isSuccess = victoryFlag == TriState.yes;
+			bool isFailure = victoryFlag == TriState.no;
+			if ( isSuccess || isFailure || noEnterprise )
+			{
+				Utility.Work.Victory.TimeOutAll();
+				HandleWaitState( new WaitStateWithArgList(
+					new WaitStateWithArg( WaitState.endGameL )
+				)  );
+				return true;
+			}
+
+			if ( returnLineL.Count > 0 )
+			{
+				FillMissionLb();
+
+				SoundManager.StartSound( "bridge" );
+				string title = "Message from Starfleet Command";
+				if ( returnLineL.Count > 1 )
+				{
+					title = "Messages from Starfleet Command";
+				}
+				ResultBox.ShowF( title, returnLineL, null, false );
+
+				// Only the first message is tested. The prefix matches the supply-ship mission
+				// text built in SetSpecStrings; keep the two in step or the long-range scan is not
+				// refreshed.
+				if ( returnLineL[ 0 ].Text.StartsWith( "Capture/Destroy" ) )
+				{
+					lrScan.Fill();
+				}
+			}
+
+			return false;
+		}
+
+		private bool ResetMainScreen( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
+		{
+			this.Background = new SolidColorBrush( Colors.BurlyWood ); 
+			return false;
+		}
+
+		private bool PreGame( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
+		{
+			Utility.Work.GalaxyMap.Reset();
+			srScan.ClearPreviousRectangles();
+			return false;
+		}
+
+		/// <summary>
+		/// Expects a Tuple&lt;int,int&gt; in OtherArg1; anything else ends the sequence.
+		/// </summary>
+		bool StartGame( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
+		{
+			Tuple<int, int> yearTuple = wa.OtherArg1 as Tuple<int, int>;
+			if ( yearTuple == null )
+			{
+				aNextStates.Clear();
+				ResultBox.ShowError( "StartGame: Invalid arg passed" );
+				return false;
+			}
+			EndRound();
+
+			return false;
+		}
+
+		public void EndRound()
+		{
+
+		}
+
+		/// <summary>
+		/// Final score screen. Every part is scaled by the mission year, so the same result scores
+		/// five times as much in year 5 as in year 1.
+		/// </summary>
+		public bool GameOverMessage( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
+		{
+			int mult = Utility.Work.mMissionYear;
+
+			bool isFedSaved;
+			List<ResultLine> aMissionOnlyL = new List<ResultLine>();
+			int missionScore = GetMissionScore( aMissionOnlyL, mult, out isFedSaved );
+
+			List<ResultLine> aShipCrewOnlyL = new List<ResultLine>();
+			int shipCrewScore = GetShipCrewScore( aShipCrewOnlyL, mult );
+			int finalScore = shipCrewScore + missionScore;
+
+			// missions
+			List<ResultLine> aFinalLineL = new List<ResultLine>();
+			aFinalLineL.Add( new ResultLine( "It is stardate " + Utility.GetStardateString() + ".", System.Drawing.Brushes.Blue, ResultBox.CenterState.Center ) );
+			aFinalLineL.Add( new ResultLine( "", ResultBox.CenterState.Left ) );
+			if ( isFedSaved )
+			{
+				SoundManager.StartSound( "fedfullvic" );
+				aFinalLineL.Add( new ResultLine( "*** You have destroyed all the Klingons ***", System.Drawing.Brushes.Green, ResultBox.CenterState.Center ) );
+				aFinalLineL.Add( new ResultLine( "Starfleet commends you.", System.Drawing.Brushes.DarkGreen, ResultBox.CenterState.Center ) );
+			}
+			else
+			{
+				SoundManager.StartSound( "defeat" );
+				aFinalLineL.Add( new ResultLine( "*** The mission has been aborted ***", System.Drawing.Brushes.Blue, ResultBox.CenterState.Center ) );
+			}
+			aFinalLineL.Add( new ResultLine( "", ResultBox.CenterState.Left ) );
+			aFinalLineL.Add( new ResultLine( "Missions:", ResultBox.CenterState.Left ) );
+			aFinalLineL.AddRange( aMissionOnlyL );
+			aFinalLineL.Add( new ResultLine( "", ResultBox.CenterState.Left ) );
+			aFinalLineL.Add( new ResultLine( "Ship/Crew Changes:", ResultBox.CenterState.Left ) );
+			aFinalLineL.AddRange(aShipCrewOnlyL);
+			aFinalLineL.Add( new ResultLine( "", ResultBox.CenterState.Left ) );
+			aFinalLineL.Add( new ResultLine( "", ResultBox.CenterState.Left ) );
+			// Courier New is monospaced, which keeps the padded columns from AddScoreLine aligned.
+			System.Drawing.Font font = new System.Drawing.Font( "Courier New", 14, System.Drawing.FontStyle.Bold );
+			aFinalLineL.Add( new ResultLine( "Score (Mission Year " + Utility.Work.mMissionYear + ")", System.Drawing.Brushes.DarkBlue, ResultBox.CenterState.Center ) );
+			aFinalLineL.Add( new ResultLine( "", ResultBox.CenterState.Left ) );
+			aFinalLineL.Add( new ResultLine( finalScore.ToString(), System.Drawing.Brushes.DarkBlue, ResultBox.CenterState.Center ) );
+
+			ResultBox resultBox = new ResultBox( "Game Over", false, 1024, 768, font, aFinalLineL, MessageBoxButtons.OK );
+			resultBox.Show();
+
+			return false;
+		}
+
+		/// <summary>
+		/// Each condition adds Score * mult on success, subtracts it on failure and adds 0 while
+		/// unknown. Save the Federation is worth 1000, so in year 3 it moves the total by +3000 or
+		/// -3000. isFedSaved depends on the exact name used in FedFallEvent.
+		/// </summary>
+		private int GetMissionScore( List<ResultLine> lineL, int mult, out bool isFedSaved )
+		{
+			isFedSaved = false;
+			int ret = 0;
+			foreach ( VictoryConditionItem victoryConditionItem in Utility.Work.Victory.Items )
+			{
+				if ( victoryConditionItem.Name == "Save the Federation" )
+				{
+					isFedSaved = ( victoryConditionItem.IsSuccess == TriState.yes );
+				}
+				int ii = 0;
+				if ( victoryConditionItem.IsSuccess == TriState.yes )
+				{
+					ii = victoryConditionItem.Score * mult;
+				}
+				else if ( victoryConditionItem.IsSuccess == TriState.no )
+				{
+					ii = - ( victoryConditionItem.Score * mult );
+				}
+				ret += ii;
+				AddScoreLine( lineL, victoryConditionItem.Name + " = ", ii.ToString() );
+			}
+			return ret;
+		}
+
+		/// <summary>
+		/// Example, year 3 with 10 frigates, 2 battlecruisers, 1 commander, 5 crew lost and 4
+		/// gained: 600 + 180 + 150 - 30 + 12 = 912. Zero counts are left off the list, but the sum
+		/// always includes every part. "None" is written when no line was added.
+		/// </summary>
+		private int GetShipCrewScore( List<ResultLine> lineL, int mult )
+		{
+			int frgDstrys = Utility.Work.FrgDestroyed;
+			int frgScore = 20 * mult * frgDstrys;
+			int batDstrys = Utility.Work.BatDestroyed;
+			int batScore = 30 * mult * batDstrys;
+			int cmdDstrys = Utility.Work.CmdDestroyed;
+			int cmdScore = 50 * mult * cmdDstrys;
+			int crewLost = Utility.Work.CrewLost;
+			int crewLostScore = -( 2 * mult * crewLost );
+			int crewGned = Utility.Work.CrewGained;
+			int crewGnedScore = ( mult * crewGned );
+
+			if ( frgScore > 0 )
+			{
+				AddScoreLine( lineL, frgDstrys + " Frigates destroyed = ", frgScore.ToString() );
+			}
+			if ( batScore > 0 )
+			{
+				AddScoreLine( lineL, batDstrys + " Battlecruisers destroyed = ", batScore.ToString() );
+			}
+			if ( cmdScore > 0 )
+			{
+				AddScoreLine( lineL, cmdDstrys + " Commanders destroyed = ", cmdScore.ToString() );
+			}
+			if ( crewLostScore < 0 )
+			{
+				AddScoreLine( lineL, crewLost + " crew lost = ", crewLostScore.ToString() );
+			}
+			if ( crewGnedScore > 0 )
+			{
+				AddScoreLine( lineL, crewGned + " crew gained = ", crewGnedScore.ToString() );
+			}
+			if ( lineL.Count < 1 )
+			{
+			AddScoreLine( lineL, "None", "" );
+			}
+			return frgScore + batScore + cmdScore + crewLostScore + crewGnedScore;
+		}
+
+		/// <summary>
+		/// The label is padded to 55 and the value to 8, giving a 64-character row.
+		/// </summary>
+		private void AddScoreLine( List<ResultLine> lineL, string aCol1, string aCol2 )
+		{
+			string sss = aCol1.PadRight( 55 );
+			string ttt = aCol2.PadLeft( 8 );
+			lineL.Add( new ResultLine( sss + " " + ttt, ResultBox.CenterState.Center ) );
+		}
+
+		public bool LoseGameOverMessage( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
+		{
+			SoundManager.StartSound( "defeat" );
+
+			List<string> messL = new List<string>();
+			messL.Add( "*** The Enterprise has been destroyed ***" );
+			messL.Add( "" );
+			messL.Add( "The Federation will fall." );
+			messL.Add( "" );
+			ResultBox.Show( "Game Over", messL, null, false );
+
+			return false;
+		}
+		private void EndRound2()
+		{
+			Utility.mState = WaitState.none;
+		}
+		private void StartRound()
+		{
+		}
+
+		/// <summary>
+		/// Returns the window to its pre-game state: placeholder log, tabs hidden, controls
+		/// re-initialised with the window's callbacks.
+		/// </summary>
+		private bool EndGame( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
+		{
+			CreateShipsLog( true );
+			LoadLogLbFromEntries( shipLogLb );
+
+			HideTabs();
+			srScan.Init( HandleWaitState, this, SetStatusGrid, UpdateInventory, PassTime, AddMessage, FillLrGalaxy, FillShipMove, DisplayShieldStrength, SelectRightSide, command ); 
+			lrScan.Init( HandleWaitState, PassTime, AddMessage, SelectRightSide, FillShipMove, srScan );
+			shipMove.Init( HandleWaitState, PassTime, SelectRightSide, AddMessage, RepairBtnRtn, DoMovement, DoWarpMovement, srScan );
+			shipMoveG.Init( HandleWaitState, PassTime, SelectRightSide,  AddMessage, RepairBtnRtn, DoMovement, DoWarpMovement, srScan );
+			galMap.Init( HandleWaitState, SelectRightSide, FillShipMove, srScan );
+			return false;
+		}
+		public void FillShipMove()
+		{
+			shipMove.FillShipMove();
+		}
+
+		/// <summary>
+		/// Returns true because DoShipMovement receives aNextStates and continues the sequence when
+		/// the animation ends.
+		/// </summary>
+		private bool HMoveShip( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
+		{
+			SrScanControl boardArg = wa.OtherArg1 as SrScanControl;
+			if ( boardArg == null )
+			{
+				aNextStates.Clear();
+				ResultBox.ShowError( "HMoveShip: BoardUcArg not set" );
+				return false;
+			}
+			SoundManager.StartSound( "warp" );
+			Sector sOld = wa.OtherArg2 as Sector;
+			Sector sNew = wa.OtherArg3 as Sector;
+			string aCost = wa.OtherArg4 as string ?? "(unknown)";
+			command.AddEntry( "Moving to sector " + sNew.Row + "," + sNew.Col + "   " + aCost, Brushes.Black );
+			boardArg.DoShipMovement( sOld, sNew, aNextStates );
+			return true;
+		}
+
+		/// <summary>
+		/// Commits the move animated by HMoveShip. The old sector and the destination must change
+		/// ContentId together; otherwise lookups by ContentId find the Enterprise in two sectors or
+		/// in none.
+		/// </summary>
+		private bool HTeleportShip( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
+		{
+			SrScanControl boardArg = wa.OtherArg1 as SrScanControl;
+			if ( boardArg == null )
+			{
+				aNextStates.Clear();
+				ResultBox.ShowError( "HTeleportShip: BoardUcArg not set" );
+				return false;
+			}
+			Quadrant qd = Utility.Work.GalaxyMap.GetEnterpriseLocation();
+			Sector sOld = qd?.GetEnterpriseLocation();
+			Sector destSec = wa.OtherArg2 as Sector;
+			if ( destSec == null )
+			{
+				aNextStates.Clear();
+				ResultBox.ShowError( "HTeleportShip: destSec not set" );
+				return false;
+			}
+			boardArg.gc.SetPosition( Utility.mEnterpriseSequenceImage, destSec.ColToX(), destSec.RowToY(), 3 );
+			sOld.ContentId = -1;
+			destSec.ContentId = Utility.Work.mEnterpriseId;
+			boardArg.Fill( qd, HandleWaitState );
+
+			SetStatusGrid();
+			return false;
+		}
+
+		/// <summary>
+		/// Galaxy-map warp animation. galMap continues aNextStates when it finishes, hence the
+		/// return of true.
+		/// </summary>
+		private bool HWarpShipGalaxy( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
+		{
+			SrScanControl boardArg = wa.OtherArg1 as SrScanControl;
+			string aCost = wa.OtherArg4 as string ?? "(Unknown)";
+			if ( boardArg == null )
+			{
+				aNextStates.Clear();
+				ResultBox.ShowError( "HWarpShipGalaxy: BoardUcArg not set" );
+				return false;
+			}
+
+			SoundManager.StartSound( "warp" );
+			Quadrant destPtr = wa.OtherArg2 as Quadrant;
+			command.AddEntry( "Moved to quadrant " + destPtr.Row + "," + destPtr.Col + "   " + aCost, Brushes.Black );
+
+			galMap.DoShipWarpMovement( aNextStates );
+
+			return true;
+		}
+
+		/// <summary>
+		/// Same as HWarpShipGalaxy, but animated on the short-range board.
+		/// </summary>
+		private bool HWarpShipQuadrant( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
+		{
+			SrScanControl boardArg = wa.OtherArg1 as SrScanControl;
+			string aCost = wa.OtherArg4 as string ?? "(Unknown)";
+			if ( boardArg == null )
+			{
+				aNextStates.Clear();
+				ResultBox.ShowError( "HWarpShipQuadrant: BoardUcArg not set" );
+				return false;
+			}
+
+			SoundManager.StartSound( "warp" );
+			Quadrant destPtr = wa.OtherArg2 as Quadrant;
+			command.AddEntry( "Moved to quadrant " + destPtr.Row + "," + destPtr.Col + "   " + aCost, Brushes.Black );
+
+			boardArg.DoShipWarpMovement( aNextStates );
+			return true;
+		}
+
+		/// <summary>
+		/// Places the Enterprise in the destination quadrant after a warp animation. sOld and qd
+		/// are read before any ContentId changes, so they still hold the departure sector and
+		/// quadrant.
+		/// </summary>
+		private bool HTeleWarpShipQuadrant( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
+		{
+			SrScanControl boardArg = wa.OtherArg1 as SrScanControl;
+			if ( boardArg == null )
+			{
+				aNextStates.Clear();
+				ResultBox.ShowError( "HTeleWarpShipQuadrant: BoardUcArg not set" );
+				return false;
+			}
+			Quadrant qd;
+			Sector sOld = Utility.Work.GalaxyMap.GetEnterpriseSector( out qd );
+			SetStatusGrid();
+			boardArg.Fill( qd, HandleWaitState );
+
+			Quadrant q2 = wa.OtherArg2 as Quadrant;
+			if ( q2 == null )
+			{
+				aNextStates.Clear();
+				ResultBox.ShowError( "HTeleWarpShipQuadrant: destination quadrant not set" );
+				return false;
+			}
+			Sector destSec = wa.OtherArg3 as Sector;
+			if ( destSec == null )
+			{
+				aNextStates.Clear();
+				ResultBox.ShowError( "HTeleWarpShipQuadrant: destination sector not set" );
+				return false;
+			}
+			// An occupied destination is swapped for a random empty sector in the new quadrant.
+			if ( !destSec.IsEmpty() )
+			{
+				destSec = q2.SelectRandomEmptySector();
+			}
+			boardArg.gc.FindImage( Utility.mEnterpriseSequenceImage.TaggedName, true );
+			boardArg.gc.SetPosition( Utility.mEnterpriseSequenceImage, destSec.ColToX(), destSec.RowToY(), 3 );
+			sOld.ContentId = -1;
+			destSec.ContentId = Utility.Work.mEnterpriseId;
+			if ( q2.GetKlingonCount() > 0 )
+			{
+				SoundManager.StartSound( "alert1" );
+			}
+
+			Utility.Work.GalaxyMap.DoLrScan();
+			boardArg.Fill( q2, HandleWaitState );
+			FillLrGalaxy();
+			DisplayShieldStrength();
+			SetCurrentTabName( "tabcommand" );
+			return false;
+		}
+
+		private bool FirePhaserWeapon( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
+		{
+			SrScanControl boardArg = wa.OtherArg1 as SrScanControl;
+			if ( boardArg == null )
+			{
+				aNextStates.Clear();
+				ResultBox.ShowError( "FirePhaserWeapon: BoardUcArg not set" );
+				return false;
+			}
+			SourceTarget st = wa.OtherArg2 as SourceTarget;
+			if ( st == null )
+			{
+				aNextStates.Clear();
+				ResultBox.ShowError( "FirePhaserWeapon: OtherArg is not SourceTarget" );
+				return false;
+			}
+
+			SoundManager.StartSound( "tos_phaser" );
+			SrScanControl gc = boardArg;
+			Quadrant qd;
+			Utility.Work.GalaxyMap.GetEnterpriseSector( out qd );
+			string err;
+			Sector sec = Course.AdjustTargetForBlock( qd, st.From, st.To, null, out err );
+			if ( sec == null )
+			{
+				ResultBox.ShowError( err ?? "Cannot calculate angle" );
+				return false;
+			}
+			// st.To is replaced by the sector returned from AdjustTargetForBlock. Later steps
+			// holding this same object, such as detonateWeapons, use the adjusted sector.
+			st.To = sec;
+			gc.DoFirePhaser( st.From, sec, aNextStates );
+
+			return true;
+		}
+
+		private bool FireGravityWeapon( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
+		{
+			return false;
+		}
+
+		private bool FireTorpedoWeapon( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
+		{
+			SrScanControl boardArg = wa.OtherArg1 as SrScanControl;
+			if ( boardArg == null )
+			{
+				aNextStates.Clear();
+				ResultBox.ShowError( "FireTorpedoWeapon: BoardUcArg not set" );
+				return false;
+			}
+			SourceTarget st = wa.OtherArg2 as SourceTarget;
+			if ( st == null )
+			{
+				aNextStates.Clear();
+				ResultBox.ShowError( "FireTorpedoWeapon: OtherArg is not SourceTarget" );
+				return false;
+			}
+			SoundManager.StartSound( "torp2" );
+			SrScanControl gc = boardArg;
+			Quadrant qd;
+			Utility.Work.GalaxyMap.GetEnterpriseSector( out qd );
+			string err;
+			Sector sec = Course.AdjustTargetForBlock( qd, st.From, st.To, null, out err );
+			if ( sec == null )
+			{
+				ResultBox.ShowError( err ?? "Cannot calculate angle" );
+				return false;
+			}
+			st.To = sec;
+			gc.DoFireTorpedo( st.From, sec, st.EType, aNextStates );
+
+			return true;
+		}
+
+		/// <summary>
+		/// Builds the queue of Enterprise shots that EnterpriseFire drains. Chaff targets every
+		/// Klingon in the quadrant at 300 damage each, so three Klingons give three queued shots.
+		/// Any other weapon queues only st.
+		/// </summary>
+		private bool EnterpriseSetup( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
+		{
+			SourceTarget st = wa.OtherArg1 as SourceTarget;
+			Quadrant qd = Utility.Work.GalaxyMap.GetEnterpriseLocation();
+			if ( qd == null )
+			{
+				aNextStates.Clear();
+				ResultBox.ShowError( "EnterpriseSetup: Enterprise not found" );
+				return false;
+			}
+			Utility.Work.EnterpriseTarget = st;
+			if ( st.EType == EquipmentItem.EquipmentType.Chaff )
+			{
+				List<Sector> targetL = qd.GetAllKlingonLocations();
+				Utility.Work.EnterpriseFiring = new List<SourceTarget>();
+				foreach ( Sector sec in targetL )
+				{
+					Utility.Work.EnterpriseFiring.Add( new SourceTarget( st.From, sec, HitType.Direct, 300, EquipmentItem.EquipmentType.Chaff ) );
+				}
+			}
+			else
+			{
+				Utility.Work.EnterpriseFiring = new List<SourceTarget>() { st };
+			}
+			return false;
+		}
+		/// <summary>
+		/// Fires one queued Enterprise shot per call, and an empty or null queue returns false so
+		/// the sequence moves on. The detonate lists end each shot with another enterpriseFire,
+		/// which drains the queue one entry at a time.
+		/// </summary>
+		private bool EnterpriseFire( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
+		{
+			SrScanControl boardArg = wa.OtherArg1 as SrScanControl;
+			if ( Utility.Work.EnterpriseFiring == null || Utility.Work.EnterpriseFiring.Count < 1 )
+			{
+				return false;
+			}
+			if ( boardArg == null )
+			{
+				aNextStates.Clear();
+				ResultBox.ShowError( "EnterpriseFire: BoardUcArg not set" );
+				return false;
+			}
+			SrScanControl gc = boardArg;
+			SourceTarget st = Utility.Work.EnterpriseFiring[ 0 ];
+			Utility.Work.EnterpriseFiring.RemoveAt( 0 );
+			gc.DoEnterpriseFire( st.To, aNextStates );
+
+			return true;
+		}
+
+		/// <summary>
+		/// Takes a snapshot of every enemy shot for the current quadrant; KlingonsFire consumes it
+		/// one entry per call.
+		/// </summary>
+		private bool KlingonsSetup( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
+		{
+			Quadrant qd = Utility.Work.GalaxyMap.GetEnterpriseLocation();
+			if ( qd == null )
+			{
+				aNextStates.Clear();
+				ResultBox.ShowError( "KlingonsSetup: Enterprise not found" );
+				return false;
+			}
+			Utility.Work.KlingonsFiring = qd.GetAllEnemyFirings();
+			return false;
+		}
+		/// <summary>
+		/// Takes one queued enemy shot. An empty queue returns false and the sequence moves on.
+		/// </summary>
+		private bool KlingonsFire( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
+		{
+			SrScanControl boardArg = wa.OtherArg1 as SrScanControl;
+			if ( Utility.Work.KlingonsFiring == null || Utility.Work.KlingonsFiring.Count < 1 )
+			{
+				return false;
+			}
+			if ( boardArg == null )
+			{
+				aNextStates.Clear();
+				ResultBox.ShowError( "KlingonsFire: BoardUcArg not set" );
+				return false;
+			}
+			SrScanControl gc = boardArg;
+
+			SourceTarget st = Utility.Work.KlingonsFiring[0];
+			Sector from = Utility.Work.KlingonsFiring[ 0 ].From;
+			Sector to = Utility.Work.KlingonsFiring[ 0 ].To;
+			Utility.Work.KlingonsFiring.RemoveAt( 0 );
+			Quadrant qd;
+			Utility.Work.GalaxyMap.GetEnterpriseSector( out qd );
+			// No shot is fired from a wreck or a supply ship, or at a wreck. Range depends on
+			// whether the quadrant is a nebula.
+			if ( Utility.InFiringRange( qd.IsNebula, from, to )
+						&& !from.IsWreck() && !to.IsWreck() && !from.IsSupplyShip() )
+			{
+				gc.DoKlingonsFire(st,  aNextStates );
+			}
+			else
+			{
+				// A skipped shot re-runs this step in a new one-item list to take the next queued
+				// entry. Returning true keeps WaitPopper from also continuing aNextStates.
+				HandleWaitState( new WaitStateWithArgList( wa ) );
+			}
+
+			return true;
+		}
+		
+		/// <summary>
+		/// Clears the flight graphic first: the phaser line if there is one, otherwise the torpedo
+		/// image. It then plays the detonation at st.To.
+		/// </summary>
+		private bool DetonateWeapons( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
+		{
+			SrScanControl boardArg = wa.OtherArg1 as SrScanControl;
+			if ( boardArg == null )
+			{
+				aNextStates.Clear();
+				ResultBox.ShowError( "DetonateWeapons: BoardUcArg not set" );
+				return false;
+			}
+			SourceTarget st = wa.OtherArg2 as SourceTarget;
+			if ( st == null )
+			{
+				aNextStates.Clear();
+				ResultBox.ShowError( "FireTorpedoWeapon: OtherArg is not SourceTarget" );
+				return false;
+			}
+
+			SrScanControl gc = boardArg;
+			Line line = gc.gc.FindLine( "phaserLine", true );
+			if ( line != null )
+			{
+				gc.gc.RemoveLine( line );
+			}
+			else
+			{
+				Image image = gc.gc.FindImage( "torpedoImage", true );
+				if ( image != null )
+				{
+					gc.gc.RemoveImage( image );
+				}
+			}
+			gc.DoDetonateWeapons(st.To, st.HType, st.Damage, aNextStates );
+
+			return true;
+		}
+
+		private bool RemoveBurst( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
+		{
+			SrScanControl boardArg = wa.OtherArg1 as SrScanControl;
+			if ( boardArg == null )
+			{
+				aNextStates.Clear();
+				ResultBox.ShowError( "CDetonateWeapons: BoardUcArg not set" );
+				return false;
+			}
+
+			SetStatusGrid();
+			boardArg.DoRemoveBurst();
+
+			return false;
+		}
+
+		/// <summary>
+		/// Only the first sector is used, so squares must be non-empty. Whatever occupies it
+		/// becomes a wreck type. The Enterprise is matched by id before the type checks, a Klingon
+		/// becomes a battlecruiser wreck, a star or asteroid a catastrophe, and any other ship a
+		/// frigate wreck.
+		/// </summary>
+		private bool DestroyTargets( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
+		{
+			SrScanControl boardArg = wa.OtherArg1 as SrScanControl;
+			List<Sector> squares = wa.OtherArg2 as List<Sector>;
+
+			Sector sec = squares[ 0 ];
+			ShipItem ship = Utility.Work.Ships.GetId( sec.ContentId );
+			if ( ship != null )
+			{
+				if ( ship.IdValue == Utility.Work.mEnterpriseId )
+				{
+					ship.TypeValue = ShipItem.ContentType.WreckEnterprise;
+				}
+				else if ( ship.IsBlackHole() )
+				{
+					ship.TypeValue = ShipItem.ContentType.WreckBlackHole;
+				}
+				else if ( ship.TypeValue == ShipItem.ContentType.Klingon )
+				{
+					ship.TypeValue = ShipItem.ContentType.WreckBattleCruiser;
+				}
+				else if ( ship.TypeValue == ShipItem.ContentType.Commander )
+				{
+					ship.TypeValue = ShipItem.ContentType.WreckCommander;
+				}
+				else if ( ship.IsStar() || ship.IsAsteroid() )
+				{
+					ship.TypeValue = ShipItem.ContentType.WreckCatastrophe;
+				}
+				else
+				{
+					ship.TypeValue = ShipItem.ContentType.WreckFrigate;
+				}
+			}
+
+			boardArg.GetImageFromCanvas( sec.Col, sec.Row );
+			string err;
+			if ( !boardArg.FillSector( sec, true, out err ) )
+			{
+				ResultBox.ShowError( "DestroyTargets: FillSector returned err: " + err );
+				return false;
+			}
+			FillLrGalaxy();
+			Sector sec0 = Utility.Work.GalaxyMap.GetEnterpriseSector();
+			srScan.FillSector( sec0, true, out err );
+			logger.Info( "DestroyTargets: squares.Count=" + squares.Count );
+
+			return false;
+		}
+
+		public void FillLrGalaxy()
+		{
+			lrScan.Fill();
+			galMap.Fill();
+			SetStatusGrid();
+		}
+
+		public void UpdateInventory()
+		{
+			FillLeaderLb();
+			FillCrewLb();
+			FillEquipmentLb();
+			FillMissionLb();
+		}
+
+		/// <summary>
+		/// Energy and torpedoes show "current/max" only while below the maximum, e.g. "Energy:
+		/// 1800/3000" but "Energy: 3000" when full. This also refills the inventory and mission
+		/// lists.
+		/// </summary>
+		public void SetStatusGrid()
+		{
+			quadSec.Content = Utility.Work.GalaxyMap.GetQuadrantName();
+			stardateLbl.Content = "Stardate: " + Utility.GetStardateString();
+			ShipItem ship = Utility.Work.Ships.GetEnterprise();
+			if ( ship != null )
+			{
+				if ( ship.MaxEnergyValue > ship.EnergyValue )
+				{
+					energyLbl.Content = "Energy: " + ship.EnergyValue + "/" + ship.MaxEnergyValue;
+				}
+				else
+				{
+					energyLbl.Content = "Energy: " + ship.EnergyValue;
+				}
+			}
+			else
+			{
+				energyLbl.Content = "Energy: ????";
+			}
+			EquipmentItem equip = ship?.EquipmentValue.GetEquipType( EquipmentItem.EquipmentType.Torpedo );
+			if ( equip != null )
+			{
+				if ( equip.MaxAllowedValue > equip.QuantityValue )
+				{
+					torpLbl.Content = "Torps: " + ( equip.QuantityValue + "/" + equip.MaxAllowedValue );
+				}
+				else
+				{
+					torpLbl.Content = "Torps: " + ( equip.QuantityValue + "" );
+				}
+			}
+			else
+			{
+				torpLbl.Content = "Torps: ???";
+			}
+			FillLeaderLb();
+			FillCrewLb();
+			FillEquipmentLb();
+			FillMissionLb();
+		}
+
+		private void RestoreTagFromId( List<Sector> squares )
+		{
+		}
+
+
+		#endregion WaitStateProcessing
+
+		public MainWindow()
+		{
+			InitializeComponent();
+			WindowStartupLocation = WindowStartupLocation.CenterScreen;
+			WindowState = WindowState.Normal;
+		}
+
+		/// <summary>
+		/// UtilitySetup runs first because everything after it reads Utility.Work.
+		/// </summary>
+		private void Window_Loaded( object sender, RoutedEventArgs e )
+		{
+			Utility.UtilitySetup();
+			HideTabs();
+			SelectRightSide( 'l', ShipMoveControl.ControlArea.NONE, null, null, null, null, false );
+			CreateShipsLog( true );
+			LoadLogLbFromEntries( shipLogLb );
+			Utility.Work.Activities.Build();
+			Utility.Work.Activities.FillActivityTab( ActivityGrid );
+			srScan.Init( HandleWaitState, this, SetStatusGrid, UpdateInventory, PassTime, AddMessage, FillLrGalaxy, FillShipMove, DisplayShieldStrength, SelectRightSide, command );
+			lrScan.Init( HandleWaitState, PassTime, AddMessage, SelectRightSide, FillShipMove, srScan );
+			shipMove.Init( HandleWaitState, PassTime, SelectRightSide, AddMessage, RepairBtnRtn, DoMovement, DoWarpMovement, srScan );
+			shipMoveG.Init( HandleWaitState, PassTime, SelectRightSide, AddMessage, RepairBtnRtn, DoMovement, DoGalWarpMovement, srScan );
+			galMap.Init( HandleWaitState, SelectRightSide, FillShipMove, srScan );
+		}
+
+		private void HideTabs()
+		{
+			tabcommand.Visibility = Visibility.Hidden;
+			tabinventory.Visibility = Visibility.Hidden;
+			tabMissions.Visibility = Visibility.Hidden;
+			tabgalaxy.Visibility = Visibility.Hidden;
+			tabActivities.Visibility = Visibility.Hidden;
+			SetCurrentTabName( "tabintro" );
+		}
+
+		/// <summary>
+		/// Both controls share one grid row. 's' shows the move control over the long-range scan;
+		/// any other value restores the scan and clears the aim overlay.
+		/// </summary>
+		public void SelectRightSide( char aSide, ShipMoveControl.ControlArea aArea, Quadrant aQd, Sector aSec, double? aCourse, double? aDistance, bool aIsManual )
+		{
+			if ( aSide == 's' )
+			{
+				shipMove.Visibility = Visibility.Visible;
+				shipMove.SetData( aArea, aQd, aSec, aCourse, aDistance, aIsManual );
+				lrScan.Visibility = Visibility.Hidden;
+				return;
+			}
+			srScan.ClearAimOverlay();
+			shipMove.Visibility = Visibility.Hidden;
+			lrScan.Visibility = Visibility.Visible;
+		}
+
+		/// <summary>
+		/// Galaxy-tab variant. Showing the move panel leaves lrScan as it is.
+		/// </summary>
+		public void SelectRightSide( char aSide, ShipMoveGControl.ControlArea aArea, Quadrant aQd, Sector aSec, double? aCourse, double? aDistance )
+		{
+			if ( aSide == 's' )
+			{
+				shipMoveG.Visibility = Visibility.Visible;
+				shipMoveG.SetData( aArea, aQd, aSec, aCourse, aDistance );
+				shipMoveG.FillShipMove();
+				return;
+			}
+			srScan.ClearAimOverlay();
+			shipMoveG.Visibility = Visibility.Hidden;
+			lrScan.Visibility = Visibility.Visible;
+		}
+
+		private void ShowTabs()
+		{
+			tabcommand.Visibility = Visibility.Visible;
+			tabinventory.Visibility = Visibility.Visible;
+			tabMissions.Visibility = Visibility.Visible;
+			tabgalaxy.Visibility = Visibility.Visible;
+			tabActivities.Visibility = Visibility.Visible;
+		}
+
+		/// <summary>
+		/// In a nebula the shields read 0%: "DISABLED" if they still hold charge, "OUT" if empty.
+		/// Elsewhere the percent is truncated, e.g. 1250 of 2500 gives 50% and a Goldenrod label.
+		/// Above 70% is green, above 35% goldenrod, above 0% red, and 0% dark grey with "--- OUT
+		/// ---".
+		/// </summary>
+		public void DisplayShieldStrength()
+		{
+			int percent;
+			string state;
+			if ( Utility.Work.GalaxyMap.GetEnterpriseLocation().IsNebula )
+			{
+				percent = 0;
+				state = Utility.Work.mCurShieldStrength > 0 ? "DISABLED" : "OUT";
+			}
+			else
+			{
+				percent = (int)( Utility.Work.mCurShieldStrength * 100.0 / Utility.Work.mMaxShieldStrength );
+				state = "OUT";
+			}
+			shieldLbl.Content = "Shields: " + ( percent > 0 ? percent + "%" : "--- " + state + " ---" );
+			if ( percent > 70 )
+			{
+				shieldLbl.Foreground = Brushes.Green;
+			}
+			else if ( percent > 35 )
+			{
+				shieldLbl.Foreground = Brushes.Goldenrod;
+			}
+			else if ( percent > 0 )
+			{
+				shieldLbl.Foreground = Brushes.Red;
+			}
+			else
+			{
+				shieldLbl.Foreground = Brushes.DarkGray;
+			}
+		}
+
+		private void new1Game_Click( object sender, RoutedEventArgs e )
+		{
+			WglUtility.Arg1ExceptionLogging( MenuGameAction, 1, "new1Game_Click", "menu game start" );
+		}
+
+		private void new2Game_Click( object sender, RoutedEventArgs e )
+		{
+			WglUtility.Arg1ExceptionLogging( MenuGameAction, 2, "new2Game_Click", "menu game start" );
+		}
+
+		private void new3Game_Click( object sender, RoutedEventArgs e )
+		{
+			WglUtility.Arg1ExceptionLogging( MenuGameAction, 3, "new3Game_Click", "menu game start" );
+		}
+
+		private void new4Game_Click( object sender, RoutedEventArgs e )
+		{
+			WglUtility.Arg1ExceptionLogging( MenuGameAction, 4, "new4Game_Click", "menu game start" );
+		}
+
+		private void new5Game_Click( object sender, RoutedEventArgs e )
+		{
+			WglUtility.Arg1ExceptionLogging( MenuGameAction, 5, "new5Game_Click", "menu game start" );
+		}
+
+		/// <summary>
+		/// The year arrives boxed; anything that is not an int is ignored.
+		/// </summary>
+		private void MenuGameAction( object arg1 )
+		{
+			int? year = arg1 as int?;
+			if ( !year.HasValue )
+			{
+				return;
+			}
+			StartNewGame( year.Value );
+			SetStatusGrid();
+		}
+
+		/// <summary>
+		/// Year-scaled setup. Frigates are 10..24 plus 7 per year (year 1: 17..31, year 5: 45..59).
+		/// Battlecruisers are 2..3 plus year/2 with integer division (year 5: 4..5). Commanders are
+		/// year + 1.
+		/// </summary>
+		public void StartNewGame( int aYear )
+		{
+			srScan.ClearPreviousRectangles();
+			command.Clear();
+			command.AddEntry( "The Federation is under attack.", Brushes.Red );
+			int frigateCount = Utility.rnd.Next( 15 ) + 10 + aYear * 7;
+			int cruiserCount = Utility.rnd.Next( 2 ) + 2 + aYear / 2;
+			int commanderCount = aYear + 1;
+			Utility.Work.GalaxyMap.Reset();
+			Utility.Work.mStardate = 34170;
+			Utility.Work.mMissionYear = aYear;
+			Utility.Work.GalaxyMap.SetGalaxySize( aYear );
+			// Time limit in stardates is 790 + 9 per year + 0..19, plus 15 in year 4 and 50 in
+			// year 5. Year 1 gives 799..818; year 5 gives 885..904.
+			int timeLimit = 790 + Utility.Work.mMissionYear * 9 + Utility.rnd.Next( 20 );
+			if ( Utility.Work.mMissionYear == 5 )
+			{
+				timeLimit += 50;
+			}
+			else if ( Utility.Work.mMissionYear == 4 )
+			{
+				timeLimit += 15;
+			}
+			// Quadrants must exist before CreateGameEvents, which picks quadrants from the grid
+			// and sets some of them up.
+			Utility.Work.GalaxyMap.CreateEmptyQuadrants();
+			CreateGameEvents( aYear, timeLimit );
+			Utility.Work.GalaxyMap.SetupQuadRandom( frigateCount, cruiserCount, commanderCount, aYear );
+			ShipItem enterprise = Utility.Work.Ships.GetEnterprise();
+			// Shields start full at half the Enterprise's maximum energy; e.g. 3000 gives 1500.
+			Utility.Work.mMaxShieldStrength = enterprise.MaxEnergyValue / 2;
+			Utility.Work.mCurShieldStrength = Utility.Work.mMaxShieldStrength;
+			DisplayShieldStrength();
+			Utility.Work.ResetScoreCounts();
+			// The ship's log reads the Enterprise's crew and equipment, so it follows ship setup.
+			CreateShipsLog( false );
+			LoadLogLbFromEntries( shipLogLb );
+			Utility.Work.GalaxyMap.DoLrScan();
+			// If any screen fails to fill, the tabs stay hidden and no alert plays.
+			if ( !FillScreenAreas() )
+			{
+				return;
+			}
+			if ( Utility.Work.GalaxyMap.GetEnterpriseLocation().GetKlingonCount() > 0 )
+			{
+				SoundManager.StartSound( "alert1" );
+			}
+		}
+
+		/// <summary>
+		/// Events and victory conditions are cleared before the new ones are added. From year 2 a
+		/// nebula is placed at least 2 quadrants from every event location. 59 times in 100
+		/// (Next(100) &gt; 40) it holds a supply ship carrying a Cloak, plus 0..2 extra ships.
+		/// </summary>
+		private void CreateGameEvents( int aYear, int lastStarTick )
+		{
+			Utility.Work.Events.Reset();
+			Utility.Work.Victory.Items.Clear();
+			FedFallEvent( lastStarTick );
+			List<Tuple<EventItem.SpecEvent, int>> specL = GetSpecEvents( lastStarTick );
+			SetRandomEvents( specL );
+			if ( aYear > 1 )
+			{
+				int row, col;
+				GetRandomLocNotNearSpecialEvent( 2, out row, out col );
+				Quadrant nebula = Utility.Work.GalaxyMap.GetQuadrant( row, col );
+				nebula.IsNebula = true;
+				if ( Utility.rnd.Next( 100 ) > 40 )
+				{
+					nebula.AddShip( ShipItem.ContentType.SupplyShip, 1 ).EquipmentValue.AddItem( new EquipmentItem( Utility.Work.GetNextId(), EquipmentItem.EquipmentType.Cloak, EquipmentItem.EquipLevelType.Standard, EquipmentItem.EquipLevelType.Standard ) );
+				}
+				int extraCount = Utility.rnd.Next( 3 );
+				if ( extraCount > 0 )
+				{
+					nebula.AddShip( null, extraCount );
+				}
+			}
+		}
+
+		/// <summary>
+		/// The first mission starts 10..109 stardates after the current stardate. Each later one
+		/// starts 100 - 3*year + 0..79 after the previous (year 1: 97..176 apart). Missions start
+		/// in the order of the sorted list, and each gets 50..99 stardates to finish.
+		/// </summary>
+		private void SetRandomEvents( List<Tuple<EventItem.SpecEvent, int>> eventL )
+		{
+			int stardate = Utility.Work.mStardate + Utility.rnd.Next( 100 ) + 10;
+			int row, col;
+			string initStr, failStr;
+			ShipItem eventShip = null;
+			foreach ( Tuple<EventItem.SpecEvent, int> specEvent in eventL )
+			{
+				GetRandomLocNotNearSpecialEvent( 2, out row, out col );
+				Quadrant qd = Utility.Work.GalaxyMap.GetQuadrant( row, col );
+				switch ( specEvent.Item1 )
+				{
+					case EventItem.SpecEvent.ResearchBase:
+						qd.SetUpBlackHoleQuad( Utility.Work.mMissionYear, true, ref eventShip );
+						break;
+
+					case EventItem.SpecEvent.SupplyShip:
+						qd.SetUpNebulaQuad( Utility.Work.mMissionYear, false );
+						eventShip = new LocShipItem( new ShipItem( 999, "Supply ship", ShipItem.ContentType.SupplyShip, 100, 100, new PersonnelList(), new EquipmentList() ), qd.Row, qd.Col, 5, 5 );
+						break;
+
+					case EventItem.SpecEvent.FedFleet:
+						qd.SetUpGraveYardQuad( Utility.Work.mMissionYear, false );
+						eventShip = new LocShipItem( new ShipItem( 999, "Grave ship", ShipItem.ContentType.SupplyShip, 100, 100, new PersonnelList(), new EquipmentList() ), qd.Row, qd.Col, 5, 5 );
+						break;
+
+					case EventItem.SpecEvent.ScoutRescue:
+						qd.SetUpSRescueQuad( Utility.Work.mMissionYear, false );
+						eventShip = new LocShipItem( new ShipItem( 999, "SRescue ship", ShipItem.ContentType.SupplyShip, 100, 100, new PersonnelList(), new EquipmentList() ), qd.Row, qd.Col, 5, 5 );
+						break;
+
+					default:
+						qd.SetUpPlanetEventQuad( Utility.Work.mMissionYear, ref eventShip );
+						break;
+				}
+				LocShipItem location = new LocShipItem( eventShip, row, col, 5, 5 );
+				SetSpecStrings( specEvent.Item1, location, out initStr, out failStr );
+				int limit = Utility.rnd.Next( 50 ) + 50;
+				AddSpecEvent( location, stardate, limit, initStr, failStr, specEvent.Item1 );
+				stardate += 100 - Utility.Work.mMissionYear * 3 + Utility.rnd.Next( 80 );
+			}
+		}
+
+		/// <summary>
+		/// Makes up to 99 random picks. A quadrant is too close only if both its row and its column
+		/// differ by less than aMinRange from an event; with 2 that rules out the event quadrant
+		/// and its eight neighbours. After 99 misses it returns 0,0 without checking. The column
+		/// count is taken from row 0, so the grid is assumed rectangular.
+		/// </summary>
+		private void GetRandomLocNotNearSpecialEvent( int aMinRange, out int aRow, out int aCol )
+		{
+			for ( int tries = 0; tries < 99; tries++ )
+			{
+				int row = Utility.rnd.Next( Utility.Work.GalaxyMap.Quadrants.Count );
+				int col = Utility.rnd.Next( Utility.Work.GalaxyMap.Quadrants[ 0 ].Count );
+				bool isFree = true;
+				foreach ( EventItem item in Utility.Work.Events )
+				{
+					if ( Math.Abs( row - item.SpyValue.QuadRValue ) < aMinRange && Math.Abs( col - item.SpyValue.QuadCValue ) < aMinRange )
+					{
+						isFree = false;
+						break;
+					}
+				}
+				if ( isFree )
+				{
+					aRow = row;
+					aCol = col;
+					return;
+				}
+			}
+			aRow = 0;
+			aCol = 0;
+		}
+
+		/// <summary>
+		/// The four common emergencies get random sort keys 0..99, and only the lowest min(year, 4)
+		/// are kept: one in year 1, all four from year 4. The unique events are then added and the
+		/// whole list is re-sorted. Totals are 2, 4, 5, 6 and 7 events for years 1 to 5.
+		/// </summary>
+		private List<Tuple<EventItem.SpecEvent, int>> GetSpecEvents( int lastStarTick )
+		{
+			List<Tuple<EventItem.SpecEvent, int>> specL = new List<Tuple<EventItem.SpecEvent, int>>();
+			specL.Add( new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.Starvation, Utility.rnd.Next( 100 ) ) );
+			specL.Add( new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.Plague, Utility.rnd.Next( 100 ) ) );
+			specL.Add( new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.Riots, Utility.rnd.Next( 100 ) ) );
+			specL.Add( new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.Evacuation, Utility.rnd.Next( 100 ) ) );
+			specL.Sort( SpecCompare );
+			int maxCount = Math.Min( Utility.Work.mMissionYear, 4 );
+			while ( specL.Count > maxCount )
+			{
+				specL.RemoveAt( specL.Count - 1 );
+			}
+			specL.AddRange( GetUniqueEvents( Utility.Work.mMissionYear ) );
+			specL.Sort( SpecCompare );
+			return specL;
+		}
+
+		/// <summary>
+		/// Keys start at 0..19, 10..29 and 20..39, so these tend to sort ahead of the common
+		/// events. Insert(0) reverses the order, which the later sort makes irrelevant. Any year
+		/// above 4 uses the default set.
+		/// </summary>
+		private List<Tuple<EventItem.SpecEvent, int>> GetUniqueEvents( int aMissionYear )
+		{
+			List<Tuple<EventItem.SpecEvent, int>> uniqueL = new List<Tuple<EventItem.SpecEvent, int>>();
+			switch ( aMissionYear )
+			{
+				case 1:
+					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.FedFleet, Utility.rnd.Next( 20 ) ) );
+					break;
+
+				case 2:
+					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.FedFleet, Utility.rnd.Next( 20 ) ) );
+					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.ScoutRescue, 10 + Utility.rnd.Next( 20 ) ) );
+					break;
+
+				case 3:
+					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.ScoutRescue, Utility.rnd.Next( 20 ) ) );
+					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.SupplyShip, 10 + Utility.rnd.Next( 20 ) ) );
+					break;
+
+				case 4:
+					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.SupplyShip, Utility.rnd.Next( 20 ) ) );
+					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.ResearchBase, 10 + Utility.rnd.Next( 20 ) ) );
+					break;
+
+				default:
+					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.SupplyShip, Utility.rnd.Next( 20 ) ) );
+					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.ResearchBase, 10 + Utility.rnd.Next( 20 ) ) );
+					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.ScoutRescue, 20 + Utility.rnd.Next( 20 ) ) );
+					break;
+			}
+			return uniqueL;
+		}
+
+		/// <summary>
+		/// Each mission is a pair: the Mission event at aStardate and a Failure event at aStardate
+		/// + aLimit.
+		/// </summary>
+		private void AddSpecEvent( LocShipItem rescuePlanet, int aStardate, int aLimit, string initStr, string failStr, EventItem.SpecEvent aEventId )
+		{
+			EventItem startEvent = new EventItem( EventItem.EType.Mission, Side.Federation, false, aStardate, "rescueplanet", "Click on planet while in orbit.\r\n", aLimit, rescuePlanet, initStr, null, aEventId );
+			Utility.Work.Events.AddItem( startEvent );
+			EventItem failEvent = new EventItem( EventItem.EType.Failure, Side.Federation, false, aStardate + aLimit, "rescueplanet", failStr, 33, rescuePlanet, initStr, "rescue1", aEventId );
+			Utility.Work.Events.AddItem( failEvent );
+		}
+
+		private void SetSpecStrings( EventItem.SpecEvent aSpecEvent, LocShipItem rescuePlanet, out string initStr, out string failStr )
+		{
+			switch ( aSpecEvent )
+			{
+				case EventItem.SpecEvent.Starvation:
+					initStr = "Deliver needed food to  " + rescuePlanet.CoordString();
+					failStr = "The population died from starvation!";
+					break;
+
+				case EventItem.SpecEvent.Plague:
+					initStr = "Deliver plague cure to  " + rescuePlanet.CoordString();
+					failStr = "The population died from the plague!";
+					break;
+
+				case EventItem.SpecEvent.Evacuation:
+					initStr = "Evacuate failing colony at  " + rescuePlanet.CoordString();
+					failStr = "Natural disasters destroyed the colony!";
+					break;
+
+				case EventItem.SpecEvent.ResearchBase:
+					initStr = "Evacuate research base at  " + rescuePlanet.CoordString();
+					failStr = "The scientists dropped into the black hole!";
+					break;
+
+				case EventItem.SpecEvent.SupplyShip:
+					initStr = "Capture/Destroy Klingon supply ship at  " + rescuePlanet.QuadCoordString();
+					failStr = "The supply ship escaped!";
+					break;
+
+				case EventItem.SpecEvent.FedFleet:
+					initStr = "Find Federation fleet near  " + rescuePlanet.QuadCoordString();
+					failStr = "This mystery will have to wait. We have more pressing matters.";
+					break;
+
+				case EventItem.SpecEvent.ScoutRescue:
+					initStr = "Rescue Federation Scout at  " + rescuePlanet.QuadCoordString();
+					failStr = "The Scout ship was lost with all hands.";
+					break;
+
+				default:
+					initStr = "End the riots at  " + rescuePlanet.CoordString();
+					failStr = "Chaos devastated the colony!";
+					break;
+			}
+		}
+
+		/// <summary>
+		/// Subtraction cannot overflow here because every key is in 0..99.
+		/// </summary>
+		private int SpecCompare( Tuple<EventItem.SpecEvent, int> x, Tuple<EventItem.SpecEvent, int> y )
+		{
+			return x.Item2 - y.Item2;
+		}
+
+		/// <summary>
+		/// Resting with Klingons present costs 1 stardate and gives a brief rest; otherwise it
+		/// costs 10 stardates and gives a full rest.
+		/// </summary>
+		private void RepairBtnRtn()
+		{
+			ShipItem enterprise = Utility.Work.Ships.GetEnterprise();
+			int klingonCount = Utility.Work.GalaxyMap.GetEnterpriseLocation().GetKlingonCount();
+			Utility.Work.mStardate += klingonCount > 0 ? 1 : 10;
+			enterprise.Rest( klingonCount > 0 ? ShipItem.RestType.Brief : ShipItem.RestType.Full, PassTime, AddMessage );
+			srScan.FillCurrentQuad();
+			List<string> messL = new List<string>();
+			command.AddEntryRange( messL, Brushes.Black );
+			SetStatusGrid();
+		}
+
+		/// <summary>
+		/// The name "Save the Federation" is matched in GetMissionScore. Warnings fall at 60% and
+		/// 80% of the time limit (truncated), and collapse comes at the limit. Starting at 34170
+		/// with a limit of 800 gives 34650, 34810 and 34970.
+		/// </summary>
+		private void FedFallEvent( int aTimeLimit )
+		{
+			VictoryConditionItem fedItem = new VictoryConditionItem( "Save the Federation", TriState.unknown, false, "aFigureName", Side.Federation, 1000, "Destroy every Klingon ship in Galaxy.", Utility.Work.mStardate + aTimeLimit, EventItem.SpecEvent.FedFall );
+			Utility.Work.Victory.Items.Add( fedItem );
+			EventItem warnEvent = new EventItem( EventItem.EType.Warning, Side.Federation, false, Utility.Work.mStardate + (int)( aTimeLimit * 0.6 ), "fedfall", "Federation morale is sagging.", 33, new LocShipItem(), "Save the Federation", "rescue2", EventItem.SpecEvent.FedFall );
+			Utility.Work.Events.AddItem( warnEvent );
+			warnEvent = new EventItem( EventItem.EType.Warning, Side.Federation, false, Utility.Work.mStardate + (int)( aTimeLimit * 0.8 ), "fedfall", "The Federation is teetering on collapse.", 33, new LocShipItem(), "Save the Federation", "rescue2", EventItem.SpecEvent.FedFall );
+			Utility.Work.Events.AddItem( warnEvent );
+			EventItem failEvent = new EventItem( EventItem.EType.Failure, Side.Federation, false, Utility.Work.mStardate + aTimeLimit, "fedfall", "The Federation has collapsed from Klingon pressure!", 33, new LocShipItem(), "Save the Federation", "rescue2", EventItem.SpecEvent.FedFall );
+			Utility.Work.Events.AddItem( failEvent );
+		}
+
+		/// <summary>
+		/// The lists are filled first because they need only the Enterprise; the board needs its
+		/// quadrant. Tabs are shown only when every fill succeeds.
+		/// </summary>
+		private bool FillScreenAreas()
+		{
+			FillLeaderLb();
+			FillCrewLb();
+			FillEquipmentLb();
+			FillMissionLb();
+			Quadrant qd = Utility.Work.GalaxyMap.GetEnterpriseLocation();
+			if ( qd == null )
+			{
+				ResultBox.ShowError( "FillScreenAreas: GetEnterprise() failed" );
+				return false;
+			}
+			if ( !srScan.Fill( qd, null ) )
+			{
+				ResultBox.ShowError( "FillScreenAreas: srScan.Fill locations failed" );
+				return false;
+			}
+			if ( !lrScan.Fill() )
+			{
+				ResultBox.ShowError( "FillScreenAreas: lrScan.Fill locations failed" );
+				return false;
+			}
+			if ( !galMap.Fill() )
+			{
+				ResultBox.ShowError( "FillScreenAreas: galMap.Fill locations failed" );
+				return false;
+			}
+			qd.RemoveUnusedFromCanvas( srScan.gc );
+			ShowTabs();
+			return true;
+		}
+
+		/// <summary>
+		/// With aShowNew only the start prompt is written. Otherwise every earlier year is logged
+		/// as full and the current one as partial; year 3 logs years 1 and 2 in full and year 3 in
+		/// part.
+		/// </summary>
+		private void CreateShipsLog( bool aShowNew )
+		{
+			Utility.Work.LogEntries.Reset();
+			if ( aShowNew )
+			{
+				Utility.Work.LogEntries.AddEntry( "", "Black" );
+				Utility.Work.LogEntries.AddEntry( "Click File -> New Game to start.", "Black" );
+				return;
+			}
+			int year = 1;
+			for ( ; year < Utility.Work.mMissionYear; year++ )
+			{
+				ShipLogResults( year, true );
+			}
+			ShipLogResults( year, false );
+			Utility.Work.LogEntries.AddEntry( "", "Black" );
+			Utility.Work.LogEntries.AddEntry( "The Klingons have invaded the Federation!", "DarkRed" );
+			Utility.Work.LogEntries.AddEntry( "Enterprise recalled for defense. The situation looks grim.", "Black" );
+		}
+
+		/// <summary>
+		/// A full year records 40..49 planets, three officer promotions, a 50% crew promotion and
+		/// two or (80%) three improvements. A partial year records 20..29 planets, one promotion, a
+		/// 20% crew promotion, two improvements and, while sensors are below Enhanced, a 49% sensor
+		/// upgrade.
+		/// </summary>
+		private void ShipLogResults( int year, bool aIsFullYear )
+		{
+			if ( Utility.Work.LogEntries.GetCount() > 0 )
+			{
+				Utility.Work.LogEntries.AddEntry( "", "Black" );
+			}
+			Utility.Work.LogEntries.AddEntry( "Year " + year, "Blue" );
+			int planetCount = ( aIsFullYear ? 40 : 20 ) + Utility.rnd.Next( 10 );
+			Utility.Work.LogEntries.AddEntry( planetCount + " planets explored", "Black" );
+			if ( aIsFullYear )
+			{
+				LogPromotion( -1 );
+				LogPromotion( 1 );
+			}
+			LogPromotion( -1 );
+			ShipItem enterprise = Utility.Work.Ships.GetEnterprise();
+			if ( Utility.rnd.Next( 10 ) < ( aIsFullYear ? 5 : 2 ) )
+			{
+				PersonnelItem crew = enterprise.PersonnelValue.GetPersType( PersonnelItem.PersType.Crew );
+				// -1 from GetNextLevel means there is no higher level, so no promotion is made.
+				if ( (int)crew.SubItems[ 0 ].GetNextLevel() != -1 )
+				{
+					Utility.Work.LogEntries.AddEntry( crew.SubItems.Promote( PersonnelItem.PersType.Crew ), "DarkGreen" );
+				}
+			}
+			LogImprovement();
+			LogImprovement();
+			if ( Utility.rnd.Next( 10 ) < 8 && aIsFullYear )
+			{
+				LogImprovement();
+			}
+			if ( !aIsFullYear && Utility.Work.GetEnterpriseEquipment( EquipmentItem.EquipmentType.Sensors ).EquipLevelValue < EquipmentItem.EquipLevelType.Enhanced
+				&& Utility.rnd.Next( 100 ) > 50 )
+			{
+				Utility.Work.LogEntries.AddEntry( enterprise.EquipmentValue.Promote( EquipmentItem.EquipmentType.Sensors ), "DarkBlue" );
+			}
+		}
+
+		/// <summary>
+		/// Makes up to ten tries, each 60% promotable equipment and 40% alien tech. AlienTech and
+		/// Chaff are added or incremented as items; any other type is promoted. No candidate after
+		/// ten tries logs nothing.
+		/// </summary>
+		private void LogImprovement()
+		{
+			EquipmentItem.EquipmentType candidate = EquipmentItem.EquipmentType.None;
+			ShipItem enterprise = Utility.Work.Ships.GetEnterprise();
+			for ( int tries = 0; tries < 10; tries++ )
+			{
+				if ( Utility.rnd.Next( 100 ) < 60 )
+				{
+					candidate = enterprise.EquipmentValue.GetRandomPromotableCandidate();
+				}
+				else
+				{
+					candidate = enterprise.EquipmentValue.GetAlienTechCandidate();
+				}
+				if ( candidate != EquipmentItem.EquipmentType.None )
+				{
+					break;
+				}
+			}
+			if ( candidate == EquipmentItem.EquipmentType.None )
+			{
+				return;
+			}
+			if ( candidate == EquipmentItem.EquipmentType.AlienTech )
+			{
+				enterprise.EquipmentValue.AddOrIncrementItem( EquipmentItem.EquipmentType.AlienTech, EquipmentItem.EquipLevelType.Standard, 99 );
+				EquipmentItem equip = enterprise.EquipmentValue.GetEquipType( EquipmentItem.EquipmentType.AlienTech );
+				Utility.Work.LogEntries.AddEntry( "Acquired an " + equip.NameValue, "DarkBlue" );
+				return;
+			}
+			if ( candidate == EquipmentItem.EquipmentType.Chaff )
+			{
+				enterprise.EquipmentValue.AddOrIncrementItem( EquipmentItem.EquipmentType.Chaff, EquipmentItem.EquipLevelType.Standard, 99 );
+				EquipmentItem equip = enterprise.EquipmentValue.GetEquipType( EquipmentItem.EquipmentType.Chaff );
+				Utility.Work.LogEntries.AddEntry( "Acquired a " + equip.NameValue, "DarkBlue" );
+				return;
+			}
+			Utility.Work.LogEntries.AddEntry( enterprise.EquipmentValue.Promote( candidate ), "DarkBlue" );
+		}
+
+		/// <summary>
+		/// -1 picks a random promotable officer; any other value picks the least promoted one.
+		/// </summary>
+		private void LogPromotion( int aFlag )
+		{
+			PersonnelItem.PersType candidate = PersonnelItem.PersType.None;
+			ShipItem enterprise = Utility.Work.Ships.GetEnterprise();
+			for ( int tries = 0; tries < 10; tries++ )
+			{
+				if ( aFlag == -1 )
+				{
+					candidate = enterprise.PersonnelValue.GetRandomPromotableCandidate();
+				}
+				else
+				{
+					candidate = enterprise.PersonnelValue.GetLeastPromotableCandidate();
+				}
+				if ( candidate != PersonnelItem.PersType.None )
+				{
+					break;
+				}
+			}
+			if ( candidate == PersonnelItem.PersType.None )
+			{
+				return;
+			}
+			Utility.Work.LogEntries.AddEntry( enterprise.PersonnelValue.Promote( candidate ), "DarkGreen" );
+		}
+
+		private void LoadLogLbFromEntries( ListBox aShipLogLb )
+		{
+			aShipLogLb.Items.Clear();
+			foreach ( ShipLogEntryItem entry in Utility.Work.LogEntries )
+			{
+				ListBoxItem item = new ListBoxItem() { Content = entry.ContentValue, Foreground = Utility.ToSolidColorBrush( entry.ForegroundValue ) };
+				aShipLogLb.Items.Add( item );
+			}
+		}
+
+		private void FillCrewLb()
+		{
+			ShipItem enterprise = Utility.Work.Ships.GetEnterprise();
+			if ( enterprise == null )
+			{
+				return;
+			}
+			crewLb.Items.Clear();
+			crewBonusLb.Items.Clear();
+			PersonnelItem crew = enterprise.PersonnelValue.GetPersType( PersonnelItem.PersType.Crew );
+			int crewCount = crew.GetCrewCount();
+			string title = "Crew (" + crewCount + ")";
+			crewLb.Items.Add( PersonnelItem.CreateCrewLbLine( null, title ) );
+			foreach ( CrewSummary summary in CrewSummary.CreateCrewSummaryList( enterprise.PersonnelValue ) )
+			{
+				ListBoxItem item = new ListBoxItem() { Content = summary.ToCondensedString(), Foreground = Utility.ToSolidColorBrush( "Brown" ) };
+				crewLb.Items.Add( item );
+			}
+			crewBonusLb.Items.Add( new ListBoxItem() { Content = "Bonuses (5 best in crew)" } );
+			PersonnelList crewL = enterprise.PersonnelValue.GetCrew();
+			// One bonus line per race present, in the order each race first appears in the crew.
+			List<PersonnelItem.RaceType> raceL = new List<PersonnelItem.RaceType>();
+			foreach ( PersonnelItem pers in crewL )
+			{
+				if ( !raceL.Contains( pers.RaceValue ) )
+				{
+					raceL.Add( pers.RaceValue );
+				}
+			}
+			foreach ( PersonnelItem.RaceType race in raceL )
+			{
+				string bonus = crewL.GetRaceBonusString( race );
+				ListBoxItem item = new ListBoxItem() { Content = bonus, Foreground = Utility.ToSolidColorBrush( "Brown" ) };
+				crewBonusLb.Items.Add( item );
+			}
+		}
+
+		private void FillLeaderLb()
+		{
+			leaderLb.Items.Clear();
+			ShipItem enterprise = Utility.Work.Ships.GetEnterprise();
+			if ( enterprise == null )
+			{
+				return;
+			}
+			leaderLb.Items.Add( PersonnelItem.CreateOfficerLbLine( null, "Leaders" ) );
+			foreach ( PersonnelItem pers in enterprise.PersonnelValue )
+			{
+				if ( pers.PersValue != PersonnelItem.PersType.Crew )
+				{
+					leaderLb.Items.Add( PersonnelItem.CreateOfficerLbLine( pers, "Leaders" ) );
+				}
+			}
+		}
+
+		private void FillEquipmentLb()
+		{
+			equipLb.Items.Clear();
+			specialLb.Items.Clear();
+			ShipItem enterprise = Utility.Work.Ships.GetEnterprise();
+			if ( enterprise == null )
+			{
+				return;
+			}
+			foreach ( EquipmentItem equip in enterprise.EquipmentValue )
+			{
+				if ( EquipmentItem.IsStandardEquipment( equip.EquipTypeValue ) )
+				{
+					equipLb.Items.Add( EquipmentItem.CreateEquipLbLine( equip, "Equipment" ) );
+				}
+			}
+			foreach ( EquipmentItem equip in enterprise.EquipmentValue )
+			{
+				if ( !EquipmentItem.IsStandardEquipment( equip.EquipTypeValue ) )
+				{
+					specialLb.Items.Add( EquipmentItem.CreateEquipLbLine( equip, "Equipment" ) );
+				}
+			}
+		}
+
+		/// <summary>
+		/// Rows are added in Victory.Items order, and curMissions_SelectionChanged relies on the
+		/// list index matching that order. The description defaults to the first item.
+		/// </summary>
+		private void FillMissionLb()
+		{
+			curMissions.Items.Clear();
+			foreach ( VictoryConditionItem item in Utility.Work.Victory.Items )
+			{
+				Brush brush;
+				if ( item.IsSuccess == TriState.no )
+				{
+					brush = Brushes.Red;
+				}
+				else if ( item.IsSuccess == TriState.yes )
+				{
+					brush = Brushes.Green;
+				}
+				else
+				{
+					brush = Brushes.Black;
+				}
+				Label lbl = new Label() { Content = item.Name, FontSize = 24, FontWeight = FontWeights.DemiBold, FontStyle = FontStyles.Italic, Foreground = brush };
+				curMissions.Items.Add( lbl );
+			}
+			curdescLbl.Content = Utility.Work.Victory.Items.Count > 0 ? Utility.Work.Victory.Items[ 0 ].GetDescription() : "";
+		}
+
+		private void loadGame_Click( object sender, RoutedEventArgs e )
+		{
+			WglUtility.Arg1ExceptionLogging( LoadGameAction, 1, "loadGame_Click", "menu game load" );
+		}
+
+		/// <summary>
+		/// SaveFileName is relative, so load and save both use the current working directory.
+		/// FillScreenAreas comes last and also shows the tabs.
+		/// </summary>
+		private void LoadGameAction( object arg1 )
+		{
+			if ( !File.Exists( SaveFileName ) )
+			{
+				ResultBox.ShowError( "No save file to read in" );
+				return;
+			}
+			if ( !Utility.Work.ReadFile( SaveFileName, false ) )
+			{
+				ResultBox.ShowError( "LoadGameAction: Read save.xml failed" );
+				return;
+			}
+			SetStatusGrid();
+			LoadLogLbFromEntries( shipLogLb );
+			DisplayShieldStrength();
+			FillScreenAreas();
+		}
+
+		private void saveGame_Click( object sender, RoutedEventArgs e )
+		{
+			// No ships means no game has been started or loaded.
+			if ( Utility.Work.Ships.GetCount() < 1 )
+			{
+				ResultBox.ShowError( "Your aren't in a game to save yet." );
+				return;
+			}
+			if ( !Utility.Work.WriteFile( SaveFileName ) )
+			{
+				ResultBox.ShowError( "saveGame_Click: Write save.xml failed" );
+				return;
+			}
+			ResultBox.Show( "Success", "Game saved successfully", null, false, ResultBox.CenterState.Left );
+		}
+
+		private void mnuInstructions_Click( object sender, RoutedEventArgs e )
+		{
+			WglUtility.ButtonActionExceptionLogging( InstructionsAction, "mnuInstructions_Click", "Instructions Menu" );
+		}
+
+		private void InstructionsAction()
+		{
+			// The relative path is opened through the shell's default handler for .htm files.
+			System.Diagnostics.Process.Start( "Web\\instructions.htm" );
+		}
+
+		private void boomButton_Click( object sender, RoutedEventArgs e )
+		{
+			WaitStateWithArgList arg = new WaitStateWithArgList( new WaitStateWithArg( WaitState.boomCheck, null ) );
+			HandleWaitState( arg );
+		}
+
+		private void about_Click( object sender, RoutedEventArgs e )
+		{
+			WglUtility.ButtonActionExceptionLogging( AboutAction, "about_Click", "About Menu" );
+		}
+
+		private void AboutAction()
+		{
+			AboutWindow aboutWindow = new AboutWindow();
+			aboutWindow.ShowDialog();
+		}
+
+		public bool DoMovement( Sector gs )
+		{
+			return srScan.DoMovement( gs );
+		}
+
+		public bool DoWarpMovement( Quadrant gq, Sector gs, int aWarpFactor )
+		{
+			return srScan.DoWarpMovement( gq, gs, aWarpFactor );
+		}
+
+		public bool DoGalWarpMovement( Quadrant gq, Sector gs, int aWarpFactor )
+		{
+			return galMap.DoLrWarpMovement( gq, gs, aWarpFactor );
+		}
+
+		public string GetCurrentTabName()
+		{
+			return ( tabctrl.SelectedItem as TabItem )?.Name;
+		}
+
+		public void SetCurrentTabName( string aName )
+		{
+			TabItem tab = tabctrl.FindName( aName ) as TabItem;
+			if ( tab != null )
+			{
+				tabctrl.SelectedItem = tab;
+			}
+		}
+
+		/// <summary>
+		/// Damage in transit needs more than 10 ticks and then a roll above 10 on Next(aStarTick);
+		/// 20 ticks gives 9 chances in 20. Repair takes 5..14 ticks. After the ticks, a jump of 10
+		/// or more has a further 10% chance of damage on leaving warp, repaired in 3..5 ticks.
+		/// </summary>
+		public void PassTime( int aStarTick )
+		{
+			if ( aStarTick > 10 && Utility.rnd.Next( aStarTick ) > 10 )
+			{
+				EquipmentItem equip = Utility.Work.Ships.GetEnterprise().GetRandomHitEquipment();
+				equip.EquipLevelValue = EquipmentItem.EquipLevelType.Damaged;
+				equip.TicksToRepair = Utility.rnd.Next( 10 ) + 5;
+				AddMessage( equip.NameValue + " damaged during transit.", Brushes.Red );
+			}
+			for ( int tick = 0; tick < aStarTick; tick++ )
+			{
+				PassTimeTick();
+			}
+			if ( aStarTick >= 10 && Utility.rnd.Next( 100 ) < 10 )
+			{
+				EquipmentItem equip = Utility.Work.Ships.GetEnterprise().GetRandomHitEquipment();
+				equip.EquipLevelValue = EquipmentItem.EquipLevelType.Damaged;
+				equip.TicksToRepair = Utility.rnd.Next( 3 ) + 3;
+				AddMessage( equip.NameValue + " damaged coming out of warp", Brushes.Red );
+			}
+			DisplayShieldStrength();
+		}
+
+		public void AddMessage( string aMsg, Brush aBrush )
+		{
+			command.AddEntry( aMsg, aBrush );
+		}
+
+		/// <summary>
+		/// CheckMiracle runs once per crew member per tick. Shields regain one two-hundredth of the
+		/// maximum each tick, capped at the maximum, so an empty shield takes about 200 ticks to
+		/// refill.
+		/// </summary>
+		public void PassTimeTick()
+		{
+			ShipItem enterprise = Utility.Work.Ships.GetEnterprise();
+			foreach ( PersonnelItem pers in enterprise.PersonnelValue )
+			{
+				pers.AddMiraclePoints();
+				Utility.Work.Activities.CheckMiracle( enterprise, AddMessage );
+			}
+			Utility.Work.mCurShieldStrength += Utility.Work.mMaxShieldStrength / 200;
+			if ( Utility.Work.mCurShieldStrength > Utility.Work.mMaxShieldStrength )
+			{
+				Utility.Work.mCurShieldStrength = Utility.Work.mMaxShieldStrength;
+			}
+		}
+
+		/// <summary>
+		/// The close is cancelled unless the player answers Yes.
+		/// </summary>
+		private void Window_Closing( object sender, System.ComponentModel.CancelEventArgs e )
+		{
+			if ( ResultBox.ShowWarning( "Do you really want to exit the game?", null, ResultBox.CenterState.Center, MessageBoxButtons.YesNo ) == System.Windows.Forms.DialogResult.Yes )
+			{
+				return;
+			}
+			e.Cancel = true;
+		}
+
+		/// <summary>
+		/// Runs the same end sequence as a finished game. The score screen reports an abort unless
+		/// the Federation was already saved.
+		/// </summary>
+		private void abortMission_Click( object sender, RoutedEventArgs e )
+		{
+			EndGameList();
+		}
+
+		private void curMissions_SelectionChanged( object sender, SelectionChangedEventArgs e )
+		{
+			int index = curMissions.SelectedIndex;
+			// Clearing the list in FillMissionLb raises this event with index -1.
+			if ( index < 0 )
+			{
+				return;
+			}
+			VictoryConditionItem item = Utility.Work.Victory.Items[ index ];
+			curdescLbl.Content = item?.GetDescription() ?? "Unknown";
+		}
+
+		/// <summary>
+		/// GotFocus bubbles up from child elements. Only the galaxy tab header or the map itself
+		/// refresh the heading.
+		/// </summary>
+		private void tabctrl_GotFocus( object sender, RoutedEventArgs e )
+		{
+			TabItem tab = e.Source as TabItem;
+			GalMapControl map = e.Source as GalMapControl;
+			string tabName = tab?.Name;
+			if ( tabName == "tabgalaxy" || map != null )
+			{
+				Quadrant qd = Utility.Work.GalaxyMap.GetEnterpriseLocation();
+				string energy = ( Utility.Work.Ships.GetEnterprise()?.EnergyValue ?? 0 ) + " Energy";
+				string stardate = "Stardate: " + Utility.GetStardateString();
+				galmapLbl.Content = stardate + "  ---  Galactic Map (Currently in " + qd.ToShortString() + ")  ---  " + energy;
+				galMap.EnterControl();
+			}
+		}
+	}
+}
