@@ -2,7 +2,8 @@ using System;
 using System.IO;
 using System.Windows.Controls;
 using NLog;
-using WpfGameLib.IdLibrary;
+using static WpfGameLib.IdLibrary;
+using WpfGameLib;
 using System.Xml.Serialization;
 
 namespace DorvaLix
@@ -167,7 +168,7 @@ namespace DorvaLix
 
             // D_INLINE produces a single line built from ToString. Every other depth produces the
             // multi-line block below.
-            if (aDepth == LogDocDepth.D_INLINE)
+            if (aDepth == LogDocDepth.THIS_ONLY)
             {
                 theDoc.Append(aIndent + aHeader + " " + ToString());
                 return (theDoc.ToString());
@@ -304,8 +305,8 @@ namespace DorvaLix
                 logger.Info("Tester: ToStringP(fi2)=[" + InventoryItem.ToStringP(theFI) + "]");
 
                 logger.Info("");
-                theFI.Logit(LogLevel.Info, "", "Tester: Logit without indent:", LogDocDepth.D_LINE);
-                theFI2.Logit(LogLevel.Info, "   ", "Tester: Logit with indent:", LogDocDepth.D_INLINE);
+                theFI.Logit(LogLevel.Info, "", "Tester: Logit without indent:", LogDocDepth.LIST_CONTENTS);
+                theFI2.Logit(LogLevel.Info, "   ", "Tester: Logit with indent:", LogDocDepth.THIS_ONLY);
             }
             catch (Exception theException)
             {
@@ -327,7 +328,7 @@ namespace DorvaLix
                     return false;
                 }
 
-                theRead.Logit(LogLevel.Info, "", "Tester: Read " + theTestFile + ":", LogDocDepth.D_LINE);
+                theRead.Logit(LogLevel.Info, "", "Tester: Read " + theTestFile + ":", LogDocDepth.LIST_CONTENTS);
             }
             catch (Exception theException)
             {

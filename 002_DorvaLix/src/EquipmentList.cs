@@ -316,7 +316,7 @@ namespace DorvaLix
             // Count depth gives the one-line header only. For item lines, V1 passes V1 on, V2 logs
             // items at V3, and V3 logs items at Count. Any other depth prints "unknown" for each
             // item.
-            if (aDepth == LogDocDepth.Count)
+            if (aDepth == LogDocDepth.THIS_ONLY)
             {
                 sb.Append(aIndent + aHeader + " PersonnelList. CurIdx=" + mCurIdx + ", item count=" + mTheList.Count + ":");
                 return (sb.ToString());
@@ -328,14 +328,14 @@ namespace DorvaLix
             {
                 switch (aDepth)
                 {
-                    case LogDocDepth.V1:
+                    case LogDocDepth.LIST_CONTENTS:
                         s = (mTheList[i].LogitDetailToString(aLevel, aIndent + "    ", "["+i+"]:", aDepth));
                         break;
-                    case LogDocDepth.V2:
-                        s = (mTheList[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", LogDocDepth.V3));
+                    case LogDocDepth.LIST_ITEM_CONTENTS:
+                        s = (mTheList[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", LogDocDepth.LIST_ITEMS));
                         break;
-                    case LogDocDepth.V3:
-                        s = (mTheList[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", LogDocDepth.Count));
+                    case LogDocDepth.LIST_ITEMS:
+                        s = (mTheList[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", LogDocDepth.THIS_ONLY));
                         break;
                     default:
                         s = ("unknown");
@@ -458,7 +458,7 @@ namespace DorvaLix
                 t2.AddItem(p21);
                 EquipmentItem p22 = EquipmentItem.BuildSample(3);
                 t2.AddItem(p22);
-                t2.Logit(LogLevel.Info, "", "Tester:3: List2:", LogDocDepth.V1);
+                t2.Logit(LogLevel.Info, "", "Tester:3: List2:", LogDocDepth.LIST_CONTENTS);
             }
             catch (Exception e)
             {
@@ -468,7 +468,7 @@ namespace DorvaLix
 
             try //Delete Id 3 section
             {
-                t2.Logit(LogLevel.Info, "", "Tester:4: created list:", LogDocDepth.V1);
+                t2.Logit(LogLevel.Info, "", "Tester:4: created list:", LogDocDepth.LIST_CONTENTS);
                 int i = t2.FindId(-1);
                 if (i >= 0)
                 {
@@ -487,7 +487,7 @@ namespace DorvaLix
                     logger.Info("Tester:6: list2.RemoveAt(" + i + ") failed, returning false");
                     return false;
                 }
-                t2.Logit(LogLevel.Info, "", "Tester: After remove, list2:", LogDocDepth.Count);
+                t2.Logit(LogLevel.Info, "", "Tester: After remove, list2:", LogDocDepth.THIS_ONLY);
             }
             catch (Exception e)
             {
@@ -509,7 +509,7 @@ namespace DorvaLix
                     logger.Info("Tester:8: ReadFile(" + fileName + ") failed, returning false");
                     return (false);
                 }
-                t1.Logit(LogLevel.Info, "", "Tester:9: Read " + fileName + ":", LogDocDepth.V1);
+                t1.Logit(LogLevel.Info, "", "Tester:9: Read " + fileName + ":", LogDocDepth.LIST_CONTENTS);
             }
             catch (Exception e)
             {

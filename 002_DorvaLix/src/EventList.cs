@@ -358,7 +358,7 @@ namespace DorvaLix
                 return "";
             }
             StringBuilder cBuf = new StringBuilder();
-            if (aDepth == IdLibrary.LogDocDepth.ALL)
+            if (aDepth == IdLibrary.LogDocDepth.THIS_ONLY)
             {
                 cBuf.Append(aIndent + aHeader + " EventList. CurIdx=" + mCurIdx + ", item count=" + mTheList.Count + ":");
                 return cBuf.ToString();
@@ -547,25 +547,25 @@ namespace DorvaLix
                 && cQuad.Col == rmGrave.SpyValue.QuadCValue)
                 {
                     msgs = new List<ResultLine>();
-                    msgs.Add(new ResultLine("Enterprise Bridge: Stardate " + Utility.GetStardateString(), ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("Spock: Completing sensor sweep of the quadrant. Wreckage of multiple Federation starships identified.", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("       Heavy residue of Pulse Disruptors as well as phasers and torpedoes of both sides.", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("       I'm also picking up what was heavy jamming. I believe I can formulate a theory of what happened.", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("       A major Klingon fleet attacked Starfleet at the exercise. Heavy jamming resulted in the loss of", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("       automatic control. Manually going into Warp Drive is tricky even for our experienced crew.", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("       Retreat was not an option.", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("       Fighting back went poorly as well. Multiple Klingon ships fired Pulse Disruptors simultaneously at", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("       multiple targets. The few survivors were finished off by conventional means.", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("       The Klingons then spread out to conquer the Federation, which is where we came in.", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("       Jim, this wasn't a battle. This was a slaughter. If we had been here,", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("       we would have been destroyed too.", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("The Bridge descends into stunned silence.", ResultBox.CenterState.CENTERSTATE));
+                    msgs.Add(new ResultLine("Enterprise Bridge: Stardate " + Utility.GetStardateString(), ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("Spock: Completing sensor sweep of the quadrant. Wreckage of multiple Federation starships identified.", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("       Heavy residue of Pulse Disruptors as well as phasers and torpedoes of both sides.", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("       I'm also picking up what was heavy jamming. I believe I can formulate a theory of what happened.", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("       A major Klingon fleet attacked Starfleet at the exercise. Heavy jamming resulted in the loss of", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("       automatic control. Manually going into Warp Drive is tricky even for our experienced crew.", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("       Retreat was not an option.", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("       Fighting back went poorly as well. Multiple Klingon ships fired Pulse Disruptors simultaneously at", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("       multiple targets. The few survivors were finished off by conventional means.", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("       The Klingons then spread out to conquer the Federation, which is where we came in.", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("       Jim, this wasn't a battle. This was a slaughter. If we had been here,", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("       we would have been destroyed too.", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("The Bridge descends into stunned silence.", ResultBox.CenterState.Left));
                     ResultBox.Show("Mission Log", msgs, null, false, MessageBoxButtons.OK, Utility.MessageFont);
                     CompleteEvent(rmGrave);
                 }
@@ -594,18 +594,18 @@ namespace DorvaLix
                     int cTurns = rmSRescue.TurnValue - Utility.Work.mStardate;
                     Utility.Work.mScoutMessageSent = true;
                     msgs = new List<ResultLine>();
-                    msgs.Add(new ResultLine("Enterprise Bridge: Stardate " + Utility.GetStardateString(), ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("Spock: The Klingons have cornered the Federation Scout and are firing on it.", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("Scotty: Aye, they're being pummelled, all right... Captain, their anti-matter reactor just went critical!", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("        It will last maybe " + cTurns + " starticks, and then BOOM, up she goes. No stopping it.", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("Spock: If we can get close to the Scout, we can beam the crew off coordinating a momentary gap in their shields.", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("       I will work with the transporter room. But as Mr. Scott points out, time is of the essence.", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("", ResultBox.CenterState.CENTERSTATE));
-                    msgs.Add(new ResultLine("The Bridge crew hurriedly makes ready.", ResultBox.CenterState.CENTERSTATE));
+                    msgs.Add(new ResultLine("Enterprise Bridge: Stardate " + Utility.GetStardateString(), ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("Spock: The Klingons have cornered the Federation Scout and are firing on it.", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("Scotty: Aye, they're being pummelled, all right... Captain, their anti-matter reactor just went critical!", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("        It will last maybe " + cTurns + " starticks, and then BOOM, up she goes. No stopping it.", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("Spock: If we can get close to the Scout, we can beam the crew off coordinating a momentary gap in their shields.", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("       I will work with the transporter room. But as Mr. Scott points out, time is of the essence.", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("", ResultBox.CenterState.Left));
+                    msgs.Add(new ResultLine("The Bridge crew hurriedly makes ready.", ResultBox.CenterState.Left));
                     ResultBox.Show("Mission Log", msgs, null, false, MessageBoxButtons.OK, Utility.MessageFont);
                 }
             }
@@ -707,12 +707,12 @@ namespace DorvaLix
                     }
                     else if (cVic.EventId == EventItem.SpecEvent.GRAVEYARD)
                     {
-                        aDetails.Add(new ResultLine("Captain's Personal Log: Stardate " + Utility.GetStardateString(), ResultBox.CenterState.CENTERSTATE));
-                        aDetails.Add(new ResultLine("", ResultBox.CenterState.CENTERSTATE));
-                        aDetails.Add(new ResultLine("I have reached the frustrating conclusion I must call off the search", ResultBox.CenterState.CENTERSTATE));
-                        aDetails.Add(new ResultLine("to find out what happened to our missing starships.", ResultBox.CenterState.CENTERSTATE));
-                        aDetails.Add(new ResultLine("", ResultBox.CenterState.CENTERSTATE));
-                        aDetails.Add(new ResultLine("There are simply too many other pressing matters.", ResultBox.CenterState.CENTERSTATE));
+                        aDetails.Add(new ResultLine("Captain's Personal Log: Stardate " + Utility.GetStardateString(), ResultBox.CenterState.Left));
+                        aDetails.Add(new ResultLine("", ResultBox.CenterState.Left));
+                        aDetails.Add(new ResultLine("I have reached the frustrating conclusion I must call off the search", ResultBox.CenterState.Left));
+                        aDetails.Add(new ResultLine("to find out what happened to our missing starships.", ResultBox.CenterState.Left));
+                        aDetails.Add(new ResultLine("", ResultBox.CenterState.Left));
+                        aDetails.Add(new ResultLine("There are simply too many other pressing matters.", ResultBox.CenterState.Left));
                         // The graveyard timeout returns before updateDisplay is set and before the
                         // red summary line, so its only output is the personal log.
                         return true;
@@ -780,17 +780,17 @@ namespace DorvaLix
                 cQuad.AddShip(ShipItem.ContentType.WRECK, 1);
                 cQuad.AddShip(ShipItem.ContentType.FRGWRECK, 1);
                 updateDisplay = true;
-                details.Add(new ResultLine("Captain's Personal Log: Stardate " + Utility.GetStardateString(), ResultBox.CenterState.CENTERSTATE));
-                details.Add(new ResultLine("", ResultBox.CenterState.CENTERSTATE));
-                details.Add(new ResultLine("Starfleet Command ordered us back to help against the Klingon invasion.", ResultBox.CenterState.CENTERSTATE));
-                details.Add(new ResultLine("", ResultBox.CenterState.CENTERSTATE));
-                details.Add(new ResultLine("But where is the rest of Starfleet? We seem to be the only ship fighting back.", ResultBox.CenterState.CENTERSTATE));
-                details.Add(new ResultLine("Likewise, why so little communication with Command? Just general messages.", ResultBox.CenterState.CENTERSTATE));
-                details.Add(new ResultLine("", ResultBox.CenterState.CENTERSTATE));
-                details.Add(new ResultLine("Spock says the last we knew, Starfleet went to some kind of combined exercise", ResultBox.CenterState.CENTERSTATE));
-                details.Add(new ResultLine("near Quadrant " + ei.SpyValue.QuadRValue + "," + ei.SpyValue.QuadCValue + ". I must find out what happened.", ResultBox.CenterState.CENTERSTATE));
-                details.Add(new ResultLine("", ResultBox.CenterState.CENTERSTATE));
-                details.Add(new ResultLine("I ... MUST ... FIND ... OUT." , ResultBox.CenterState.CENTERSTATE));
+                details.Add(new ResultLine("Captain's Personal Log: Stardate " + Utility.GetStardateString(), ResultBox.CenterState.Left));
+                details.Add(new ResultLine("", ResultBox.CenterState.Left));
+                details.Add(new ResultLine("Starfleet Command ordered us back to help against the Klingon invasion.", ResultBox.CenterState.Left));
+                details.Add(new ResultLine("", ResultBox.CenterState.Left));
+                details.Add(new ResultLine("But where is the rest of Starfleet? We seem to be the only ship fighting back.", ResultBox.CenterState.Left));
+                details.Add(new ResultLine("Likewise, why so little communication with Command? Just general messages.", ResultBox.CenterState.Left));
+                details.Add(new ResultLine("", ResultBox.CenterState.Left));
+                details.Add(new ResultLine("Spock says the last we knew, Starfleet went to some kind of combined exercise", ResultBox.CenterState.Left));
+                details.Add(new ResultLine("near Quadrant " + ei.SpyValue.QuadRValue + "," + ei.SpyValue.QuadCValue + ". I must find out what happened.", ResultBox.CenterState.Left));
+                details.Add(new ResultLine("", ResultBox.CenterState.Left));
+                details.Add(new ResultLine("I ... MUST ... FIND ... OUT." , ResultBox.CenterState.Left));
                 // The graveyard event returns early with its log text in details. It therefore
                 // skips the green summary line that the other objectives add.
                 return true;

@@ -3,7 +3,7 @@ using NLog;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using WpfGameLib.IdLibrary;
+using static WpfGameLib.IdLibrary;
 
 namespace DorvaLix
 {
@@ -153,7 +153,7 @@ namespace DorvaLix
                 {
                     ShipItem lSh = Utility.Work.Ships.AddNewShip("Starbase", 1000, 1000, new PersonnelList(), new EquipmentList(), ShipItem.ContentType.FBASE);
                     
-                    lQu.PlaceItemRandom(lSh.IdValue);
+                    lQu.PlaceItemRandom(lSh.IdValue, false);
                     lStarbaseCountInGalaxy--;
                 }
             }
@@ -166,7 +166,7 @@ namespace DorvaLix
             int lShipBasePower = 4500 + aYear * 500;
             ShipItem lSh2 = Utility.Work.Ships.AddNewShip("Enterprise", (int)(lShipBasePower * 0.9), lShipBasePower, PersonnelList.GenerateEnterpriseComplement(), EquipmentList.GenerateEnterpriseComplement(), ShipItem.ContentType.ENTERPRISE);
             Utility.Work.mEnterpriseId = lSh2.IdValue;
-            lQu2.PlaceItemRandom(lSh2.IdValue);
+            lQu2.PlaceItemRandom(lSh2.IdValue, false);
             // The starting quadrant is marked explored so the player sees it at once.
             lQu2.IsExplored = true;
         }
@@ -203,7 +203,7 @@ namespace DorvaLix
                 {
                     ShipItem.ContentType lContentType = ShipItem.ContentType.COLONY1;
                     ShipItem lSh = Utility.Work.Ships.AddNewShip("Colony", 2000, 2000, new PersonnelList(), new EquipmentList(), lContentType);
-                    lQu.PlaceItemRandom(lSh.IdValue);
+                    lQu.PlaceItemRandom(lSh.IdValue, false);
                     numColon--;
                 }
             }
@@ -216,7 +216,7 @@ namespace DorvaLix
                 {
                     ShipItem.ContentType lContentType = ShipItem.ContentType.PLANET1;
                     ShipItem lSh = Utility.Work.Ships.AddNewShip("Colony", 2000, 2000, new PersonnelList(), new EquipmentList(), lContentType);
-                    lQu.PlaceItemRandom(lSh.IdValue);
+                    lQu.PlaceItemRandom(lSh.IdValue, false);
                     numMissionPlanet--;
                 }
             }

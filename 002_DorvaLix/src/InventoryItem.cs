@@ -110,7 +110,7 @@ namespace DorvaLix
             StringBuilder sb = new StringBuilder();
 
 			// on one line
-			if (aDepth == LogDocDepth.Oneline)
+			if (aDepth == LogDocDepth.THIS_ONLY)
 			{
 				sb.Append( aIndent + aHeader + " " + ToString() );
 				return sb.ToString();
@@ -243,9 +243,9 @@ namespace DorvaLix
 					ToStringP(fi2) + "]");
 				logger.Info("");
 
-				fi2.Logit( LogLevel.Info, "", "Tester: Logit without indent:", LogDocDepth.Public);
+				fi2.Logit( LogLevel.Info, "", "Tester: Logit without indent:", LogDocDepth.LIST_CONTENTS);
 				fi3.Logit( LogLevel.Info, "   ", 
-					"Tester: Logit with indent:", LogDocDepth.Oneline);
+					"Tester: Logit with indent:", LogDocDepth.THIS_ONLY);
 			}
 			catch( Exception ex)
 			{
@@ -271,7 +271,7 @@ namespace DorvaLix
 					return false;
 				}
 				fr1.Logit( LogLevel.Info, "", 
-					"Tester: Read " + fname + ":", LogDocDepth.Public);
+					"Tester: Read " + fname + ":", LogDocDepth.LIST_CONTENTS);
 			} 
 			catch( Exception ex)
 			{

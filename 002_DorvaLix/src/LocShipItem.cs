@@ -120,7 +120,7 @@ namespace DorvaLix
       if (!WithinLoggerLevel(logger, aLevel)) return "";
 
       System.Text.StringBuilder sb = new System.Text.StringBuilder();
-      if (aDepth == LogDocDepth.OneLiner)
+      if (aDepth == LogDocDepth.THIS_ONLY)
       {
         sb.Append(aIndent + aHeader + " " + ToString());
       }

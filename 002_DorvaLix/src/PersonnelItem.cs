@@ -198,7 +198,7 @@ namespace DorvaLix
 
             // ID depth gives a single line with no trailing newline; every other depth gives the
             // multi-line block.
-            if (aDepth == LogDocDepth.ID)
+            if (aDepth == LogDocDepth.THIS_ONLY)
             {
                 lSb.Append(aIndent + aHeader + " " + ToString());
                 return lSb.ToString();
@@ -329,8 +329,8 @@ namespace DorvaLix
                 logger.Info("Tester: ToStringP(fi2)=[" + ToStringP(lPi2) + "]");
 
                 logger.Info("");
-                lPi2.Logit(LogLevel.Info, "", "Tester: Logit without indent:", LogDocDepth.TERSE);
-                lPi3.Logit(LogLevel.Info, "   ", "Tester: Logit with indent:", LogDocDepth.ID);
+                lPi2.Logit(LogLevel.Info, "", "Tester: Logit without indent:", LogDocDepth.LIST_CONTENTS);
+                lPi3.Logit(LogLevel.Info, "   ", "Tester: Logit with indent:", LogDocDepth.THIS_ONLY);
             }
             catch (Exception lEx)
             {
@@ -354,7 +354,7 @@ namespace DorvaLix
                     return false;
                 }
 
-                lPi1.Logit(LogLevel.Info, "", "Tester: Read " + lFilePath + ":", LogDocDepth.TERSE);
+                lPi1.Logit(LogLevel.Info, "", "Tester: Read " + lFilePath + ":", LogDocDepth.LIST_CONTENTS);
             }
             catch (Exception lEx)
             {

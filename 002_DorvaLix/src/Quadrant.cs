@@ -5,7 +5,7 @@ using System.Windows;
 using System.Xml.Serialization;
 using NLog;
 using WpfGameLib;
-using WpfGameLib.IdLibrary;
+using static WpfGameLib.IdLibrary;
 
 namespace DorvaLix {
 	[Serializable]
@@ -263,11 +263,11 @@ namespace DorvaLix {
 					// Choose Klingon ship types based on year
 					switch (aYear) {
 						case 1: // first entry of a larger group is a commander
-							tt = (x == 0 && aNumKlingons > 2) ? ShipItem.ContentType.KCOMMANDER : ShipItem.ContentType.KWARSHIP;
+							tt = (x == 0 && aNumKlingons > 2) ? ShipItem.ContentType.KCOMMANDER : ShipItem.ContentType.KFRIGATE;
 							break;
 						case 2: // first entry is a warship - add commanders
 							tt = (x == 0 || aNumKlingons == 1)
-								? ShipItem.ContentType.KWARSHIP
+								? ShipItem.ContentType.KFRIGATE
 								: ShipItem.ContentType.KCOMMANDER;
 							break;
 						case 4: // first entry is a supply ship - add commander
@@ -314,23 +314,23 @@ namespace DorvaLix {
 					// Next(100) > 70 holds for 71..99, i.e. 29 of 100 rolls. The year-3 test (>
 					// 20) holds on 79 and the year-2 test (> 50) on 49.
 					tLvl = Utility.rnd.Next (100) > 70
-						? PersonnelItem.PersLevelType.EXCEPTIONAL
-						: PersonnelItem.PersLevelType.LEARNED;
+						? PersonnelItem.PersLevelType.LEGENDARY
+						: PersonnelItem.PersLevelType.SUPERB;
 					break;
 				case 4: // mostly veteran, low chance learned
 					tLvl = Utility.rnd.Next (100) > 70
-						? PersonnelItem.PersLevelType.LEARNED
+						? PersonnelItem.PersLevelType.SUPERB
 						: PersonnelItem.PersLevelType.VETERAN;
 					break;
 				case 3: // mostly veteran, low chance normal
 					tLvl = Utility.rnd.Next (100) > 20
 						? PersonnelItem.PersLevelType.VETERAN
-						: PersonnelItem.PersLevelType.NORMAL;
+						: PersonnelItem.PersLevelType.ORDINARY;
 					break;
 				case 2: // even chance veteran or normal
 					tLvl = Utility.rnd.Next (100) > 50
 						? PersonnelItem.PersLevelType.VETERAN
-						: PersonnelItem.PersLevelType.NORMAL;
+						: PersonnelItem.PersLevelType.ORDINARY;
 					break;
 				default:
 					tLvl = PersonnelItem.PersLevelType.ORDINARY;

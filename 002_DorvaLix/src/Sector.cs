@@ -416,7 +416,7 @@ namespace DorvaLix
          // All sectors within two rows and cols match unless the SR Sensors are damaged
          EquipmentItem sr = Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.SR_SENSORS);
          // With no SR sensor item, or inside a nebula, the distance test below always applies.
-         if (!aIsNebula && sr != null && sr.EquipLevelValue >= EquipDot.EQUIPMENT_LEVEL.FOUR)
+         if (!aIsNebula && sr != null && sr.EquipLevelValue >= EquipmentItem.EquipLevelType.SUPERB)
          {
             return true;
          }

@@ -140,7 +140,7 @@ namespace DorvaLix
             return "";
          }
          StringBuilder rc = new StringBuilder();
-         if (aDepth == LogDocDepth.BRIEF)
+         if (aDepth == LogDocDepth.THIS_ONLY)
          {
             rc.Append(aIndent + aHeader + " " + ToString());
             return rc.ToString();
@@ -274,8 +274,8 @@ namespace DorvaLix
          {
             logger.Info("Tester: ToStringP(fi2)=[" + ToStringP(fi2) + "]");
             logger.Info("");
-            fi2.Logit(LogLevel.Info, "", "Tester: Logit without indent:", LogDocDepth.NORMAL);
-            fi3.Logit(LogLevel.Info, "   ", "Tester: Logit with indent:", LogDocDepth.BRIEF);
+            fi2.Logit(LogLevel.Info, "", "Tester: Logit without indent:", LogDocDepth.LIST_CONTENTS);
+            fi3.Logit(LogLevel.Info, "   ", "Tester: Logit with indent:", LogDocDepth.THIS_ONLY);
          }
          catch (Exception exCon)
          {
@@ -298,7 +298,7 @@ namespace DorvaLix
                logger.Info("Tester: Read " + fileName + " failed, returning false");
                return false;
             }
-            actIt1.Logit(LogLevel.Info, "", "Tester: Read " + fileName + ":", LogDocDepth.NORMAL);
+            actIt1.Logit(LogLevel.Info, "", "Tester: Read " + fileName + ":", LogDocDepth.LIST_CONTENTS);
          }
          catch (Exception exCon)
          {

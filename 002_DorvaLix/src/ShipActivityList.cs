@@ -146,7 +146,7 @@ namespace DorvaLix {
         public string LogitDetailToString(LogLevel aLevel, string aIndent, string aHeader, IdLibrary.LogDocDepth aDepth) {
             if (!IdLibrary.WithinLoggerLevel(logger, aLevel)) return "";
             StringBuilder sb = new StringBuilder();
-            if (aDepth == IdLibrary.LogDocDepth.HSUM) {
+            if (aDepth == IdLibrary.LogDocDepth.THIS_ONLY) {
                 sb.Append(aIndent + aHeader + " ShipActivityList. CurIdx=" + mCurIdx + ", item count=" + mTheList.Count + ":");
                 return sb.ToString();
             }
@@ -155,14 +155,14 @@ namespace DorvaLix {
             for (int i=0; i<mTheList.Count; i++) {
                 string lstr;
                 switch (aDepth) {
-                    case IdLibrary.LogDocDepth.TOP:
+                    case IdLibrary.LogDocDepth.LIST_CONTENTS:
                         lstr = mTheList[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", aDepth);
                         break;
-                    case IdLibrary.LogDocDepth.MIDDLE:
-                        lstr = mTheList[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", IdLibrary.LogDocDepth.BOTTOM);
+                    case IdLibrary.LogDocDepth.LIST_ITEM_CONTENTS:
+                        lstr = mTheList[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", IdLibrary.LogDocDepth.LIST_ITEMS);
                         break;
-                    case IdLibrary.LogDocDepth.BOTTOM:
-                        lstr = mTheList[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", IdLibrary.LogDocDepth.HSUM);
+                    case IdLibrary.LogDocDepth.LIST_ITEMS:
+                        lstr = mTheList[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", IdLibrary.LogDocDepth.THIS_ONLY);
                         break;
                     default:
                         lstr = "unknown";
@@ -262,14 +262,14 @@ namespace DorvaLix {
                 list3.AddItem(ei2);
                 ei3 = ShipActivityItem.BuildSample(3);
                 list3.AddItem(ei3);
-                list3.Logit(LogLevel.Info, "", "Tester:3: List2:", IdLibrary.LogDocDepth.TOP);
+                list3.Logit(LogLevel.Info, "", "Tester:3: List2:", IdLibrary.LogDocDepth.LIST_CONTENTS);
             } catch (Exception ex) {
                 logger.Error("Tester: Build list section got ex: " + ex);
                 return false;
             }
 
             try {
-                list3.Logit(LogLevel.Info, "", "Tester:4: created list:", IdLibrary.LogDocDepth.TOP);
+                list3.Logit(LogLevel.Info, "", "Tester:4: created list:", IdLibrary.LogDocDepth.LIST_CONTENTS);
             
                 // The test passes only if the sample items contain no FIRE_TORPEDOES entry.
                 idx = list3.FindActivity(Utility.ShipActivity.FIRE_TORPEDOES);
@@ -286,7 +286,7 @@ namespace DorvaLix {
                     logger.Info("Tester:6: list2.RemoveAt("+idx+") failed, returning false");
                     return false;
                 }
-                list3.Logit(LogLevel.Info, "", "Tester: After remove, list2:", IdLibrary.LogDocDepth.HSUM);
+                list3.Logit(LogLevel.Info, "", "Tester: After remove, list2:", IdLibrary.LogDocDepth.THIS_ONLY);
             } catch (Exception ex) {
                 logger.Error("Tester: Build list section got ex: " + ex);
                 return false;
@@ -302,7 +302,7 @@ namespace DorvaLix {
                     logger.Info("Tester:8: ReadFile(" + fileName + ") failed, returning false");
                     return false;
                 }
-                list2.Logit(LogLevel.Info, "", "Tester:9: Read " + fileName + ":", IdLibrary.LogDocDepth.TOP);
+                list2.Logit(LogLevel.Info, "", "Tester:9: Read " + fileName + ":", IdLibrary.LogDocDepth.LIST_CONTENTS);
             } catch (Exception ex) {
                 logger.Error("Tester: Read/Write list section got ex: " + ex);
                 return false;
@@ -505,14 +505,14 @@ namespace DorvaLix {
             // The boost person goes first, can raise the hit only while it is below BEAM, and
             // changes nothing for a KSUPPLY target. didmir1 can still be true for that target, so
             // it still picks which message is shown.
-            bool didmir1 = bpi != null && bpi.PersLevelValue >= PersonnelItem.PersLevelType.WEAK && bpi.MiraclePoints > miraclecost && theHit < Utility.HitType.BEAM;
+            bool didmir1 = bpi != null && bpi.PersLevelValue >= PersonnelItem.PersLevelType.WEAK && bpi.MiraclePoints > miraclecost && theHit < Utility.HitType.HEAVY;
             if (didmir1 && !tgtisks) {
                 theHit++;
                 bpi.MiraclePoints -= miraclecost;
             }
             // This is checked after the boost step, so it sees the hit already raised. The
             // non-KSUPPLY cap is KILL, one level past the boost cap.
-            bool didmir2 = rpi != null && rpi.PersLevelValue >= PersonnelItem.PersLevelType.WEAK && rpi.MiraclePoints > miraclecost && (!tgtisks && theHit < Utility.HitType.KILL || tgtisks);
+            bool didmir2 = rpi != null && rpi.PersLevelValue >= PersonnelItem.PersLevelType.WEAK && rpi.MiraclePoints > miraclecost && (!tgtisks && theHit < Utility.HitType.CRITICAL || tgtisks);
             if (didmir2) {
                 if (tgtisks) {
                     theHit = Utility.HitType.GLANCE;
@@ -665,7 +665,7 @@ namespace DorvaLix {
         /// paid heal. extra is computed before the free heal, and the free heal spends no points.
         /// </summary>
         private void DoHealing(PersonnelItem crew, int mirCost, PersonnelList aList, Action<string, Brush> aAddMessage) {
-            bool calldo = crew != null && crew.PersLevelValue > PersonnelItem.PersLevelType.BED;
+            bool calldo = crew != null && crew.PersLevelValue > PersonnelItem.PersLevelType.UNCONSCIOUS;
             bool extra = calldo && crew.MiraclePoints > mirCost;
             if (calldo) {
                 HealOneGroup(crew, aList, -1, aAddMessage);
@@ -695,7 +695,7 @@ namespace DorvaLix {
         private bool CheckOneGroup(PersonnelItem aPi, PersonnelItem pi, int aMirCost, Action<string, Brush> aAddMessage) {
             if (pi.PersLevelMaxValue <= pi.PersLevelValue) return false;
             if (aMirCost < 0) {
-                if (pi.PersLevelValue == PersonnelItem.PersLevelType.BED) {
+                if (pi.PersLevelValue == PersonnelItem.PersLevelType.UNCONSCIOUS) {
                     pi.PersLevelValue = PersonnelItem.PersLevelType.WEAK;
                     aAddMessage(aPi.GetHealMessage(pi), Brushes.Black);
                     return true;
@@ -731,7 +731,7 @@ namespace DorvaLix {
         }
 
         private void DoRepair(PersonnelItem crew, int mirCost, EquipmentList aList, Action<string, Brush> aAddMessage) {
-            bool calldo = crew != null && crew.PersLevelValue > PersonnelItem.PersLevelType.BED;
+            bool calldo = crew != null && crew.PersLevelValue > PersonnelItem.PersLevelType.UNCONSCIOUS;
             bool extra = calldo && crew.MiraclePoints > mirCost;
             if (calldo) {
                 FixOneSystem(crew, aList, -1, aAddMessage);
@@ -746,7 +746,7 @@ namespace DorvaLix {
             foreach (EquipmentItem eit in aList) {
                 // A free pass repairs only up to CRITICAL, unless a miracle was used on the item
                 // before, in which case it repairs to max. A paid pass always aims at max.
-                EquipmentItem.EquipLevelType toset = aMirCost >= 0 || eit.MiracleUsed ? eit.EquipMaxLevelValue : EquipmentItem.EquipLevelType.CRITICAL;
+                EquipmentItem.EquipLevelType toset = aMirCost >= 0 || eit.MiracleUsed ? eit.EquipMaxLevelValue : EquipmentItem.EquipLevelType.WEAK;
                 if (toset > eit.EquipLevelValue) {
                     // A free pass needs ticks left to work on. A paid pass also takes items below
                     // max with zero ticks.

@@ -219,7 +219,7 @@ namespace DorvaLix
                 return "";
             StringBuilder buf = new StringBuilder();
             // Min produces a single line with no trailing newline.
-            if ( aDepth == LogDocDepth.Min) {
+            if ( aDepth == LogDocDepth.THIS_ONLY) {
                 buf.Append(aIndent + aHeader + " " + ToString());
                 return buf.ToString();
             }
@@ -234,16 +234,16 @@ namespace DorvaLix
                 for (int i = 0; i < mPersonnel.GetCount(); i++) {
                     string s;
                     switch (aDepth) {
-                        case LogDocDepth.Basic:
+                        case LogDocDepth.LIST_CONTENTS:
                             s = mPersonnel[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", aDepth );
                             break;
                         // Item depth is remapped: Full asks items for Verbose, and Verbose asks
                         // them for Min. Basic passes through unchanged.
-                        case LogDocDepth.Full:
-                            s = mPersonnel[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", LogDocDepth.Verbose);
+                        case LogDocDepth.LIST_ITEM_CONTENTS:
+                            s = mPersonnel[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", LogDocDepth.LIST_ITEMS);
                             break;
-                        case LogDocDepth.Verbose:
-                            s = mPersonnel[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", LogDocDepth.Min);
+                        case LogDocDepth.LIST_ITEMS:
+                            s = mPersonnel[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", LogDocDepth.THIS_ONLY);
                             break;
                         // Min returned earlier, so only an unlisted depth reaches this.
                         default:
@@ -256,14 +256,14 @@ namespace DorvaLix
                 for (int i = 0; i < mEquipment.GetCount(); i++) {
                     string s;
                     switch (aDepth) {
-                        case LogDocDepth.Basic:
+                        case LogDocDepth.LIST_CONTENTS:
                             s = mEquipment[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", aDepth );
                             break;
-                        case LogDocDepth.Full:
-                            s = mEquipment[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", LogDocDepth.Verbose);
+                        case LogDocDepth.LIST_ITEM_CONTENTS:
+                            s = mEquipment[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", LogDocDepth.LIST_ITEMS);
                             break;
-                        case LogDocDepth.Verbose:
-                            s = mEquipment[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", LogDocDepth.Min);
+                        case LogDocDepth.LIST_ITEMS:
+                            s = mEquipment[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", LogDocDepth.THIS_ONLY);
                             break;
                         default:
                             s = "unknown";
@@ -375,8 +375,8 @@ namespace DorvaLix
             try {
                 logger.Info("Tester: ToStringP(fi2)=[" + ToStringP(bInst) + "]");
                 logger.Info("");
-                bInst.Logit(LogLevel.Info,"","Tester: Logit without indent:",LogDocDepth.Basic);
-                cInst.Logit(LogLevel.Info,"   ", "Tester: Logit with indent:", LogDocDepth.Min);
+                bInst.Logit(LogLevel.Info,"","Tester: Logit without indent:",LogDocDepth.LIST_CONTENTS);
+                cInst.Logit(LogLevel.Info,"   ", "Tester: Logit with indent:", LogDocDepth.THIS_ONLY);
             } catch (Exception e) {
                logger.Error("Tester: Logit test got ex: " + e);
                return false;
@@ -393,7 +393,7 @@ namespace DorvaLix
                     logger.Info("Tester: Read "+fileName+" failed, returning false");
                     return false;
                 }
-                aInst.Logit(NLog.LogLevel.Info, "", "Tester: Read "+fileName+":", LogDocDepth.Basic);
+                aInst.Logit(NLog.LogLevel.Info, "", "Tester: Read "+fileName+":", LogDocDepth.LIST_CONTENTS);
             } catch (Exception e) {
                logger.Error("Tester: Read/Write test got ex: " + e);
                return false;
@@ -627,7 +627,7 @@ namespace DorvaLix
                 // This relies on the PersLevelType enum order. The method returns null when nobody
                 // qualifies.
                 if (pi.PersValue != PersonnelItem.PersType.CREW && pi.PersValue != PersonnelItem.PersType.ERROR) {
-                    if (pi.PersLevelValue >= PersonnelItem.PersLevelType.REGULAR)
+                    if (pi.PersLevelValue >= PersonnelItem.PersLevelType.ORDINARY)
                         hitList.Add(pi);
                 }
             }
@@ -643,7 +643,7 @@ namespace DorvaLix
                 // relies on the EquipLevelType enum order. The method returns null when nothing
                 // qualifies.
                 if (ei.EquipTypeValue !=EquipmentItem.EquipmentType.ERROR) {
-                    if (ei.EquipLevelValue >= EquipmentItem.EquipLevelType.REGULAR)
+                    if (ei.EquipLevelValue >= EquipmentItem.EquipLevelType.ORDINARY)
                         hitList.Add(ei);
                 }
             }

@@ -355,7 +355,7 @@ namespace DorvaLix
             StringBuilder sb = new StringBuilder();
             // At Detail3 only the one summary line is produced, with no items and no leading
             // newline.
-            if (aDepth == LogDocDepth.Detail3)
+            if (aDepth == LogDocDepth.THIS_ONLY)
             {
                 sb.Append(aIndent + aHeader + " ShipList. CurIdx=" + mCurIdx + ", item count=" + mTheList.Count + ":");
                 return (sb.ToString());
@@ -373,14 +373,14 @@ namespace DorvaLix
                 // depth yields "unknown" for every item.
                 switch (aDepth)
                 {
-                    case LogDocDepth.Terse0:
+                    case LogDocDepth.LIST_CONTENTS:
                         indError = mTheList[cnt].LogitDetailToString(aLevel, aIndent + "    ", "[" + cnt + "]:", aDepth);
                         break;
-                    case LogDocDepth.Simple1:
-                        indError = mTheList[cnt].LogitDetailToString(aLevel, aIndent + "    ", "[" + cnt + "]:", LogDocDepth.Detail2);
+                    case LogDocDepth.LIST_ITEM_CONTENTS:
+                        indError = mTheList[cnt].LogitDetailToString(aLevel, aIndent + "    ", "[" + cnt + "]:", LogDocDepth.LIST_ITEMS);
                         break;
-                    case LogDocDepth.Detail2:
-                        indError = mTheList[cnt].LogitDetailToString(aLevel, aIndent + "    ", "[" + cnt + "]:", LogDocDepth.Detail3);
+                    case LogDocDepth.LIST_ITEMS:
+                        indError = mTheList[cnt].LogitDetailToString(aLevel, aIndent + "    ", "[" + cnt + "]:", LogDocDepth.THIS_ONLY);
                         break;
                     default:
                         indError = "unknown";
@@ -507,7 +507,7 @@ namespace DorvaLix
                 fi2b.AddItem(fi2Item2);
                 ShipItem fi2Item3 = ShipItem.BuildSample(3);
                 fi2b.AddItem(fi2Item3);
-                fi2b.Logit(LogLevel.Info, "", "Tester:3: List2:", LogDocDepth.Terse0);
+                fi2b.Logit(LogLevel.Info, "", "Tester:3: List2:", LogDocDepth.LIST_CONTENTS);
             }
             catch (Exception ex)
             {
@@ -516,7 +516,7 @@ namespace DorvaLix
             }
             try
             {
-                fi2b.Logit(LogLevel.Info, "", "Tester:4: created list:", LogDocDepth.Terse0);
+                fi2b.Logit(LogLevel.Info, "", "Tester:4: created list:", LogDocDepth.LIST_CONTENTS);
                 // Expects no sample item to carry id -1.
                 int idx = fi2b.FindId(-1);
                 if (idx >= 0)
@@ -536,7 +536,7 @@ namespace DorvaLix
                     logger.Info("Tester:6: list2.RemoveAt(" + idx + ") failed, returning false");
                     return (false);
                 }
-                fi2b.Logit(LogLevel.Info, "", "Tester: After remove, list2:", LogDocDepth.Detail3);
+                fi2b.Logit(LogLevel.Info, "", "Tester: After remove, list2:", LogDocDepth.THIS_ONLY);
             }
             catch (Exception ex)
             {
@@ -557,7 +557,7 @@ namespace DorvaLix
                     logger.Info("Tester:8: ReadFile(" + outFileName + ") failed, returning false");
                     return (false);
                 }
-                fi2.Logit(LogLevel.Info, "", "Tester:9: Read " + outFileName + ":", LogDocDepth.Terse0);
+                fi2.Logit(LogLevel.Info, "", "Tester:9: Read " + outFileName + ":", LogDocDepth.LIST_CONTENTS);
             }
             catch (Exception ex)
             {

@@ -116,7 +116,7 @@ namespace DorvaLix
             StringBuilder sb = new StringBuilder();   // Storage for intermediate text as the log line is developed
             // Detail3 gives one line with no trailing newline; every other depth, Terse0 included,
             // gives the three-line form ending in a newline.
-            if (aDepth == LogDocDepth.Detail3)
+            if (aDepth == LogDocDepth.THIS_ONLY)
             {
                 sb.Append(aIndent + aHeader + " " + ToString());
                 return (sb.ToString());
@@ -245,8 +245,8 @@ namespace DorvaLix
                 logger.Info("Tester: ToStringP(fi2)=[" + ToStringP(fi2) + "]");
                 logger.Info("");
                 // Terse0 and Detail3 exercise the multi-line and the single-line log forms.
-                fi2.Logit(LogLevel.Info, "", "Tester: Logit without indent:", LogDocDepth.Terse0);
-                fi2b.Logit(LogLevel.Info, "   ", "Tester: Logit with indent:", LogDocDepth.Detail3);
+                fi2.Logit(LogLevel.Info, "", "Tester: Logit without indent:", LogDocDepth.LIST_CONTENTS);
+                fi2b.Logit(LogLevel.Info, "   ", "Tester: Logit with indent:", LogDocDepth.THIS_ONLY);
             }
             catch (Exception ex)
             {
@@ -270,7 +270,7 @@ namespace DorvaLix
                     logger.Info("Tester: Read " + outFileName + " failed, returning false");
                     return (false);
                 }
-                fi1.Logit(LogLevel.Info, "", "Tester: Read " + outFileName + ":", LogDocDepth.Terse0);
+                fi1.Logit(LogLevel.Info, "", "Tester: Read " + outFileName + ":", LogDocDepth.LIST_CONTENTS);
             }
             catch (Exception ex)
             {

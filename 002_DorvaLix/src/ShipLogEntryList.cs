@@ -341,7 +341,7 @@ namespace DorvaLix {
           StringBuilder sb = new StringBuilder();
 
           // OnlyLine gives a single header line with no items and no trailing newline.
-          if (aDepth == LogDocDepth.OnlyLine) {
+          if (aDepth == LogDocDepth.THIS_ONLY) {
             sb.Append(aIndent + aHeader + " ShipLogEntryList. CurIdx=" + mCurIdx
                 + ", item count=" + mTheList.Count + ":");
             return sb.ToString();
@@ -357,20 +357,20 @@ namespace DorvaLix {
             // Brief, and Brief becomes OnlyLine. OnlyLine has already returned above, so any other
             // value logs "unknown" for every item.
             switch (aDepth) {
-              case LogDocDepth.CompleteDetail:
+              case LogDocDepth.LIST_CONTENTS:
                 // Child lines are indented four more spaces than the list header and tagged with
                 // their index, for example "[0]:".
                 addString = mTheList[i].LogitDetailToString(aLevel, aIndent + "    ",
                     "[" + i + "]:", aDepth);
                 break;
-              case LogDocDepth.ReducedDetail:
+              case LogDocDepth.LIST_ITEM_CONTENTS:
                 addString = mTheList[i].LogitDetailToString(aLevel, aIndent + "    ",
-                    "[" + i + "]:", LogDocDepth.BriefDetail);
+                    "[" + i + "]:", LogDocDepth.LIST_ITEMS);
                 break;
-              case LogDocDepth.BriefDetail:
+              case LogDocDepth.LIST_ITEMS:
                 // we need to break out the line formatting here.
                 addString = mTheList[i].LogitDetailToString(aLevel, aIndent + "    ",
-                    "[" + i + "]:", LogDocDepth.OnlyLine);
+                    "[" + i + "]:", LogDocDepth.THIS_ONLY);
                 break;
               default:
                 addString = "unknown";
@@ -508,7 +508,7 @@ namespace DorvaLix {
 
             list2.Logit(LogLevel.Info, "",
                 "Tester:3: List2:", 
-                LogDocDepth.CompleteDetail);
+                LogDocDepth.LIST_CONTENTS);
           } catch (Exception Ex) {
             logger.Error("Tester: Build list section got ex: " + Ex);
             return false;
@@ -516,7 +516,7 @@ namespace DorvaLix {
 
           try {
             list2.Logit(LogLevel.Info, "",
-                    "Tester:4: created list:", LogDocDepth.CompleteDetail);
+                    "Tester:4: created list:", LogDocDepth.LIST_CONTENTS);
 
             // This step passes only if no sample item has "unused" as its content.
             index = list2.FindContent("unused");
@@ -540,7 +540,7 @@ namespace DorvaLix {
               return false;
             }
             list2.Logit(LogLevel.Info, "",
-                "Tester: After remove, list2:", LogDocDepth.OnlyLine);
+                "Tester: After remove, list2:", LogDocDepth.THIS_ONLY);
 
           } catch (Exception Ex) {
             logger.Error("Tester: Build list section got ex: " + Ex);
@@ -563,7 +563,7 @@ namespace DorvaLix {
             }
 
             list1.Logit(LogLevel.Info, "",
-                "Tester:9: Read " + testOutputFile + ":", LogDocDepth.CompleteDetail);
+                "Tester:9: Read " + testOutputFile + ":", LogDocDepth.LIST_CONTENTS);
 
           } catch (Exception Ex) {
             logger.Error("Tester: Read/Write list section got ex: " + Ex);

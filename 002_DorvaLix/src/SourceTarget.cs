@@ -360,7 +360,7 @@ namespace DorvaLix
             System.Collections.Generic.List<string> messages,
             PersonnelList foundPeople, PersonnelList subPl, string aTerm)
         {
-            foreach (var pp in foundPeople)
+            foreach (PersonnelItem pp in foundPeople)
             {
                 // Puts a blank line between entries, but not before the first one.
                 if (messages.Count > 0)
@@ -391,7 +391,7 @@ namespace DorvaLix
             System.Collections.Generic.List<string> messages,
             EquipmentList foundEquipment, EquipmentList aCurrent)
         {
-            foreach (var ee in foundEquipment)
+            foreach (EquipmentItem ee in foundEquipment)
             {
                 if (messages.Count > 0)
                 {

@@ -5,9 +5,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
 using CommonLib;
-using Utility;
-using Quadrant = DorvaLix.Game.Quadrant;
-using WpfGameLib.IdLibrary;
+using static DorvaLix.Utility;
+using Quadrant = DorvaLix.Quadrant;
+using static WpfGameLib.IdLibrary;
 
 #endregion
 
@@ -77,7 +77,7 @@ namespace DorvaLix
             }
             // federation wins
             UpdateObjective(Side.WHITE, vci, Side.WHITE, -1);
-            aMessages.Add(new ResultLine("Federation is Saved condition achieved.", ResultBox.CenterState.NORMAL));
+            aMessages.Add(new ResultLine("Federation is Saved condition achieved.", ResultBox.CenterState.Left));
             vci.IsSuccess = TriState.SUCCESS;
 
             return vci.IsSuccess;
@@ -240,7 +240,7 @@ namespace DorvaLix
                 {
                     msgList.Add(new ResultLine(
                         $"Victory Condition   \"{vci.Name}\"  completed for {vci.Score} VP",
-                        ResultBox.CenterState.NORMAL));
+                        ResultBox.CenterState.Left));
                 }
             }
 

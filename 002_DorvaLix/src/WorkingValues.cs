@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
 using NLog;
-using WpfGameLib.IdLibrary;
+using static WpfGameLib.IdLibrary;
 
 namespace DorvaLix
 {
