@@ -175,9 +175,9 @@ namespace ClassicTrek
 
             // start the warp movement from the beginning
             string begStr = "(" + energy + " energy expended)";
-            WaitStateWithArg ws14 = new WaitStateWithArg(WaitState.GalWarpMoving, mSrScan, aQu, aSec, begStr, null, null, null, null, null, null);
+            WaitStateWithArg ws14 = new WaitStateWithArg(WaitState.HGALWARPLIST, mSrScan, aQu, aSec, begStr, null, null, null, null, null, null);
             // The warp runs through the wait-state handler, not directly. This method only queues
-            // the GalWarpMoving state with the expended energy text.
+            // the HGALWARPLIST state with the expended energy text.
             mHandleWaitState((object)new WaitStateWithArgList(ws14, null, null, null, null, null, null, null, null, null));
             return true;
         }
@@ -520,13 +520,13 @@ namespace ClassicTrek
                 string hexcolor;
                 switch (planet)
                 {
-                    case ContentType.Planet:
+                    case ContentType.COLONY1:
                         hexcolor = "pack://application:,,,/images/halfcolony1.png";
                         break;
-                    case ContentType.Habitable:
+                    case ContentType.PLANET1:
                         hexcolor = "pack://application:,,,/images/halfplanet1.png";
                         break;
-                    // Every planet type other than Planet and Habitable shares the third image.
+                    // Every planet type other than COLONY1 and PLANET1 shares the third image.
                     default:
                         hexcolor = "pack://application:,,,/images/halfexplored1.png";
                         break;

@@ -121,7 +121,7 @@ namespace ClassicTrek
             }
 
                 String reason;
-                Enterprise ent = Utility.Work.Ships.GetEnterprise();
+                ShipItem ent = Utility.Work.Ships.GetEnterprise();
                 // A course is plotted only while the ship reports a lock. Otherwise the reason is
                 // shown and nothing moves.
                 if (!ent.HasLockon(out reason))
@@ -577,9 +577,9 @@ namespace ClassicTrek
             else if (ShipItem.IsPlanetType(planetType))
             {
                 String picpath;
-                if (planetType == ShipItem.ContentType.Planet_M)
+                if (planetType == ShipItem.ContentType.PLANET1)
                     picpath = "pack://application:,,,/images/planet1.png";
-                else if (planetType == ShipItem.ContentType.Planet_C)
+                else if (planetType == ShipItem.ContentType.COLONY1)
                     picpath = "pack://application:,,,/images/colony1.png";
                 else
                     picpath = "pack://application:,,,/images/explored1.png";

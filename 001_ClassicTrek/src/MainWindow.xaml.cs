@@ -42,32 +42,32 @@ namespace ClassicTrek
 				ResultBox.ShowError( "HandleWaitState: invalid arg", null, ResultBox.CenterState.Center );
 				return;
 			}
-			// An empty list is treated as WaitState.none, which ends processing quietly.
-			WaitStateWithArg wa = arg.GetCount() >= 1 ? arg.GetFirstItem() : new WaitStateWithArg( WaitState.none, null );
+			// An empty list is treated as WaitState.END_TURN, which ends processing quietly.
+			WaitStateWithArg wa = arg.GetCount() >= 1 ? arg.GetFirstItem() : new WaitStateWithArg( WaitState.END_TURN, null );
 			Utility.mState = wa.CurrentState;
 			logger.Info( "HandleWaitState: mState=" + Utility.mState );
 
 			switch ( wa.CurrentState )
 			{
-				case WaitState.boomCheck:
+				case WaitState.BOOM_CHECK:
 					{
 						WaitPopper( BoomCheck, arg );
 						break;
 					}
 
-				case WaitState.preGame:
+				case WaitState.PREGAME:
 					{
 						WaitPopper( PreGame, arg );
 						break;
 					}
 
-				case WaitState.startGame:
+				case WaitState.STARTGAME:
 					{
 						WaitPopper( StartGame, arg );	
 						break;
 					}
 
-				case WaitState.detonatePWeaponL:
+				case WaitState.HDETONATEPHASERWEAPONLIST:
 					{
 						var bc = wa.OtherArg1 as SrScanControl;
 						var gsL = ( wa.OtherArg2 as List<SourceTarget> );
@@ -77,11 +77,11 @@ namespace ClassicTrek
 						HitType? hitType = wa.OtherArg4 as HitType?;
 						EquipmentItem.EquipmentType? eType = wa.OtherArg5 as EquipmentItem.EquipmentType?;
 
-						HDetonatePhaserWeaponList( bc, gsL, damgN ?? 1, hitType ?? HitType.Direct, eType ?? EquipmentItem.EquipmentType.Phaser );
+						HDetonatePhaserWeaponList( bc, gsL, damgN ?? 1, hitType ?? HitType.NORMAL, eType ?? EquipmentItem.EquipmentType.PHASERS );
 						break;
 					}
 
-				case WaitState.detonateTWeaponL:
+				case WaitState.HDETONATETORPEDOWEAPONLIST:
 					{
 						var bc = wa.OtherArg1 as SrScanControl;
 						var gsL = ( wa.OtherArg2 as List<SourceTarget> );
@@ -90,11 +90,11 @@ namespace ClassicTrek
 						HitType? hitType = wa.OtherArg4 as HitType?;
 						EquipmentItem.EquipmentType? eType = wa.OtherArg5 as EquipmentItem.EquipmentType?;
 
-						HDetonateTorpedoWeaponList( bc, gsL, damgN ?? 1, hitType ?? HitType.Direct, eType ?? EquipmentItem.EquipmentType.Torpedo );
+						HDetonateTorpedoWeaponList( bc, gsL, damgN ?? 1, hitType ?? HitType.NORMAL, eType ?? EquipmentItem.EquipmentType.TORPEDOES );
 						break;
 					}
 
-				case WaitState.detonateCPWeaponL:
+				case WaitState.CDETONATEPHASERWEAPONLIST:
 					{
 						var bc = wa.OtherArg1 as SrScanControl;
 						var gsL = ( wa.OtherArg2 as List<SourceTarget> );
@@ -103,11 +103,11 @@ namespace ClassicTrek
 						HitType? hitType = wa.OtherArg4 as HitType?;
 						EquipmentItem.EquipmentType? eType = wa.OtherArg5 as EquipmentItem.EquipmentType?;
 
-						CDetonatePhaserWeaponList( bc, gsL, damgN ?? 1, hitType ?? HitType.Direct, eType ?? EquipmentItem.EquipmentType.Phaser );
+						CDetonatePhaserWeaponList( bc, gsL, damgN ?? 1, hitType ?? HitType.NORMAL, eType ?? EquipmentItem.EquipmentType.PHASERS );
 						break;
 					}
 
-				case WaitState.detonateCDWeaponL:
+				case WaitState.CDETONATEDISRUPTORWEAPONLIST:
 					{
 						var bc = wa.OtherArg1 as SrScanControl;
 						var gsL = ( wa.OtherArg2 as List<SourceTarget> );
@@ -116,11 +116,11 @@ namespace ClassicTrek
 						HitType? hitType = wa.OtherArg4 as HitType?;
 						EquipmentItem.EquipmentType? eType = wa.OtherArg5 as EquipmentItem.EquipmentType?;
 
-						CDetonateDisruptorWeaponList( bc, gsL, damgN ?? 1, hitType ?? HitType.Direct, eType ?? EquipmentItem.EquipmentType.Disruptor );
+						CDetonateDisruptorWeaponList( bc, gsL, damgN ?? 1, hitType ?? HitType.NORMAL, eType ?? EquipmentItem.EquipmentType.DISRUPTOR );
 						break;
 					}
 
-				case WaitState.detonateCGWeaponL:
+				case WaitState.CDETONATEGRAVITYLIST:
 					{
 						var bc = wa.OtherArg1 as SrScanControl;
 						var gsL = ( wa.OtherArg2 as List<SourceTarget> );
@@ -129,11 +129,11 @@ namespace ClassicTrek
 						HitType? hitType = wa.OtherArg4 as HitType?;
 						EquipmentItem.EquipmentType? eType = wa.OtherArg5 as EquipmentItem.EquipmentType?;
 
-						CDetonateGravityList( bc, gsL, damgN ?? 1, hitType ?? HitType.Direct, eType ?? EquipmentItem.EquipmentType.GravityBomb );
+						CDetonateGravityList( bc, gsL, damgN ?? 1, hitType ?? HitType.NORMAL, eType ?? EquipmentItem.EquipmentType.GRAVITY );
 						break;
 					}
 
-				case WaitState.hMove:
+				case WaitState.HMOVELIST:
 					{
 						var bc = wa.OtherArg1 as SrScanControl;
 						var gsList = wa.OtherArg2 as List<Sector>;
@@ -142,172 +142,172 @@ namespace ClassicTrek
 						break;
 					}
 
-				case WaitState.hLrWarp:
+				case WaitState.HLRWARPLIST:
 					{
 						var bc = wa.OtherArg1 as SrScanControl;
 						HLrWarpList( bc, wa.OtherArg2, wa.OtherArg3, wa.OtherArg4 as string );
 						break;
 					}
 
-				case WaitState.hGalWarp:
+				case WaitState.HGALWARPLIST:
 					{
 						var bc = wa.OtherArg1 as SrScanControl;
 						HGalWarpList( bc, wa.OtherArg2, wa.OtherArg3, wa.OtherArg4 as string );
 						break;
 					}
 
-				case WaitState.endGameL:
+				case WaitState.ENDGAMELIST:
 					{
 						EndGameList();
 						break;
 					}
 
-				case WaitState.flashLabel:
+				case WaitState.FLASHLABEL:
 					{
 						WaitPopper( FlashLabel, arg );
 						break;
 					}
 
-				case WaitState.cFirePhaserWeapon:
+				case WaitState.FIREKLINGONPHASERWEAPON:
 					{
 						WaitPopper( FirePhaserWeapon, arg );
 						break;
 					}
 
-				case WaitState.firePhaserWeapon:
+				case WaitState.FIREPHASERWEAPON:
 					{
 						WaitPopper( FirePhaserWeapon, arg );
 						break;
 					}
 
-				case WaitState.fireGravityWeapon:
+				case WaitState.FIREBLACKHOLEWEAPON:
 					{
 						WaitPopper( FireGravityWeapon, arg );
 						break;
 					}
 
-				case WaitState.fireTorpedoWeapon:
+				case WaitState.FIRETORPEDOWEAPON:
 					{
 						WaitPopper( FireTorpedoWeapon, arg );
 						break;
 					}
 				// The disruptor path reuses the torpedo animation; the equipment type on the
 				// SourceTarget is passed on to DoFireTorpedo.
-				case WaitState.cDetonateTorpedoWeapon:
+				case WaitState.FIREKLINGONTORPEDOWEAPON:
 					{
 						WaitPopper( FireTorpedoWeapon, arg );
 						break;
 					}
 
-				case WaitState.detonateWeapons:
+				case WaitState.DETONATEWEAPONS:
 					{
 						WaitPopper( DetonateWeapons, arg );
 						break;
 					}
 
-				case WaitState.removeBurst:
+				case WaitState.REMOVE_BURST:
 					{
 						WaitPopper( RemoveBurst, arg );
 						break;
 					}
 
-				case WaitState.destroyTargets:
+				case WaitState.DESTROYTARGETS:
 					{
 						WaitPopper( DestroyTargets, arg );
 						break;
 					}
 
-				case WaitState.klingonSetup:
+				case WaitState.KLINGONS_SETUP:
 					{
 						WaitPopper( KlingonsSetup, arg );
 						break;
 					}
 
-				case WaitState.klingonFire:
+				case WaitState.KLINGONS_FIRE:
 					{
 						WaitPopper( KlingonsFire, arg );
 						break;
 					}
 
-				case WaitState.enterpriseSetupL:
+				case WaitState.ENTERPRISE_SETUPLIST:
 					{
 						WaitPopper( EnterpriseSetupList, arg );
 						break;
 					}
 
-				case WaitState.enterpriseSetup:
+				case WaitState.ENTERPRISE_SETUP:
 					{
 						WaitPopper( EnterpriseSetup, arg );
 						break;
 					}
 
-				case WaitState.enterpriseFire:
+				case WaitState.ENTERPRISE_FIRE:
 					{
 						WaitPopper( EnterpriseFire, arg );
 						break;
 					}
 
-				case WaitState.endGame:
+				case WaitState.ENDGAME:
 					{
 						WaitPopper( EndGame, arg );
 						break;
 					}
 
-				case WaitState.gameOverMessage:
+				case WaitState.GAMEOVERMESSAGE:
 					{
 						WaitPopper( GameOverMessage, arg );
 						break;
 					}
 
-				case WaitState.loseGameOverMessage:
+				case WaitState.LOSE_GAMEOVERMESSAGE:
 					{
 						WaitPopper( LoseGameOverMessage, arg );
 						break;
 					}
 
-				case WaitState.moveShip:
+				case WaitState.HMOVE_SHIP:
 					{
 						WaitPopper( HMoveShip, arg );
 						break;
 					}
 
-				case WaitState.teleportShip:
+				case WaitState.HTELEPORT_SHIP:
 					{
 						WaitPopper( HTeleportShip, arg );
 						break;
 					}
 
-				case WaitState.warpShipQuadrant:
+				case WaitState.HWARP_SHIP_QUADRANT:
 					{
 						WaitPopper( HWarpShipQuadrant, arg );
 						break;
 					}
 
-				case WaitState.teleWarpShipQuadrant:
+				case WaitState.HTELEWARP_SHIP_QUADRANT:
 					{
 						WaitPopper( HTeleWarpShipQuadrant, arg );
 						break;
 					}
 
-				case WaitState.warpShipGalaxy:
+				case WaitState.HWARP_SHIP_GALAXY:
 					{
 						WaitPopper( HWarpShipGalaxy, arg );
 						break;
 					}
 
-				case WaitState.resetMainScreen:
+				case WaitState.RESET_MAIN_SCREEN:
 					{
 						WaitPopper( ResetMainScreen, arg );
 						break;
 					}
 
-				case WaitState.checkVictory:
+				case WaitState.CHECK_VICTORY:
 					{
 						WaitPopper( CheckVictory, arg );
 						break;
 					}
 
-				case WaitState.none:
+				case WaitState.END_TURN:
 					break;
 
 				default:
@@ -323,7 +323,7 @@ namespace ClassicTrek
 		/// usually by handing aNextStates to an animation that calls HandleWaitState when it
 		/// finishes. Returning false makes this method go on to the next item at once. A handler
 		/// that clears aNextStates and returns false ends the sequence, because the empty list then
-		/// dispatches as WaitState.none.
+		/// dispatches as WaitState.END_TURN.
 		/// </summary>
 		private void WaitPopper( Func<WaitStateWithArg, WaitStateWithArgList, bool> aFunc, WaitStateWithArgList arg )
 		{
@@ -348,11 +348,11 @@ namespace ClassicTrek
 			ShipItem mEnterprise = Utility.Work.Ships.GetEnterprise();
 			bool isNull = ( mEnterprise == null || mEnterprise.EnergyValue < 1 );
 			WaitStateWithArgList arg = new WaitStateWithArgList(
-				new WaitStateWithArg( WaitState.flashLabel ),
-				isNull ? new WaitStateWithArg( WaitState.loseGameOverMessage ) : new WaitStateWithArg( WaitState.gameOverMessage ),
-				new WaitStateWithArg( WaitState.endGame ),
-				new WaitStateWithArg( WaitState.preGame ),
-				new WaitStateWithArg( WaitState.none ),
+				new WaitStateWithArg( WaitState.FLASHLABEL ),
+				isNull ? new WaitStateWithArg( WaitState.LOSE_GAMEOVERMESSAGE ) : new WaitStateWithArg( WaitState.GAMEOVERMESSAGE ),
+				new WaitStateWithArg( WaitState.ENDGAME ),
+				new WaitStateWithArg( WaitState.PREGAME ),
+				new WaitStateWithArg( WaitState.END_TURN ),
 				null, null, null, null, null // needed for compile
 			);
 			HandleWaitState( arg );
@@ -371,11 +371,11 @@ namespace ClassicTrek
 				return;
 			}
 			WaitStateWithArgList arg = new WaitStateWithArgList(
-				new WaitStateWithArg( WaitState.moveShip, boardUcArg, Utility.Work.GalaxyMap.GetEnterpriseLocation().GetEnterpriseLocation(), gameSquareListArg[0], aCost ),
-				new WaitStateWithArg( WaitState.teleportShip, boardUcArg, gameSquareListArg[0] ),
-				new WaitStateWithArg( WaitState.klingonSetup ),
-				new WaitStateWithArg( WaitState.klingonFire, boardUcArg ),  //note: each of these calls sets up a new wait state
-				new WaitStateWithArg( WaitState.checkVictory )
+				new WaitStateWithArg( WaitState.HMOVE_SHIP, boardUcArg, Utility.Work.GalaxyMap.GetEnterpriseLocation().GetEnterpriseLocation(), gameSquareListArg[0], aCost ),
+				new WaitStateWithArg( WaitState.HTELEPORT_SHIP, boardUcArg, gameSquareListArg[0] ),
+				new WaitStateWithArg( WaitState.KLINGONS_SETUP ),
+				new WaitStateWithArg( WaitState.KLINGONS_FIRE, boardUcArg ),  //note: each of these calls sets up a new wait state
+				new WaitStateWithArg( WaitState.CHECK_VICTORY )
 			);
 			HandleWaitState( arg );
 		}
@@ -424,19 +424,19 @@ namespace ClassicTrek
 			if ( Utility.rnd.Next( 100 ) > 50 )
 			{
 				arg = new WaitStateWithArgList(
-					new WaitStateWithArg( WaitState.warpShipQuadrant, boardUcArg, quadNorm, sectorNorm, aCost ),
-					new WaitStateWithArg( WaitState.teleWarpShipQuadrant, boardUcArg, quadNorm, sectorNorm ),
-					new WaitStateWithArg( WaitState.klingonSetup ),
-					new WaitStateWithArg( WaitState.klingonFire, boardUcArg ),  //note: each of these calls sets up a new wait state
-					new WaitStateWithArg( WaitState.checkVictory )
+					new WaitStateWithArg( WaitState.HWARP_SHIP_QUADRANT, boardUcArg, quadNorm, sectorNorm, aCost ),
+					new WaitStateWithArg( WaitState.HTELEWARP_SHIP_QUADRANT, boardUcArg, quadNorm, sectorNorm ),
+					new WaitStateWithArg( WaitState.KLINGONS_SETUP ),
+					new WaitStateWithArg( WaitState.KLINGONS_FIRE, boardUcArg ),  //note: each of these calls sets up a new wait state
+					new WaitStateWithArg( WaitState.CHECK_VICTORY )
 				);
 			}
 			else
 			{
 				arg = new WaitStateWithArgList(
-					new WaitStateWithArg( WaitState.warpShipQuadrant, boardUcArg, quadNorm, sectorNorm, aCost ),
-					new WaitStateWithArg( WaitState.teleWarpShipQuadrant, boardUcArg, quadNorm, sectorNorm ),
-					new WaitStateWithArg( WaitState.checkVictory )
+					new WaitStateWithArg( WaitState.HWARP_SHIP_QUADRANT, boardUcArg, quadNorm, sectorNorm, aCost ),
+					new WaitStateWithArg( WaitState.HTELEWARP_SHIP_QUADRANT, boardUcArg, quadNorm, sectorNorm ),
+					new WaitStateWithArg( WaitState.CHECK_VICTORY )
 				);
 			}
 			HandleWaitState( arg );
@@ -471,19 +471,19 @@ namespace ClassicTrek
 			if ( Utility.rnd.Next( 100 ) > 50 )
 			{
 				arg = new WaitStateWithArgList(
-					new WaitStateWithArg( WaitState.warpShipGalaxy, boardUcArg, quadNorm, sectorNorm, aCost ),
-					new WaitStateWithArg( WaitState.teleWarpShipQuadrant, boardUcArg, quadNorm, sectorNorm ),
-					new WaitStateWithArg( WaitState.klingonSetup ),
-					new WaitStateWithArg( WaitState.klingonFire, boardUcArg ),  //note: each of these calls sets up a new wait state
-					new WaitStateWithArg( WaitState.checkVictory )
+					new WaitStateWithArg( WaitState.HWARP_SHIP_GALAXY, boardUcArg, quadNorm, sectorNorm, aCost ),
+					new WaitStateWithArg( WaitState.HTELEWARP_SHIP_QUADRANT, boardUcArg, quadNorm, sectorNorm ),
+					new WaitStateWithArg( WaitState.KLINGONS_SETUP ),
+					new WaitStateWithArg( WaitState.KLINGONS_FIRE, boardUcArg ),  //note: each of these calls sets up a new wait state
+					new WaitStateWithArg( WaitState.CHECK_VICTORY )
 				);
 			}
 			else
 			{
 				arg = new WaitStateWithArgList(
-					new WaitStateWithArg( WaitState.warpShipGalaxy, boardUcArg, quadNorm, sectorNorm, aCost ),
-					new WaitStateWithArg( WaitState.teleWarpShipQuadrant, boardUcArg, quadNorm, sectorNorm ),
-					new WaitStateWithArg( WaitState.checkVictory )
+					new WaitStateWithArg( WaitState.HWARP_SHIP_GALAXY, boardUcArg, quadNorm, sectorNorm, aCost ),
+					new WaitStateWithArg( WaitState.HTELEWARP_SHIP_QUADRANT, boardUcArg, quadNorm, sectorNorm ),
+					new WaitStateWithArg( WaitState.CHECK_VICTORY )
 				);
 			}
 			HandleWaitState( arg );
@@ -504,13 +504,13 @@ namespace ClassicTrek
 			}
 			SourceTarget st = new SourceTarget( gameSquareListArg[ 0 ].From, gameSquareListArg[ 0 ].To, aHType, aDmg, aEType );
 			WaitStateWithArgList arg = new WaitStateWithArgList(
-				new WaitStateWithArg( WaitState.firePhaserWeapon, boardUcArg, st ),
-				new WaitStateWithArg( WaitState.detonateWeapons, boardUcArg, st ),
-				new WaitStateWithArg( WaitState.destroyTargets, boardUcArg, new List<Sector>() { st.To } ),
-				new WaitStateWithArg( WaitState.enterpriseFire, boardUcArg ),
-				new WaitStateWithArg( WaitState.klingonSetup ),
-				new WaitStateWithArg( WaitState.klingonFire, boardUcArg ),
-				new WaitStateWithArg( WaitState.checkVictory )
+				new WaitStateWithArg( WaitState.FIREPHASERWEAPON, boardUcArg, st ),
+				new WaitStateWithArg( WaitState.DETONATEWEAPONS, boardUcArg, st ),
+				new WaitStateWithArg( WaitState.DESTROYTARGETS, boardUcArg, new List<Sector>() { st.To } ),
+				new WaitStateWithArg( WaitState.ENTERPRISE_FIRE, boardUcArg ),
+				new WaitStateWithArg( WaitState.KLINGONS_SETUP ),
+				new WaitStateWithArg( WaitState.KLINGONS_FIRE, boardUcArg ),
+				new WaitStateWithArg( WaitState.CHECK_VICTORY )
 			);
 			HandleWaitState( arg );
 		}
@@ -533,9 +533,9 @@ namespace ClassicTrek
 			int? damgN = wa.OtherArg3 as int?;
 			int damg = damgN != null ? damgN.Value : 0;
 			HitType? hType = wa.OtherArg4 as HitType?;
-			HitType hitType = hType != null ? hType.Value : HitType.Direct;
+			HitType hitType = hType != null ? hType.Value : HitType.NORMAL;
 			EquipmentItem.EquipmentType? eType = wa.OtherArg5 as EquipmentItem.EquipmentType?;
-			EquipmentItem.EquipmentType equipType = eType != null ? eType.Value : EquipmentItem.EquipmentType.Torpedo;
+			EquipmentItem.EquipmentType equipType = eType != null ? eType.Value : EquipmentItem.EquipmentType.TORPEDOES;
 
 			Sector mEnterpriseLocation = Utility.Work.GalaxyMap.GetEnterpriseLocation()?.GetEnterpriseLocation();
 			if ( mEnterpriseLocation == null )
@@ -547,11 +547,11 @@ namespace ClassicTrek
 			// targetL must be a non-empty List<Sector>.
 			SourceTarget sourceTarget = new SourceTarget( mEnterpriseLocation, targetL[ 0 ], hitType, damg, equipType );
 			WaitStateWithArgList arg = new WaitStateWithArgList(
-				new WaitStateWithArg( WaitState.enterpriseSetup, sourceTarget ),
-				new WaitStateWithArg( WaitState.enterpriseFire, boardUcArg ),
-				new WaitStateWithArg( WaitState.klingonSetup ),
-				new WaitStateWithArg( WaitState.klingonFire, boardUcArg ),
-				new WaitStateWithArg( WaitState.checkVictory )
+				new WaitStateWithArg( WaitState.ENTERPRISE_SETUP, sourceTarget ),
+				new WaitStateWithArg( WaitState.ENTERPRISE_FIRE, boardUcArg ),
+				new WaitStateWithArg( WaitState.KLINGONS_SETUP ),
+				new WaitStateWithArg( WaitState.KLINGONS_FIRE, boardUcArg ),
+				new WaitStateWithArg( WaitState.CHECK_VICTORY )
 			);
 			HandleWaitState( arg );
 
@@ -568,13 +568,13 @@ namespace ClassicTrek
 			}
 			SourceTarget st = new SourceTarget( gameSquareListArg[ 0 ].From, gameSquareListArg[ 0 ].To, aHType, aDmg, aEType );
 			WaitStateWithArgList arg = new WaitStateWithArgList(
-				new WaitStateWithArg( WaitState.fireTorpedoWeapon, boardUcArg, st ),
-				new WaitStateWithArg( WaitState.detonateWeapons, boardUcArg, st ),
-				new WaitStateWithArg( WaitState.destroyTargets, boardUcArg, new List<Sector>() { st.To } ),
-				new WaitStateWithArg( WaitState.enterpriseFire, boardUcArg ),
-				new WaitStateWithArg( WaitState.klingonSetup ),
-				new WaitStateWithArg( WaitState.klingonFire, boardUcArg ),
-				new WaitStateWithArg( WaitState.checkVictory )
+				new WaitStateWithArg( WaitState.FIRETORPEDOWEAPON, boardUcArg, st ),
+				new WaitStateWithArg( WaitState.DETONATEWEAPONS, boardUcArg, st ),
+				new WaitStateWithArg( WaitState.DESTROYTARGETS, boardUcArg, new List<Sector>() { st.To } ),
+				new WaitStateWithArg( WaitState.ENTERPRISE_FIRE, boardUcArg ),
+				new WaitStateWithArg( WaitState.KLINGONS_SETUP ),
+				new WaitStateWithArg( WaitState.KLINGONS_FIRE, boardUcArg ),
+				new WaitStateWithArg( WaitState.CHECK_VICTORY )
 			);
 			HandleWaitState( arg );
 		}
@@ -602,22 +602,22 @@ namespace ClassicTrek
 			WaitStateWithArg wa;
 			if ( isKlingon )
 			{
-				wa = new WaitStateWithArg( WaitState.cFirePhaserWeapon, boardUcArg, st );
+				wa = new WaitStateWithArg( WaitState.FIREKLINGONPHASERWEAPON, boardUcArg, st );
 			}
 			else if ( isBlackHole )
 			{
-				wa = new WaitStateWithArg( WaitState.fireGravityWeapon, boardUcArg, st );
+				wa = new WaitStateWithArg( WaitState.FIREBLACKHOLEWEAPON, boardUcArg, st );
 			}
 			else
 			{
-				wa = new WaitStateWithArg( WaitState.firePhaserWeapon, boardUcArg, st );
+				wa = new WaitStateWithArg( WaitState.FIREPHASERWEAPON, boardUcArg, st );
 			}
 			WaitStateWithArgList arg = new WaitStateWithArgList(
 				 wa,
-				 new WaitStateWithArg( WaitState.detonateWeapons, boardUcArg, st ),
-				 new WaitStateWithArg( WaitState.destroyTargets, boardUcArg, new List<Sector>() { st.To } ),  
-					new WaitStateWithArg( WaitState.klingonFire, boardUcArg ),
-					new WaitStateWithArg( WaitState.checkVictory )
+				 new WaitStateWithArg( WaitState.DETONATEWEAPONS, boardUcArg, st ),
+				 new WaitStateWithArg( WaitState.DESTROYTARGETS, boardUcArg, new List<Sector>() { st.To } ),  
+					new WaitStateWithArg( WaitState.KLINGONS_FIRE, boardUcArg ),
+					new WaitStateWithArg( WaitState.CHECK_VICTORY )
 			);
 			HandleWaitState( arg );
 		}
@@ -636,13 +636,13 @@ namespace ClassicTrek
 				return;
 			}
 			SourceTarget st = gameSquareListArg[0];
-			WaitStateWithArg wa = new WaitStateWithArg( WaitState.cDetonateTorpedoWeapon, boardUcArg, st );
+			WaitStateWithArg wa = new WaitStateWithArg( WaitState.FIREKLINGONTORPEDOWEAPON, boardUcArg, st );
 			WaitStateWithArgList arg = new WaitStateWithArgList(
 				 wa,
-				 new WaitStateWithArg( WaitState.detonateWeapons, boardUcArg, st ),
-				 new WaitStateWithArg( WaitState.destroyTargets, boardUcArg, new List<Sector>() { st.To } ),  
-					new WaitStateWithArg( WaitState.klingonFire, boardUcArg ),
-					new WaitStateWithArg( WaitState.checkVictory )
+				 new WaitStateWithArg( WaitState.DETONATEWEAPONS, boardUcArg, st ),
+				 new WaitStateWithArg( WaitState.DESTROYTARGETS, boardUcArg, new List<Sector>() { st.To } ),  
+					new WaitStateWithArg( WaitState.KLINGONS_FIRE, boardUcArg ),
+					new WaitStateWithArg( WaitState.CHECK_VICTORY )
 			);
 			HandleWaitState( arg );
 		}
@@ -661,13 +661,13 @@ namespace ClassicTrek
 				return;
 			}
 			SourceTarget st = gameSquareListArg[ 0 ];
-			WaitStateWithArg wa = new WaitStateWithArg( WaitState.fireGravityWeapon, boardUcArg, st );
+			WaitStateWithArg wa = new WaitStateWithArg( WaitState.FIREBLACKHOLEWEAPON, boardUcArg, st );
 			WaitStateWithArgList arg = new WaitStateWithArgList(
 				 wa,
-				 new WaitStateWithArg( WaitState.detonateWeapons, boardUcArg, st ),
-				 new WaitStateWithArg( WaitState.destroyTargets, boardUcArg, new List<Sector>() { st.To } ),
-					new WaitStateWithArg( WaitState.klingonFire, boardUcArg ),
-					new WaitStateWithArg( WaitState.checkVictory )
+				 new WaitStateWithArg( WaitState.DETONATEWEAPONS, boardUcArg, st ),
+				 new WaitStateWithArg( WaitState.DESTROYTARGETS, boardUcArg, new List<Sector>() { st.To } ),
+					new WaitStateWithArg( WaitState.KLINGONS_FIRE, boardUcArg ),
+					new WaitStateWithArg( WaitState.CHECK_VICTORY )
 			);
 			HandleWaitState( arg );
 		}
@@ -705,13 +705,13 @@ namespace ClassicTrek
 				FillLrGalaxy();
 			}
 			TriState victoryFlag = Utility.Work.Victory.VictorySaveFederation( returnLineL );
-			bool isSuccess = victoryFlag == TriState.yes;
-			bool isFailure = victoryFlag == TriState.no;
+			bool isSuccess = victoryFlag == TriState.SUCCESS;
+			bool isFailure = victoryFlag == TriState.FAIL;
 			if ( isSuccess || isFailure || noEnterprise )
 			{
 				Utility.Work.Victory.TimeOutAll();
 				HandleWaitState( new WaitStateWithArgList(
-					new WaitStateWithArg( WaitState.endGameL )
+					new WaitStateWithArg( WaitState.ENDGAMELIST )
 				)  );
 				return true;
 			}
@@ -726,7 +726,7 @@ namespace ClassicTrek
 				{
 					title = "Messages from Starfleet Command";
 				}
-				ResultBox.ShowF( title, returnLineL, null, false );
+				ResultBox.Show( title, returnLineL, null, false );
 
 				// Only the first message is tested. The prefix matches the supply-ship mission
 				// text built in SetSpecStrings; keep the two in step or the long-range scan is not
@@ -839,14 +839,14 @@ namespace ClassicTrek
 			{
 				if ( victoryConditionItem.Name == "Save the Federation" )
 				{
-					isFedSaved = ( victoryConditionItem.IsSuccess == TriState.yes );
+					isFedSaved = ( victoryConditionItem.IsSuccess == TriState.SUCCESS );
 				}
 				int ii = 0;
-				if ( victoryConditionItem.IsSuccess == TriState.yes )
+				if ( victoryConditionItem.IsSuccess == TriState.SUCCESS )
 				{
 					ii = victoryConditionItem.Score * mult;
 				}
-				else if ( victoryConditionItem.IsSuccess == TriState.no )
+				else if ( victoryConditionItem.IsSuccess == TriState.FAIL )
 				{
 					ii = - ( victoryConditionItem.Score * mult );
 				}
@@ -926,7 +926,7 @@ namespace ClassicTrek
 		}
 		private void EndRound2()
 		{
-			Utility.mState = WaitState.none;
+			Utility.mState = WaitState.END_TURN;
 		}
 		private void StartRound()
 		{
@@ -945,7 +945,7 @@ namespace ClassicTrek
 			srScan.Init( HandleWaitState, this, SetStatusGrid, UpdateInventory, PassTime, AddMessage, FillLrGalaxy, FillShipMove, DisplayShieldStrength, SelectRightSide, command ); 
 			lrScan.Init( HandleWaitState, PassTime, AddMessage, SelectRightSide, FillShipMove, srScan );
 			shipMove.Init( HandleWaitState, PassTime, SelectRightSide, AddMessage, RepairBtnRtn, DoMovement, DoWarpMovement, srScan );
-			shipMoveG.Init( HandleWaitState, PassTime, SelectRightSide,  AddMessage, RepairBtnRtn, DoMovement, DoWarpMovement, srScan );
+			shipMoveG.Init( HandleWaitState, PassTime, SelectRightSide,  AddMessage, RepairBtnRtn, DoMovement, DoGalWarpMovement, srScan );
 			galMap.Init( HandleWaitState, SelectRightSide, FillShipMove, srScan );
 			return false;
 		}
@@ -1199,13 +1199,13 @@ namespace ClassicTrek
 				return false;
 			}
 			Utility.Work.EnterpriseTarget = st;
-			if ( st.EType == EquipmentItem.EquipmentType.Chaff )
+			if ( st.EType == EquipmentItem.EquipmentType.PULSE_DISRUPTOR )
 			{
 				List<Sector> targetL = qd.GetAllKlingonLocations();
 				Utility.Work.EnterpriseFiring = new List<SourceTarget>();
 				foreach ( Sector sec in targetL )
 				{
-					Utility.Work.EnterpriseFiring.Add( new SourceTarget( st.From, sec, HitType.Direct, 300, EquipmentItem.EquipmentType.Chaff ) );
+					Utility.Work.EnterpriseFiring.Add( new SourceTarget( st.From, sec, HitType.NORMAL, 300, EquipmentItem.EquipmentType.PULSE_DISRUPTOR ) );
 				}
 			}
 			else
@@ -1289,9 +1289,9 @@ namespace ClassicTrek
 			}
 			else
 			{
-				// A skipped shot re-runs this step in a new one-item list to take the next queued
-				// entry. Returning true keeps WaitPopper from also continuing aNextStates.
-				HandleWaitState( new WaitStateWithArgList( wa ) );
+				// A skipped shot goes on to the next queued entry; once the queue is empty this
+				// returns false and WaitPopper continues aNextStates.
+				return KlingonsFire( wa, aNextStates );
 			}
 
 			return true;
@@ -1356,8 +1356,8 @@ namespace ClassicTrek
 		/// <summary>
 		/// Only the first sector is used, so squares must be non-empty. Whatever occupies it
 		/// becomes a wreck type. The Enterprise is matched by id before the type checks, a Klingon
-		/// becomes a battlecruiser wreck, a star or asteroid a catastrophe, and any other ship a
-		/// frigate wreck.
+		/// becomes a battlecruiser wreck, a black hole, star or asteroid leaves nothing (EMPTY),
+		/// and any other ship a frigate wreck.
 		/// </summary>
 		private bool DestroyTargets( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
 		{
@@ -1370,27 +1370,27 @@ namespace ClassicTrek
 			{
 				if ( ship.IdValue == Utility.Work.mEnterpriseId )
 				{
-					ship.TypeValue = ShipItem.ContentType.WreckEnterprise;
+					ship.TypeValue = ShipItem.ContentType.ENTWRECK;
 				}
 				else if ( ship.IsBlackHole() )
 				{
-					ship.TypeValue = ShipItem.ContentType.WreckBlackHole;
+					ship.TypeValue = ShipItem.ContentType.EMPTY;
 				}
-				else if ( ship.TypeValue == ShipItem.ContentType.Klingon )
+				else if ( ship.TypeValue == ShipItem.ContentType.KLINGON )
 				{
-					ship.TypeValue = ShipItem.ContentType.WreckBattleCruiser;
+					ship.TypeValue = ShipItem.ContentType.WRECK;
 				}
-				else if ( ship.TypeValue == ShipItem.ContentType.Commander )
+				else if ( ship.TypeValue == ShipItem.ContentType.KCOMMANDER )
 				{
-					ship.TypeValue = ShipItem.ContentType.WreckCommander;
+					ship.TypeValue = ShipItem.ContentType.CMDWRECK;
 				}
 				else if ( ship.IsStar() || ship.IsAsteroid() )
 				{
-					ship.TypeValue = ShipItem.ContentType.WreckCatastrophe;
+					ship.TypeValue = ShipItem.ContentType.EMPTY;
 				}
 				else
 				{
-					ship.TypeValue = ShipItem.ContentType.WreckFrigate;
+					ship.TypeValue = ShipItem.ContentType.FRGWRECK;
 				}
 			}
 
@@ -1449,7 +1449,7 @@ namespace ClassicTrek
 			{
 				energyLbl.Content = "Energy: ????";
 			}
-			EquipmentItem equip = ship?.EquipmentValue.GetEquipType( EquipmentItem.EquipmentType.Torpedo );
+			EquipmentItem equip = ship?.EquipmentValue.GetEquipType( EquipmentItem.EquipmentType.TORPEDOES );
 			if ( equip != null )
 			{
 				if ( equip.MaxAllowedValue > equip.QuantityValue )
@@ -1710,7 +1710,7 @@ namespace ClassicTrek
 				nebula.IsNebula = true;
 				if ( Utility.rnd.Next( 100 ) > 40 )
 				{
-					nebula.AddShip( ShipItem.ContentType.SupplyShip, 1 ).EquipmentValue.AddItem( new EquipmentItem( Utility.Work.GetNextId(), EquipmentItem.EquipmentType.Cloak, EquipmentItem.EquipLevelType.Standard, EquipmentItem.EquipLevelType.Standard ) );
+					nebula.AddShip( ShipItem.ContentType.KSUPPLY, 1 ).EquipmentValue.AddItem( new EquipmentItem( Utility.Work.GetNextId(), EquipmentItem.EquipmentType.AD_CARGO, EquipmentItem.EquipLevelType.ORDINARY, EquipmentItem.EquipLevelType.ORDINARY ) );
 				}
 				int extraCount = Utility.rnd.Next( 3 );
 				if ( extraCount > 0 )
@@ -1737,27 +1737,27 @@ namespace ClassicTrek
 				Quadrant qd = Utility.Work.GalaxyMap.GetQuadrant( row, col );
 				switch ( specEvent.Item1 )
 				{
-					case EventItem.SpecEvent.ResearchBase:
-						qd.SetUpBlackHoleQuad( Utility.Work.mMissionYear, true, ref eventShip );
+					case EventItem.SpecEvent.BLACKHOLE:
+						qd.SetUpBlackHoleQuad( Utility.Work.mMissionYear, true, out eventShip );
 						break;
 
-					case EventItem.SpecEvent.SupplyShip:
+					case EventItem.SpecEvent.NEBULA:
 						qd.SetUpNebulaQuad( Utility.Work.mMissionYear, false );
-						eventShip = new LocShipItem( new ShipItem( 999, "Supply ship", ShipItem.ContentType.SupplyShip, 100, 100, new PersonnelList(), new EquipmentList() ), qd.Row, qd.Col, 5, 5 );
+						eventShip = new LocShipItem( new ShipItem( 999, "Supply ship", ShipItem.ContentType.KSUPPLY, 100, 100, new PersonnelList(), new EquipmentList() ), qd.Row, qd.Col, 5, 5 );
 						break;
 
-					case EventItem.SpecEvent.FedFleet:
+					case EventItem.SpecEvent.GRAVEYARD:
 						qd.SetUpGraveYardQuad( Utility.Work.mMissionYear, false );
-						eventShip = new LocShipItem( new ShipItem( 999, "Grave ship", ShipItem.ContentType.SupplyShip, 100, 100, new PersonnelList(), new EquipmentList() ), qd.Row, qd.Col, 5, 5 );
+						eventShip = new LocShipItem( new ShipItem( 999, "Grave ship", ShipItem.ContentType.KSUPPLY, 100, 100, new PersonnelList(), new EquipmentList() ), qd.Row, qd.Col, 5, 5 );
 						break;
 
-					case EventItem.SpecEvent.ScoutRescue:
+					case EventItem.SpecEvent.SRESCUE:
 						qd.SetUpSRescueQuad( Utility.Work.mMissionYear, false );
-						eventShip = new LocShipItem( new ShipItem( 999, "SRescue ship", ShipItem.ContentType.SupplyShip, 100, 100, new PersonnelList(), new EquipmentList() ), qd.Row, qd.Col, 5, 5 );
+						eventShip = new LocShipItem( new ShipItem( 999, "SRescue ship", ShipItem.ContentType.KSUPPLY, 100, 100, new PersonnelList(), new EquipmentList() ), qd.Row, qd.Col, 5, 5 );
 						break;
 
 					default:
-						qd.SetUpPlanetEventQuad( Utility.Work.mMissionYear, ref eventShip );
+						qd.SetUpPlanetEventQuad( Utility.Work.mMissionYear, out eventShip );
 						break;
 				}
 				LocShipItem location = new LocShipItem( eventShip, row, col, 5, 5 );
@@ -1808,10 +1808,10 @@ namespace ClassicTrek
 		private List<Tuple<EventItem.SpecEvent, int>> GetSpecEvents( int lastStarTick )
 		{
 			List<Tuple<EventItem.SpecEvent, int>> specL = new List<Tuple<EventItem.SpecEvent, int>>();
-			specL.Add( new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.Starvation, Utility.rnd.Next( 100 ) ) );
-			specL.Add( new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.Plague, Utility.rnd.Next( 100 ) ) );
-			specL.Add( new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.Riots, Utility.rnd.Next( 100 ) ) );
-			specL.Add( new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.Evacuation, Utility.rnd.Next( 100 ) ) );
+			specL.Add( new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.FOOD, Utility.rnd.Next( 100 ) ) );
+			specL.Add( new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.PLAGUE, Utility.rnd.Next( 100 ) ) );
+			specL.Add( new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.RIOT, Utility.rnd.Next( 100 ) ) );
+			specL.Add( new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.EVAC, Utility.rnd.Next( 100 ) ) );
 			specL.Sort( SpecCompare );
 			int maxCount = Math.Min( Utility.Work.mMissionYear, 4 );
 			while ( specL.Count > maxCount )
@@ -1834,28 +1834,28 @@ namespace ClassicTrek
 			switch ( aMissionYear )
 			{
 				case 1:
-					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.FedFleet, Utility.rnd.Next( 20 ) ) );
+					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.GRAVEYARD, Utility.rnd.Next( 20 ) ) );
 					break;
 
 				case 2:
-					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.FedFleet, Utility.rnd.Next( 20 ) ) );
-					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.ScoutRescue, 10 + Utility.rnd.Next( 20 ) ) );
+					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.GRAVEYARD, Utility.rnd.Next( 20 ) ) );
+					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.SRESCUE, 10 + Utility.rnd.Next( 20 ) ) );
 					break;
 
 				case 3:
-					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.ScoutRescue, Utility.rnd.Next( 20 ) ) );
-					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.SupplyShip, 10 + Utility.rnd.Next( 20 ) ) );
+					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.SRESCUE, Utility.rnd.Next( 20 ) ) );
+					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.NEBULA, 10 + Utility.rnd.Next( 20 ) ) );
 					break;
 
 				case 4:
-					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.SupplyShip, Utility.rnd.Next( 20 ) ) );
-					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.ResearchBase, 10 + Utility.rnd.Next( 20 ) ) );
+					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.NEBULA, Utility.rnd.Next( 20 ) ) );
+					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.BLACKHOLE, 10 + Utility.rnd.Next( 20 ) ) );
 					break;
 
 				default:
-					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.SupplyShip, Utility.rnd.Next( 20 ) ) );
-					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.ResearchBase, 10 + Utility.rnd.Next( 20 ) ) );
-					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.ScoutRescue, 20 + Utility.rnd.Next( 20 ) ) );
+					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.NEBULA, Utility.rnd.Next( 20 ) ) );
+					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.BLACKHOLE, 10 + Utility.rnd.Next( 20 ) ) );
+					uniqueL.Insert( 0, new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.SRESCUE, 20 + Utility.rnd.Next( 20 ) ) );
 					break;
 			}
 			return uniqueL;
@@ -1867,9 +1867,9 @@ namespace ClassicTrek
 		/// </summary>
 		private void AddSpecEvent( LocShipItem rescuePlanet, int aStardate, int aLimit, string initStr, string failStr, EventItem.SpecEvent aEventId )
 		{
-			EventItem startEvent = new EventItem( EventItem.EType.Mission, Side.Federation, false, aStardate, "rescueplanet", "Click on planet while in orbit.\r\n", aLimit, rescuePlanet, initStr, null, aEventId );
+			EventItem startEvent = new EventItem( EventItem.EType.ADDOBJECTIVE, Side.WHITE, false, aStardate, "rescueplanet", "Click on planet while in orbit.\r\n", aLimit, rescuePlanet, initStr, null, aEventId );
 			Utility.Work.Events.AddItem( startEvent );
-			EventItem failEvent = new EventItem( EventItem.EType.Failure, Side.Federation, false, aStardate + aLimit, "rescueplanet", failStr, 33, rescuePlanet, initStr, "rescue1", aEventId );
+			EventItem failEvent = new EventItem( EventItem.EType.REMOVE_OBJECTIVE, Side.WHITE, false, aStardate + aLimit, "rescueplanet", failStr, 33, rescuePlanet, initStr, "rescue1", aEventId );
 			Utility.Work.Events.AddItem( failEvent );
 		}
 
@@ -1877,37 +1877,37 @@ namespace ClassicTrek
 		{
 			switch ( aSpecEvent )
 			{
-				case EventItem.SpecEvent.Starvation:
+				case EventItem.SpecEvent.FOOD:
 					initStr = "Deliver needed food to  " + rescuePlanet.CoordString();
 					failStr = "The population died from starvation!";
 					break;
 
-				case EventItem.SpecEvent.Plague:
+				case EventItem.SpecEvent.PLAGUE:
 					initStr = "Deliver plague cure to  " + rescuePlanet.CoordString();
 					failStr = "The population died from the plague!";
 					break;
 
-				case EventItem.SpecEvent.Evacuation:
+				case EventItem.SpecEvent.EVAC:
 					initStr = "Evacuate failing colony at  " + rescuePlanet.CoordString();
 					failStr = "Natural disasters destroyed the colony!";
 					break;
 
-				case EventItem.SpecEvent.ResearchBase:
+				case EventItem.SpecEvent.BLACKHOLE:
 					initStr = "Evacuate research base at  " + rescuePlanet.CoordString();
 					failStr = "The scientists dropped into the black hole!";
 					break;
 
-				case EventItem.SpecEvent.SupplyShip:
+				case EventItem.SpecEvent.NEBULA:
 					initStr = "Capture/Destroy Klingon supply ship at  " + rescuePlanet.QuadCoordString();
 					failStr = "The supply ship escaped!";
 					break;
 
-				case EventItem.SpecEvent.FedFleet:
+				case EventItem.SpecEvent.GRAVEYARD:
 					initStr = "Find Federation fleet near  " + rescuePlanet.QuadCoordString();
 					failStr = "This mystery will have to wait. We have more pressing matters.";
 					break;
 
-				case EventItem.SpecEvent.ScoutRescue:
+				case EventItem.SpecEvent.SRESCUE:
 					initStr = "Rescue Federation Scout at  " + rescuePlanet.QuadCoordString();
 					failStr = "The Scout ship was lost with all hands.";
 					break;
@@ -1936,7 +1936,7 @@ namespace ClassicTrek
 			ShipItem enterprise = Utility.Work.Ships.GetEnterprise();
 			int klingonCount = Utility.Work.GalaxyMap.GetEnterpriseLocation().GetKlingonCount();
 			Utility.Work.mStardate += klingonCount > 0 ? 1 : 10;
-			enterprise.Rest( klingonCount > 0 ? ShipItem.RestType.Brief : ShipItem.RestType.Full, PassTime, AddMessage );
+			enterprise.Rest( klingonCount > 0 ? ShipItem.RestType.SPACE_COMBAT : ShipItem.RestType.SPACE_PEACE, PassTime, AddMessage );
 			srScan.FillCurrentQuad();
 			List<string> messL = new List<string>();
 			command.AddEntryRange( messL, Brushes.Black );
@@ -1950,13 +1950,13 @@ namespace ClassicTrek
 		/// </summary>
 		private void FedFallEvent( int aTimeLimit )
 		{
-			VictoryConditionItem fedItem = new VictoryConditionItem( "Save the Federation", TriState.unknown, false, "aFigureName", Side.Federation, 1000, "Destroy every Klingon ship in Galaxy.", Utility.Work.mStardate + aTimeLimit, EventItem.SpecEvent.FedFall );
+			VictoryConditionItem fedItem = new VictoryConditionItem( "Save the Federation", TriState.UNDECIDED, false, "aFigureName", Side.WHITE, 1000, "Destroy every Klingon ship in Galaxy.", Utility.Work.mStardate + aTimeLimit, EventItem.SpecEvent.FALL );
 			Utility.Work.Victory.Items.Add( fedItem );
-			EventItem warnEvent = new EventItem( EventItem.EType.Warning, Side.Federation, false, Utility.Work.mStardate + (int)( aTimeLimit * 0.6 ), "fedfall", "Federation morale is sagging.", 33, new LocShipItem(), "Save the Federation", "rescue2", EventItem.SpecEvent.FedFall );
+			EventItem warnEvent = new EventItem( EventItem.EType.MESSAGE, Side.WHITE, false, Utility.Work.mStardate + (int)( aTimeLimit * 0.6 ), "fedfall", "Federation morale is sagging.", 33, new LocShipItem(), "Save the Federation", "rescue2", EventItem.SpecEvent.FALL );
 			Utility.Work.Events.AddItem( warnEvent );
-			warnEvent = new EventItem( EventItem.EType.Warning, Side.Federation, false, Utility.Work.mStardate + (int)( aTimeLimit * 0.8 ), "fedfall", "The Federation is teetering on collapse.", 33, new LocShipItem(), "Save the Federation", "rescue2", EventItem.SpecEvent.FedFall );
+			warnEvent = new EventItem( EventItem.EType.MESSAGE, Side.WHITE, false, Utility.Work.mStardate + (int)( aTimeLimit * 0.8 ), "fedfall", "The Federation is teetering on collapse.", 33, new LocShipItem(), "Save the Federation", "rescue2", EventItem.SpecEvent.FALL );
 			Utility.Work.Events.AddItem( warnEvent );
-			EventItem failEvent = new EventItem( EventItem.EType.Failure, Side.Federation, false, Utility.Work.mStardate + aTimeLimit, "fedfall", "The Federation has collapsed from Klingon pressure!", 33, new LocShipItem(), "Save the Federation", "rescue2", EventItem.SpecEvent.FedFall );
+			EventItem failEvent = new EventItem( EventItem.EType.REMOVE_OBJECTIVE, Side.WHITE, false, Utility.Work.mStardate + aTimeLimit, "fedfall", "The Federation has collapsed from Klingon pressure!", 33, new LocShipItem(), "Save the Federation", "rescue2", EventItem.SpecEvent.FALL );
 			Utility.Work.Events.AddItem( failEvent );
 		}
 
@@ -2045,11 +2045,11 @@ namespace ClassicTrek
 			ShipItem enterprise = Utility.Work.Ships.GetEnterprise();
 			if ( Utility.rnd.Next( 10 ) < ( aIsFullYear ? 5 : 2 ) )
 			{
-				PersonnelItem crew = enterprise.PersonnelValue.GetPersType( PersonnelItem.PersType.Crew );
+				PersonnelItem crew = enterprise.PersonnelValue.GetPersType( PersonnelItem.PersType.CREW );
 				// -1 from GetNextLevel means there is no higher level, so no promotion is made.
 				if ( (int)crew.SubItems[ 0 ].GetNextLevel() != -1 )
 				{
-					Utility.Work.LogEntries.AddEntry( crew.SubItems.Promote( PersonnelItem.PersType.Crew ), "DarkGreen" );
+					Utility.Work.LogEntries.AddEntry( crew.SubItems.Promote( PersonnelItem.PersType.CREW ), "DarkGreen" );
 				}
 			}
 			LogImprovement();
@@ -2058,10 +2058,10 @@ namespace ClassicTrek
 			{
 				LogImprovement();
 			}
-			if ( !aIsFullYear && Utility.Work.GetEnterpriseEquipment( EquipmentItem.EquipmentType.Sensors ).EquipLevelValue < EquipmentItem.EquipLevelType.Enhanced
+			if ( !aIsFullYear && Utility.Work.GetEnterpriseEquipment( EquipmentItem.EquipmentType.SR_SENSORS ).EquipLevelValue < EquipmentItem.EquipLevelType.VETERAN
 				&& Utility.rnd.Next( 100 ) > 50 )
 			{
-				Utility.Work.LogEntries.AddEntry( enterprise.EquipmentValue.Promote( EquipmentItem.EquipmentType.Sensors ), "DarkBlue" );
+				Utility.Work.LogEntries.AddEntry( enterprise.EquipmentValue.Promote( EquipmentItem.EquipmentType.SR_SENSORS ), "DarkBlue" );
 			}
 		}
 
@@ -2072,7 +2072,7 @@ namespace ClassicTrek
 		/// </summary>
 		private void LogImprovement()
 		{
-			EquipmentItem.EquipmentType candidate = EquipmentItem.EquipmentType.None;
+			EquipmentItem.EquipmentType candidate = EquipmentItem.EquipmentType.ERROR;
 			ShipItem enterprise = Utility.Work.Ships.GetEnterprise();
 			for ( int tries = 0; tries < 10; tries++ )
 			{
@@ -2084,26 +2084,26 @@ namespace ClassicTrek
 				{
 					candidate = enterprise.EquipmentValue.GetAlienTechCandidate();
 				}
-				if ( candidate != EquipmentItem.EquipmentType.None )
+				if ( candidate != EquipmentItem.EquipmentType.ERROR )
 				{
 					break;
 				}
 			}
-			if ( candidate == EquipmentItem.EquipmentType.None )
+			if ( candidate == EquipmentItem.EquipmentType.ERROR )
 			{
 				return;
 			}
-			if ( candidate == EquipmentItem.EquipmentType.AlienTech )
+			if ( candidate == EquipmentItem.EquipmentType.ADEVICE )
 			{
-				enterprise.EquipmentValue.AddOrIncrementItem( EquipmentItem.EquipmentType.AlienTech, EquipmentItem.EquipLevelType.Standard, 99 );
-				EquipmentItem equip = enterprise.EquipmentValue.GetEquipType( EquipmentItem.EquipmentType.AlienTech );
+				enterprise.EquipmentValue.AddOrIncrementItem( EquipmentItem.EquipmentType.ADEVICE, EquipmentItem.EquipLevelType.ORDINARY, 99 );
+				EquipmentItem equip = enterprise.EquipmentValue.GetEquipType( EquipmentItem.EquipmentType.ADEVICE );
 				Utility.Work.LogEntries.AddEntry( "Acquired an " + equip.NameValue, "DarkBlue" );
 				return;
 			}
-			if ( candidate == EquipmentItem.EquipmentType.Chaff )
+			if ( candidate == EquipmentItem.EquipmentType.PULSE_DISRUPTOR )
 			{
-				enterprise.EquipmentValue.AddOrIncrementItem( EquipmentItem.EquipmentType.Chaff, EquipmentItem.EquipLevelType.Standard, 99 );
-				EquipmentItem equip = enterprise.EquipmentValue.GetEquipType( EquipmentItem.EquipmentType.Chaff );
+				enterprise.EquipmentValue.AddOrIncrementItem( EquipmentItem.EquipmentType.PULSE_DISRUPTOR, EquipmentItem.EquipLevelType.ORDINARY, 99 );
+				EquipmentItem equip = enterprise.EquipmentValue.GetEquipType( EquipmentItem.EquipmentType.PULSE_DISRUPTOR );
 				Utility.Work.LogEntries.AddEntry( "Acquired a " + equip.NameValue, "DarkBlue" );
 				return;
 			}
@@ -2115,7 +2115,7 @@ namespace ClassicTrek
 		/// </summary>
 		private void LogPromotion( int aFlag )
 		{
-			PersonnelItem.PersType candidate = PersonnelItem.PersType.None;
+			PersonnelItem.PersType candidate = PersonnelItem.PersType.ERROR;
 			ShipItem enterprise = Utility.Work.Ships.GetEnterprise();
 			for ( int tries = 0; tries < 10; tries++ )
 			{
@@ -2127,12 +2127,12 @@ namespace ClassicTrek
 				{
 					candidate = enterprise.PersonnelValue.GetLeastPromotableCandidate();
 				}
-				if ( candidate != PersonnelItem.PersType.None )
+				if ( candidate != PersonnelItem.PersType.ERROR )
 				{
 					break;
 				}
 			}
-			if ( candidate == PersonnelItem.PersType.None )
+			if ( candidate == PersonnelItem.PersType.ERROR )
 			{
 				return;
 			}
@@ -2158,7 +2158,7 @@ namespace ClassicTrek
 			}
 			crewLb.Items.Clear();
 			crewBonusLb.Items.Clear();
-			PersonnelItem crew = enterprise.PersonnelValue.GetPersType( PersonnelItem.PersType.Crew );
+			PersonnelItem crew = enterprise.PersonnelValue.GetPersType( PersonnelItem.PersType.CREW );
 			int crewCount = crew.GetCrewCount();
 			string title = "Crew (" + crewCount + ")";
 			crewLb.Items.Add( PersonnelItem.CreateCrewLbLine( null, title ) );
@@ -2197,7 +2197,7 @@ namespace ClassicTrek
 			leaderLb.Items.Add( PersonnelItem.CreateOfficerLbLine( null, "Leaders" ) );
 			foreach ( PersonnelItem pers in enterprise.PersonnelValue )
 			{
-				if ( pers.PersValue != PersonnelItem.PersType.Crew )
+				if ( pers.PersValue != PersonnelItem.PersType.CREW )
 				{
 					leaderLb.Items.Add( PersonnelItem.CreateOfficerLbLine( pers, "Leaders" ) );
 				}
@@ -2239,11 +2239,11 @@ namespace ClassicTrek
 			foreach ( VictoryConditionItem item in Utility.Work.Victory.Items )
 			{
 				Brush brush;
-				if ( item.IsSuccess == TriState.no )
+				if ( item.IsSuccess == TriState.FAIL )
 				{
 					brush = Brushes.Red;
 				}
-				else if ( item.IsSuccess == TriState.yes )
+				else if ( item.IsSuccess == TriState.SUCCESS )
 				{
 					brush = Brushes.Green;
 				}
@@ -2313,7 +2313,7 @@ namespace ClassicTrek
 
 		private void boomButton_Click( object sender, RoutedEventArgs e )
 		{
-			WaitStateWithArgList arg = new WaitStateWithArgList( new WaitStateWithArg( WaitState.boomCheck, null ) );
+			WaitStateWithArgList arg = new WaitStateWithArgList( new WaitStateWithArg( WaitState.BOOM_CHECK, null ) );
 			HandleWaitState( arg );
 		}
 
@@ -2367,7 +2367,7 @@ namespace ClassicTrek
 			if ( aStarTick > 10 && Utility.rnd.Next( aStarTick ) > 10 )
 			{
 				EquipmentItem equip = Utility.Work.Ships.GetEnterprise().GetRandomHitEquipment();
-				equip.EquipLevelValue = EquipmentItem.EquipLevelType.Damaged;
+				equip.EquipLevelValue = EquipmentItem.EquipLevelType.WEAK;
 				equip.TicksToRepair = Utility.rnd.Next( 10 ) + 5;
 				AddMessage( equip.NameValue + " damaged during transit.", Brushes.Red );
 			}
@@ -2378,7 +2378,7 @@ namespace ClassicTrek
 			if ( aStarTick >= 10 && Utility.rnd.Next( 100 ) < 10 )
 			{
 				EquipmentItem equip = Utility.Work.Ships.GetEnterprise().GetRandomHitEquipment();
-				equip.EquipLevelValue = EquipmentItem.EquipLevelType.Damaged;
+				equip.EquipLevelValue = EquipmentItem.EquipLevelType.WEAK;
 				equip.TicksToRepair = Utility.rnd.Next( 3 ) + 3;
 				AddMessage( equip.NameValue + " damaged coming out of warp", Brushes.Red );
 			}

@@ -119,7 +119,7 @@ namespace ClassicTrek {
             }
             EquipmentItem equip = Utility.Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.WARP_DRIVE);
             // The warp drive must be at least operational.
-            if (equip == null || equip.EquipLevelValue < EquipmentItem.EquipLevelType.EQ_OPERATIONAL) {
+            if (equip == null || equip.EquipLevelValue < EquipmentItem.EquipLevelType.WEAK) {
                 ResultBox.ShowError("Warp Drive is inoperative.");
                 return;
             }
@@ -164,10 +164,10 @@ namespace ClassicTrek {
             if (!CheckDeductEnergyForWarpMovement(Work.GalaxyMap.GetEnterpriseLocation(), aQu, out consumed)) {
                 return;
             }
-            WaitState ws = WaitState.WARP_ENTERING_ANOTHER_QUAD;
+            WaitState ws = WaitState.HLRWARPLIST;
             String msg = "(" + consumed + " energy expended)";
             // The message carries the energy actually deducted after the modifier.
-            WaitStateWithArg wa = new WaitStateWithArg(ws, mSrScan, aQu, msg, null, null, null, null, null, null, null);
+            WaitStateWithArg wa = new WaitStateWithArg(ws, mSrScan, aQu, aQu.GetSector(5, 5), msg, null, null, null, null, null, null);
             mHandleWaitState(new WaitStateWithArgList(wa, null, null, null, null, null, null, null, null, null));
         }
 
@@ -190,7 +190,7 @@ namespace ClassicTrek {
 
             mPassTime(stardate);
             Work.mStardate += stardate;  //we need both updates
-            double wfactor = Work.GetShipActivityModifier(enterprise, null, ShipActivity.WARP);
+            double wfactor = Work.GetShipActivityModifier(enterprise, null, ShipActivity.WARP_MOVE);
             // Dividing by the modifier means a factor above 1 lowers the cost and a factor below 1
             // raises it.
             consumed = (int)(consumed * (1.0 / wfactor));  //use reciprocal
@@ -305,20 +305,20 @@ namespace ClassicTrek {
             this.weaponCb.Items.Clear();
             // Phasers and torpedoes get their own buttons and never enter the combo. Any other
             // weapon is listed only with a quantity of at least 1 and a level of at least
-            // EQ_DAMAGED.
+            // WEAK.
             foreach (EquipmentItem equipitem in enterprise.EquipmentValue) {
                 if (!equipitem.IsWeapon()) { continue; }
                 if (equipitem.EquipTypeValue == EquipmentItem.EquipmentType.PHASERS) {  //just about the only special case for enterprise
                     // Phasers need at least 500 energy and an operational level.
-                    this.firePhaserBtn.IsEnabled = enterprise.EnergyValue < 500 || equipitem.EquipLevelValue < EquipmentItem.EquipLevelType.EQ_OPERATIONAL ? false : true;
+                    this.firePhaserBtn.IsEnabled = enterprise.EnergyValue < 500 || equipitem.EquipLevelValue < EquipmentItem.EquipLevelType.WEAK ? false : true;
                     this.firePhaserBtn.Background = this.firePhaserBtn.IsEnabled ? Brushes.Red : Brushes.Gray;
-                } else if (equipitem.EquipTypeValue == EquipmentItem.EquipmentType.PHOTON_TORPEDOES) {
-                    EquipmentItem inventory = enterprise.EquipmentValue.GetEquipType(EquipmentItem.EquipmentType.PHOTON_TORPEDOES);
+                } else if (equipitem.EquipTypeValue == EquipmentItem.EquipmentType.TORPEDOES) {
+                    EquipmentItem inventory = enterprise.EquipmentValue.GetEquipType(EquipmentItem.EquipmentType.TORPEDOES);
                     // If the torpedo inventory is missing, the lifted comparison with null is
                     // false, so the button is disabled.
-                    this.fireTorpedoBtn.IsEnabled = inventory?.QuantityValue >= 1 && equipitem.EquipLevelValue >= EquipmentItem.EquipLevelType.EQ_OPERATIONAL;
+                    this.fireTorpedoBtn.IsEnabled = inventory?.QuantityValue >= 1 && equipitem.EquipLevelValue >= EquipmentItem.EquipLevelType.WEAK;
                     this.fireTorpedoBtn.Background = this.fireTorpedoBtn.IsEnabled ? Brushes.Red : Brushes.Gray;
-                } else if (equipitem.QuantityValue < 1 || equipitem.EquipLevelValue < EquipmentItem.EquipLevelType.EQ_DAMAGED) { //cannot use equipment
+                } else if (equipitem.QuantityValue < 1 || equipitem.EquipLevelValue < EquipmentItem.EquipLevelType.WEAK) { //cannot use equipment
                     continue; //skip
                 } else { 
                     this.weaponCb.Items.Add(equipitem.NameValue + " (" + equipitem.QuantityValue + ")");
@@ -363,7 +363,7 @@ namespace ClassicTrek {
         }
 
         private void torpFireBtn_Click(object sender, RoutedEventArgs e) {
-            this.ChosenEquipmentType = EquipmentItem.EquipmentType.PHOTON_TORPEDOES;
+            this.ChosenEquipmentType = EquipmentItem.EquipmentType.TORPEDOES;
             mSelectRightSide('l', ControlArea.NONE, null, null, null, null, this.IsManual);
             this.mSrScan.DoLaunchWeapon(this.DestSec, this.DestCourse, this.ChosenEquipmentType);
         }
@@ -525,7 +525,7 @@ namespace ClassicTrek {
             if (aDestCourse == null || aDestDistance == null) {
                 return null;
             }
-            if (!Course.CalcDestLocFromAngleDist(quad, curSec, (Double)aDestCourse, (Double)aDestDistance, ref destQuad, ref destSec, ref err)) {
+            if (!Course.CalcDestLocFromAngleDist(quad, curSec, (Double)aDestCourse, (Double)aDestDistance, out destQuad, out destSec, out err)) {
                 return null;
             } else if (destQuad == null || destSec == null) {
                 return null;
@@ -548,10 +548,10 @@ namespace ClassicTrek {
             EquipmentItem warpequip = Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.WARP_DRIVE);
             Int32 warp = EquipmentItem.GetMaxWarp(warpequip);
             this.wstatusLbl2.Content = EquipmentItem.ToLevelString(warpequip.EquipLevelValue);
-            // Below the maximum level the status shows DarkKhaki, or DarkRed if autodestroyed. At
+            // Below the maximum level the status shows DarkKhaki, or DarkRed if inoperative. At
             // the maximum level it shows black.
             if (warpequip.EquipLevelValue < warpequip.EquipMaxLevelValue) {
-                if (warpequip.EquipLevelValue == EquipmentItem.EquipLevelType.EQ_AUTODESTROYED) {
+                if (warpequip.EquipLevelValue == EquipmentItem.EquipLevelType.INOPERATIVE) {
                     this.wstatusLbl2.Foreground = Brushes.DarkRed;
                 } else {
                     this.wstatusLbl2.Foreground = Brushes.DarkKhaki;
@@ -562,7 +562,7 @@ namespace ClassicTrek {
             this.wstatusLbl3.Content = "Max Warp Factor " + warp;
             this.istatusLbl2.Content = EquipmentItem.ToLevelString(equip.EquipLevelValue);
             if (equip.EquipLevelValue < equip.EquipMaxLevelValue) {
-                if (equip.EquipLevelValue == EquipmentItem.EquipLevelType.EQ_AUTODESTROYED) {
+                if (equip.EquipLevelValue == EquipmentItem.EquipLevelType.INOPERATIVE) {
                     this.istatusLbl2.Foreground = Brushes.DarkRed;
                 } else {
                     this.istatusLbl2.Foreground = Brushes.DarkKhaki;

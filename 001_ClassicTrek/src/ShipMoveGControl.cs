@@ -66,7 +66,7 @@ namespace ClassicTrek
 
             // Wires the speed bar to refresh the cost labels, to enable Go and to ask whether the
             // target is in another quadrant.
-            spdScrollBar.Init(speedscrollbar_ValueChanged, EnableGoButton, IsDifferentQuad, "s");
+            spdScrollBar.Init(speedscrollbar_ValueChanged, EnableGoButton, IsDifferentQuad, "s", null, null);
         }
 
         public void Init(Action<Object> aHandleWaitState,
@@ -153,7 +153,7 @@ namespace ClassicTrek
             // "0.09"), and a move within the quadrant drops back to "0".
             if ((isDiffQuad && thumb==0) || (isDiffQuad==false && thumb>0))
             {
-                Int32 max = EquipmentItem.GetMaxWarp(Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.WARP));
+                Int32 max = EquipmentItem.GetMaxWarp(Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.WARP_DRIVE));
                 String slow = "0.0" + max.ToString();
 
                 spdScrollBar.SetThumbValue((isDiffQuad) ? slow : "0");
@@ -173,7 +173,7 @@ namespace ClassicTrek
 
 
             // The energy spent is passed along in the wait state's message.
-            WaitStateWithArg warpedState = new WaitStateWithArg(WaitState.SrScanW28, mSrScan, aQu, "(" + consumed + " energy expended)");
+            WaitStateWithArg warpedState = new WaitStateWithArg(WaitState.HGALWARPLIST, mSrScan, aQu, aQu.GetSector(5, 5), "(" + consumed + " energy expended)");
 
             mHandleWaitState(new WaitStateWithArgList(warpedState));
         }
@@ -201,7 +201,7 @@ namespace ClassicTrek
             mPassTime(stardateBoost);
             Work.mStardate += stardateBoost;
 
-            Double factor = Work.GetShipActivityModifier(enterprise, null, Utility.ShipActivity.WARP);
+            Double factor = Work.GetShipActivityModifier(enterprise, null, Utility.ShipActivity.WARP_MOVE);
 
             // Energy is divided by the ship's warp modifier, so a factor of 1.5 turns 600 into
             // 400. A factor above 1 makes warp cheaper.
@@ -230,7 +230,7 @@ namespace ClassicTrek
             Boolean? isDifferentQadrant = ShipMoveControl.IsDifferentQuad(DestCourse, DestDistance);
             if (isDifferentQadrant != null)
             {
-                Int32 max = EquipmentItem.GetMaxWarp(Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.WARP));
+                Int32 max = EquipmentItem.GetMaxWarp(Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.WARP_DRIVE));
                 String slow = "0.0" + max.ToString();
 
                 spdScrollBar.SetThumbValue((isDifferentQadrant.Value) ? slow : "0");
@@ -437,8 +437,8 @@ namespace ClassicTrek
 
 
             ShipItem        ent   = Work.Ships.GetEnterprise();
-            EquipmentItem   impulse = Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.IMPULSE);
-            EquipmentItem   warp  = Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.WARP);
+            EquipmentItem   impulse = Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.IMPULSE_DRIVE);
+            EquipmentItem   warp  = Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.WARP_DRIVE);
             Int32           max   = EquipmentItem.GetMaxWarp(warp);
 
             // Without a navigation lock the Go button stays disabled and the reason is shown.

@@ -118,7 +118,7 @@ namespace ClassicTrek
          var enter = Utility.Work.Ships.GetEnterprise();
          var quKk = Utility.Work.GalaxyMap.GetEnterpriseLocation();
 
-         if ( !enterSec.InVisualRange( gs, quKk.IsNebula ) && gc != ShipItem.ContentType.STARBASE )
+         if ( !enterSec.InVisualRange( gs, quKk.IsNebula ) && gc != ShipItem.ContentType.FBASE )
          {
             ResultBox.Show( "Search Result", "Out of visual range" );
             return;
@@ -138,15 +138,15 @@ namespace ClassicTrek
                HandleEntClick( pt.Value, enterSec );
                break;
             case ShipItem.ContentType.KLINGON:
-            case ShipItem.ContentType.FRIGATE:
-            case ShipItem.ContentType.BATTLE:
-            case ShipItem.ContentType.SUPPLYSHIP:
+            case ShipItem.ContentType.KFRIGATE:
+            case ShipItem.ContentType.KCOMMANDER:
+            case ShipItem.ContentType.KSUPPLY:
             case ShipItem.ContentType.ASTEROID1:
                // - attempt to fire
                mSelectRightSide( 's', ShipMoveControl.ControlArea.WEAPON, null, gs, null, null, false );
                mFillShipMove();
                break;
-            case ShipItem.ContentType.EXPLORED:
+            case ShipItem.ContentType.EMPTY:
                // - attempt to move: if lockon issue, do auto, otherwise ring up the scroll table
                if ( !haslockon )
                {
@@ -158,12 +158,12 @@ namespace ClassicTrek
                   DoMovement( gs );
                }
                break;
-            case ShipItem.ContentType.KLWRECK:
-            case ShipItem.ContentType.ENWRECK:
+            case ShipItem.ContentType.WRECK:
+            case ShipItem.ContentType.ENTWRECK:
             case ShipItem.ContentType.FRGWRECK:
-            case ShipItem.ContentType.BATWRECK:
+            case ShipItem.ContentType.CMDWRECK:
             case ShipItem.ContentType.ADWRECK:
-            case ShipItem.ContentType.PULSE:
+            case ShipItem.ContentType.PULSEWRECK:
                if ( !enter.HasLockon( out reason ) )
                {
                   mSelectRightSide( 's', ShipMoveControl.ControlArea.MOVE, null, gs, null, null, false );
@@ -176,7 +176,7 @@ namespace ClassicTrek
                      ExploreWreckage( gs, "wreckage", "survivor" );
                }
                break;
-            case ShipItem.ContentType.STARBASE:
+            case ShipItem.ContentType.FBASE:
                if ( quKk.EnterpriseNextTo( Utility.Work.mEnterpriseId, gs.Row, gs.Col ) )
                {
                   // Docking with Klingons present is an emergency rest and restores half the max
@@ -184,12 +184,12 @@ namespace ClassicTrek
                   // full shields. IncrementShields caps at max.
                   if ( quKk.GetKlingonCount() > 0 )
                   {
-                     enter.Rest( ShipItem.RestType.EMERGENCY, mPassTime, mAddMessage );
+                     enter.Rest( ShipItem.RestType.SB_COMBAT, mPassTime, mAddMessage );
                      IncrementShields( Utility.Work.mMaxShieldStrength / 2 );
                   }
                   else
                   {
-                     enter.Rest( ShipItem.RestType.NORMAL, mPassTime, mAddMessage );
+                     enter.Rest( ShipItem.RestType.SB_PEACE, mPassTime, mAddMessage );
                      IncrementShields( Utility.Work.mMaxShieldStrength );
                   }
 
@@ -203,15 +203,15 @@ namespace ClassicTrek
                break;
             case ShipItem.ContentType.COLONY1:
             case ShipItem.ContentType.PLANET1:
-            case ShipItem.ContentType.PLANETEX:
+            case ShipItem.ContentType.EXPLORED1:
                ExplorePlanet( quKk, gs );
                break;
             case ShipItem.ContentType.FEDSCOUT:
                ExploreScout( quKk, gs );
                break;
-            case ShipItem.ContentType.SECTOR_STAR:
-            case ShipItem.ContentType.SECTOR_REDSTAR:
-            case ShipItem.ContentType.SECTOR_BLUESTAR:
+            case ShipItem.ContentType.STAR:
+            case ShipItem.ContentType.REDSTAR:
+            case ShipItem.ContentType.BLUESTAR:
                ResultBox.ShowError( "You cannot move to an occupied sector." );
                break;
             default:
@@ -306,7 +306,7 @@ namespace ClassicTrek
             return;
          }
 
-         var evt = Utility.Work.Victory.GetByEventId( EventItem.SpecEvent.MISSION1 );
+         var evt = Utility.Work.Victory.GetByEventId( EventItem.SpecEvent.SRESCUE );
 
          if ( evt != null )
          {
@@ -326,7 +326,7 @@ namespace ClassicTrek
             ResultBox.Show( "Transporter Order", msglst );
 
             evt.IsCompleted = true;
-            evt.IsSuccess = TriState.YES;
+            evt.IsSuccess = TriState.SUCCESS;
          }
 
          gs.ContentId = -1;
@@ -364,12 +364,12 @@ namespace ClassicTrek
             Utility.SoundManager.StartSound( "bridge" );
             ResultBox.Show( "Transporter Order", "We have accomplished our mission here!" );
             victoryCondEvent.IsCompleted = true;
-            victoryCondEvent.IsSuccess = TriState.YES;
+            victoryCondEvent.IsSuccess = TriState.SUCCESS;
          }
 
          ExploreWreckage( gs, "planet", "applicant" );
          var shp = Utility.Work.Ships.GetId( gs.ContentId );
-         shp.TypeValue = ShipItem.ContentType.PLANETEX;
+         shp.TypeValue = ShipItem.ContentType.EXPLORED1;
 
          // - if black hole present and mission success, mark space as explored
          if ( qu.GetBlackHoleCount() > 0 && missionComplete )
@@ -431,7 +431,7 @@ namespace ClassicTrek
       // ====================================================================================
       public bool DoMovement( Sector gs )
       {
-         var eqip = Utility.Work.GetEnterpriseEquipment( EquipmentItem.EquipmentType.IMPULSE );
+         var eqip = Utility.Work.GetEnterpriseEquipment( EquipmentItem.EquipmentType.IMPULSE_DRIVE );
          if ( eqip == null || (int)eqip.EquipLevelValue < 1 )
          {
             ResultBox.ShowError( "Impulse Drive is inoperative." );
@@ -456,7 +456,7 @@ namespace ClassicTrek
          if ( !CheckDeductEnergyForImpulseMovement( entsec, gs, out int energyConsumed ) )
             return false;
 
-         WaitState ws = WaitState.MOVE_SHIP_OTHER_TASKS;
+         WaitState ws = WaitState.HMOVELIST;
          string nextwande = "(" + energyConsumed + " energy expended)";
          var sl1 = new List<Sector>() { gs };
          ClearAimOverlay( gc, true );
@@ -470,7 +470,7 @@ namespace ClassicTrek
       // ====================================================================================
       public bool DoWarpMovement( Quadrant gq, Sector gs, int aWarpFactor )
       {
-         var eqip = Utility.Work.GetEnterpriseEquipment( EquipmentItem.EquipmentType.WARP );
+         var eqip = Utility.Work.GetEnterpriseEquipment( EquipmentItem.EquipmentType.WARP_DRIVE );
          if ( eqip == null || (int)eqip.EquipLevelValue < 1 )
          {
             ResultBox.ShowError( "Warp Drive is inoperative." );
@@ -484,7 +484,7 @@ namespace ClassicTrek
          if ( !CheckDeductEnergyForWarpMovement( vFromQuad, entSec, ref gq, ref gs, aWarpFactor, out int vEnergyConsumed ) )
             return false;
 
-         WaitState ws = WaitState.WARP_SHIP_OTHER_TASKS;
+         WaitState ws = WaitState.HLRWARPLIST;
          string vWndText = $"({vEnergyConsumed} energy expended)";
          var sl1 = new List<Quadrant>() { gq };
          WaitStateWithArg nws = new WaitStateWithArg( ws, this, sl1, gs,
@@ -618,7 +618,7 @@ namespace ClassicTrek
       public bool CheckDeductEnergyForWarpMovement( Quadrant aFrom, Sector aFromSec, ref Quadrant aTo, ref Sector aToSec, int aWarpFactor, out int consumed )
       {
          var passedThrough = QuadrantsPassedThrough( aFrom, aFromSec, aTo, aToSec );
-         var eqip = Utility.Work.GetEnterpriseEquipment( EquipmentItem.EquipmentType.WARP );
+         var eqip = Utility.Work.GetEnterpriseEquipment( EquipmentItem.EquipmentType.WARP_DRIVE );
          var engr = Utility.Work.GetEnterprisePersonnel( PersonnelItem.PersType.ENGINEER );
 
          // On a breakdown, the destination (passed by ref) becomes sector 5,5 of the quadrant
@@ -629,7 +629,7 @@ namespace ClassicTrek
          {
             aTo = breakQuad;
             aToSec = breakQuad.GetSector( 5, 5 );
-            eqip.EquipLevelValue = EquipmentItem.EquipLevelType.DAMAGED;
+            eqip.EquipLevelValue = EquipmentItem.EquipLevelType.WEAK;
             this.mAddMessage( "Warp engines damaged by abruptly coming out of warp at Quad " + breakQuad.ToShortString(), Brushes.Red );
             ResultBox.ShowWarning( errmsg );
          }
@@ -706,7 +706,7 @@ namespace ClassicTrek
          switch ( aWarpFactor )
          {
             case 9:
-               modifier = Utility.Work.GetShipActivityModifier( enter, null, Utility.ShipActivity.WARP );
+               modifier = Utility.Work.GetShipActivityModifier( enter, null, Utility.ShipActivity.WARP_MOVE );
                minimum = 1200;  // (9.0+)
                // Example: factor 9 over 20 sector units costs 1200 + 200 = 1400 energy and
                // (int)2.0 = 2 ticks.
@@ -714,43 +714,43 @@ namespace ClassicTrek
                aTicks = (int)(distance * 0.10);
                break;
             case 8:
-               modifier = Utility.Work.GetShipActivityModifier( enter, null, Utility.ShipActivity.WARP );
+               modifier = Utility.Work.GetShipActivityModifier( enter, null, Utility.ShipActivity.WARP_MOVE );
                minimum = 800;   // (7.0-8.99)
                aEnergyConsumed = minimum + (int)(10 * distance);
                aTicks = (int)(distance * 0.20);
                break;
             case 7:
-               modifier = Utility.Work.GetShipActivityModifier( enter, null, Utility.ShipActivity.WARP );
+               modifier = Utility.Work.GetShipActivityModifier( enter, null, Utility.ShipActivity.WARP_MOVE );
                minimum = 600;   // (6.0 - 6.99)
                aEnergyConsumed = minimum + (int)(10 * distance);
                aTicks = (int)(distance * 0.33);
                break;
             case 6:
-               modifier = Utility.Work.GetShipActivityModifier( enter, null, Utility.ShipActivity.WARP );
+               modifier = Utility.Work.GetShipActivityModifier( enter, null, Utility.ShipActivity.WARP_MOVE );
                minimum = 400;   // (5.0 - 5.99)
                aEnergyConsumed = minimum + (int)(5 * distance);
                aTicks = (int)(distance * 0.5);
                break;
             case 5:
-               modifier = Utility.Work.GetShipActivityModifier( enter, null, Utility.ShipActivity.WARP );
+               modifier = Utility.Work.GetShipActivityModifier( enter, null, Utility.ShipActivity.WARP_MOVE );
                minimum = 300;   // (4.0 - 4.99)
                aEnergyConsumed = minimum + (int)(5 * distance);
                aTicks = (int)(distance * 0.67);
                break;
             case 4:
-               modifier = Utility.Work.GetShipActivityModifier( enter, null, Utility.ShipActivity.WARP );
+               modifier = Utility.Work.GetShipActivityModifier( enter, null, Utility.ShipActivity.WARP_MOVE );
                minimum = 200;   // (3.0 - 3.99)
                aEnergyConsumed = minimum + (int)(2 * distance);
                aTicks = (int)(distance * 0.80);
                break;
             case 2:
-               modifier = Utility.Work.GetShipActivityModifier( enter, null, Utility.ShipActivity.WARP );
+               modifier = Utility.Work.GetShipActivityModifier( enter, null, Utility.ShipActivity.WARP_MOVE );
                minimum = 100;   // (2.0 - 2.99)
                aEnergyConsumed = minimum + (int)(2 * distance);
                aTicks = (int)(distance * 0.9);
                break;
             default:
-               modifier = Utility.Work.GetShipActivityModifier( enter, null, Utility.ShipActivity.IMPULSE );
+               modifier = Utility.Work.GetShipActivityModifier( enter, null, Utility.ShipActivity.IMPULSE_MOVE );
                aEnergyConsumed = (int)(1 * distance+0.5);
                aTicks = (int)(distance * 1);
                break;
@@ -887,7 +887,7 @@ namespace ClassicTrek
          WaitState wstate;
          WaitStateWithArg aNextState;
          int damage;
-         Utility.HitType htype = Utility.HitType.HIT;
+         Utility.HitType htype = Utility.HitType.NORMAL;
          Point fromPt, toPt;
          double totalMod;
          var enter = Utility.Work.Ships.GetEnterprise();
@@ -926,45 +926,45 @@ namespace ClassicTrek
 
          switch ( aChoice )
          {
-            case EquipmentItem.EquipmentType.PHASER:
-               wstate = WaitState.ORDER_PHOTON_TORPEDO;
+            case EquipmentItem.EquipmentType.PHASERS:
+               wstate = WaitState.ENTERPRISE_SETUPLIST;
                enter.EnergyValue -= 150;
-               totalMod = Utility.Work.GetShipActivityModifier( enter, shp, Utility.ShipActivity.PHOTON );
-               damage = GetWeaponDamage( fromPt, toPt, shp, 300, Utility.ShipActivity.PHOTON, out htype, totalMod );
+               totalMod = Utility.Work.GetShipActivityModifier( enter, shp, Utility.ShipActivity.FIRE_PHASERS );
+               damage = GetWeaponDamage( fromPt, toPt, shp, 300, Utility.ShipActivity.FIRE_PHASERS, out htype, totalMod );
                mSetStatusGrid();
                break;
 
-            case EquipmentItem.EquipmentType.QUANTUM_TORPEDO:
-               wstate = WaitState.ORDER_PHOTON_TORPEDO;
-               enter.EquipmentValue.Decrement( EquipmentItem.EquipmentType.QUANTUM_TORPEDO, 1 );
-               totalMod = Utility.Work.GetShipActivityModifier( enter, shp, Utility.ShipActivity.QUANTUM );
-               damage = GetWeaponDamage( fromPt, toPt, shp, 600, Utility.ShipActivity.QUANTUM, out htype, totalMod );
+            case EquipmentItem.EquipmentType.TORPEDOES:
+               wstate = WaitState.ENTERPRISE_SETUPLIST;
+               enter.EquipmentValue.Decrement( EquipmentItem.EquipmentType.TORPEDOES, 1 );
+               totalMod = Utility.Work.GetShipActivityModifier( enter, shp, Utility.ShipActivity.FIRE_TORPEDOES );
+               damage = GetWeaponDamage( fromPt, toPt, shp, 600, Utility.ShipActivity.FIRE_TORPEDOES, out htype, totalMod );
                mSetStatusGrid();
                break;
 
-            case EquipmentItem.EquipmentType.TRACTOR:
-               wstate = WaitState.ORDER_PHOTON_TORPEDO;
-               enter.EquipmentValue.Decrement( EquipmentItem.EquipmentType.TRACTOR, 1 );
-               totalMod = Utility.Work.GetShipActivityModifier( enter, shp, Utility.ShipActivity.TRACTOR );
-               damage = GetWeaponDamage( fromPt, toPt, shp, 300, Utility.ShipActivity.TRACTOR, out htype, totalMod );
+            case EquipmentItem.EquipmentType.PULSE_DISRUPTOR:
+               wstate = WaitState.ENTERPRISE_SETUPLIST;
+               enter.EquipmentValue.Decrement( EquipmentItem.EquipmentType.PULSE_DISRUPTOR, 1 );
+               totalMod = Utility.Work.GetShipActivityModifier( enter, shp, Utility.ShipActivity.FIRE_PULSE_DISRUPTOR );
+               damage = GetWeaponDamage( fromPt, toPt, shp, 300, Utility.ShipActivity.FIRE_PULSE_DISRUPTOR, out htype, totalMod );
                mSetStatusGrid();
                break;
 
-            case EquipmentItem.EquipmentType.TRANSPORPORTER:
-               wstate = WaitState.ORDER_PHOTON_TORPEDO;
-               enter.EquipmentValue.Decrement( EquipmentItem.EquipmentType.TRANSPORPORTER, 1 );
-               totalMod = Utility.Work.GetShipActivityModifier( enter, shp, Utility.ShipActivity.TRANSP );
-               // Transporter and death ray use the Enterprise point for both ends, so the distance
-               // is 0 and the hit score keeps the full 110.
-               damage = GetWeaponDamage( fromPt, fromPt, shp, 300, Utility.ShipActivity.TRANSP, out htype, totalMod );
+            case EquipmentItem.EquipmentType.DISRUPTOR:
+               wstate = WaitState.ENTERPRISE_SETUPLIST;
+               enter.EquipmentValue.Decrement( EquipmentItem.EquipmentType.DISRUPTOR, 1 );
+               totalMod = Utility.Work.GetShipActivityModifier( enter, shp, Utility.ShipActivity.FIRE_DISRUPTORS );
+               // The disruptor and the alien device use the Enterprise point for both ends, so the
+               // distance is 0 and the hit score keeps the full 110.
+               damage = GetWeaponDamage( fromPt, fromPt, shp, 300, Utility.ShipActivity.FIRE_DISRUPTORS, out htype, totalMod );
                mSetStatusGrid();
                break;
 
-            case EquipmentItem.EquipmentType.DEATHRAY:
-               wstate = WaitState.ORDER_PHOTON_TORPEDO;
-               enter.EquipmentValue.Decrement( EquipmentItem.EquipmentType.DEATHRAY, 1 );
-               totalMod = Utility.Work.GetShipActivityModifier( enter, shp, Utility.ShipActivity.DEATHRAY );
-               damage = GetWeaponDamage( fromPt, fromPt, shp, 1600, Utility.ShipActivity.DEATHRAY, out htype, totalMod );
+            case EquipmentItem.EquipmentType.ADEVICE:
+               wstate = WaitState.ENTERPRISE_SETUPLIST;
+               enter.EquipmentValue.Decrement( EquipmentItem.EquipmentType.ADEVICE, 1 );
+               totalMod = Utility.Work.GetShipActivityModifier( enter, shp, Utility.ShipActivity.FIRE_ALIENDEVICE );
+               damage = GetWeaponDamage( fromPt, fromPt, shp, 1600, Utility.ShipActivity.FIRE_ALIENDEVICE, out htype, totalMod );
                mSetStatusGrid();
                break;
 
@@ -989,17 +989,17 @@ namespace ClassicTrek
          var diff = Utility.DistanceBetweenPoints( fromPt, toPt );
          // Hit score is 110, minus 20 per whole unit of distance (truncated before multiplying),
          // plus a random 0..159, plus 40 times the modifier. Example: distance 2.7 with modifier
-         // 1.0 gives 110 - 40 + r + 40, so 110..269. Above 200 is HEAVY, above 100 HIT, 50..100
-         // GLANCING, below 50 NONE.
+         // 1.0 gives 110 - 40 + r + 40, so 110..269. Above 200 is HEAVY, above 100 NORMAL, 50..100
+         // GLANCE, below 50 MISS.
          var chance = ( 110 - (int)diff * HIT_FACTOR + Utility.rnd.Next( RANGE_FACTOR ) ) + (int)( aTotalMod * CRIT_MODIFIER );
-         aHType = Utility.HitType.NONE;
+         aHType = Utility.HitType.MISS;
 
          if ( chance > 200 )
             aHType = Utility.HitType.HEAVY;
          else if ( chance > 100 )
-            aHType = Utility.HitType.HIT;
+            aHType = Utility.HitType.NORMAL;
          else if ( chance >= 50 )
-            aHType = Utility.HitType.GLANCING;
+            aHType = Utility.HitType.GLANCE;
 
          // - evasive or improved aiming only if we're pointed at enterprise
          var damage = (int)( aBaseDamage * aTotalMod );
@@ -1023,14 +1023,14 @@ namespace ClassicTrek
             case Utility.HitType.HEAVY:
                totaldamage = damage * 2;
                break;
-            case Utility.HitType.HIT:
+            case Utility.HitType.NORMAL:
                totaldamage = damage;
                break;
-            case Utility.HitType.GLANCING:
+            case Utility.HitType.GLANCE:
                totaldamage = damage / 2;
                break;
             default:
-            case Utility.HitType.NONE:
+            case Utility.HitType.MISS:
                totaldamage = 0;
                break;
          }
@@ -1047,7 +1047,7 @@ namespace ClassicTrek
          Sector enSec = Utility.Work.GalaxyMap.GetEnterpriseSector();
          var orgtgt = Utility.Work.EnterpriseTarget;
 
-         var l = new List<SourceTarget>() { new SourceTarget( enSec, gs, Utility.HitType.HIT, 300, EquipmentItem.EquipmentType.PHASER ) };
+         var l = new List<SourceTarget>() { new SourceTarget( enSec, gs, Utility.HitType.NORMAL, 300, EquipmentItem.EquipmentType.PHASERS ) };
 
          var a = enSec.ToPoint();
          var b = gs.ToPoint();
@@ -1061,15 +1061,15 @@ namespace ClassicTrek
 
          switch ( eqc )
          {
-            case EquipmentItem.EquipmentType.PHASER:
-               wstate = WaitState.DETONATE_PHASERS;
+            case EquipmentItem.EquipmentType.PHASERS:
+               wstate = WaitState.HDETONATEPHASERWEAPONLIST;
                break;
 
-            case EquipmentItem.EquipmentType.QUANTUM_TORPEDO:
-            case EquipmentItem.EquipmentType.DEATHRAY:
-            case EquipmentItem.EquipmentType.TRANSPORPORTER:
-            case EquipmentItem.EquipmentType.TRACTOR:
-               wstate = WaitState.DETONATE_PHOTONS;
+            case EquipmentItem.EquipmentType.TORPEDOES:
+            case EquipmentItem.EquipmentType.ADEVICE:
+            case EquipmentItem.EquipmentType.DISRUPTOR:
+            case EquipmentItem.EquipmentType.PULSE_DISRUPTOR:
+               wstate = WaitState.HDETONATETORPEDOWEAPONLIST;
                break;
 
             default:
@@ -1077,7 +1077,7 @@ namespace ClassicTrek
                return;
          }
 
-         aNextState = new WaitStateWithArg( wstate, aNextStates, this, l, damage, htype, eqc, null, null, null, null, null );
+         aNextState = new WaitStateWithArg( wstate, this, l, damage, htype, eqc, null, null, null, null, null );
          mHandleWaitState( new WaitStateWithArgList( aNextState ) );
       }
 
@@ -1088,7 +1088,7 @@ namespace ClassicTrek
          WaitStateWithArg aNextState;
          var l = new List<Sector>() { gs };
          int damage;
-         Utility.HitType htype = Utility.HitType.HIT;
+         Utility.HitType htype = Utility.HitType.NORMAL;
          Point fromPt, toPt;
          Utility.Work.GalaxyMap.GetEnterpriseSector( out var quKk );
          var sec = quKk.GetBholeLocation();
@@ -1096,14 +1096,14 @@ namespace ClassicTrek
          toPt = gs.ToPoint();
 
          var shp = Utility.Work.Ships.GetId( sec.ContentId );
-         var amode = Utility.ShipActivity.PHOTON;
+         var amode = Utility.ShipActivity.FIRE_PHASERS;
          var totalMod = 1.0;
 
          var damageTypeWaitCmd = GetKlingonBaseDamage( amode, shp, out EquipmentItem.EquipmentType eType, out wstate, Utility.Work.mMissionYear );
          var u = new ShipItem( 123, "temp", ShipItem.ContentType.KLINGON, 100, 100, new PersonnelList(), new EquipmentList() );
          damage = GetWeaponDamage( fromPt, toPt, u, damageTypeWaitCmd, amode, out htype, totalMod );
 
-         aNextState = new WaitStateWithArg( wstate, aNextStates, this, l, damage, htype, eType, null, null, null, null, null );
+         aNextState = new WaitStateWithArg( wstate, this, l, damage, htype, eType, null, null, null, null, null );
          mHandleWaitState( new WaitStateWithArgList( aNextState ) );
       }
 
@@ -1114,7 +1114,7 @@ namespace ClassicTrek
          WaitStateWithArg aNextState;
          var l = new List<SourceTarget>() { aSt };
          int damage;
-         Utility.HitType htype = Utility.HitType.HIT;
+         Utility.HitType htype = Utility.HitType.NORMAL;
          Point fromPt, toPt;
          Utility.Work.GalaxyMap.GetEnterpriseSector( out var quad );
          fromPt = aSt.From.ToPoint();
@@ -1124,16 +1124,16 @@ namespace ClassicTrek
          var toShp = Utility.Work.Ships.GetId( aSt.To.ContentId );
          var enterShp = Utility.Work.Ships.GetEnterprise();
 
-         var tgtFiready = fromShp.EquipmentValue.GetEquipType( EquipmentItem.EquipmentType.TRANSPORPORTER );
-         var amode = Utility.ShipActivity.PHOTON;
+         var tgtFiready = fromShp.EquipmentValue.GetEquipType( EquipmentItem.EquipmentType.DISRUPTOR );
+         var amode = Utility.ShipActivity.FIRE_PHASERS;
          if ( tgtFiready?.QuantityValue > 0 )
          {
-            amode = Utility.ShipActivity.TRANSP;
+            amode = Utility.ShipActivity.FIRE_DISRUPTORS;
             ( (InventoryItem)tgtFiready ).QuantityValue--;
          }
 
          if ( fromShp.IsBlackHole() )
-            amode = Utility.ShipActivity.BLACKHOLE;
+            amode = Utility.ShipActivity.FIRE_BLACKHOLEWEAPON;
 
          var totalMod = 1.0;
 
@@ -1148,7 +1148,7 @@ namespace ClassicTrek
          l[ 0 ].Damage = damage;
          l[ 0 ].HType = htype;
 
-         aNextState = new WaitStateWithArg( wstate, aNextStates, this, l, damage, htype, eType, null, null, null, null, null );
+         aNextState = new WaitStateWithArg( wstate, this, l, damage, htype, eType, null, null, null, null, null );
          mHandleWaitState( new WaitStateWithArgList( aNextState ) );
       }
 
@@ -1156,17 +1156,17 @@ namespace ClassicTrek
       private int GetKlingonBaseDamage( Utility.ShipActivity sa, ShipItem firingKlingon, out EquipmentItem.EquipmentType eType, out WaitState launchCommand, int aYear )
       {
          double total;
-         if ( sa == Utility.ShipActivity.TRANSP )
+         if ( sa == Utility.ShipActivity.FIRE_DISRUPTORS )
          {
-            eType = EquipmentItem.EquipmentType.TRANSPORPORTER;
-            launchCommand = WaitState.LAUNCH_PHOTON_PAIR;
+            eType = EquipmentItem.EquipmentType.DISRUPTOR;
+            launchCommand = WaitState.CDETONATEDISRUPTORWEAPONLIST;
 
             switch ( firingKlingon.TypeValue )
             {
-               case ShipItem.ContentType.BATTLE:
+               case ShipItem.ContentType.KCOMMANDER:
                   total = 500;
                   break;
-               case ShipItem.ContentType.FRIGATE:
+               case ShipItem.ContentType.KFRIGATE:
                   total = 300;
                   break;
                default:
@@ -1174,23 +1174,23 @@ namespace ClassicTrek
                   break;
             }
          }
-         else if ( sa == Utility.ShipActivity.BLACKHOLE )
+         else if ( sa == Utility.ShipActivity.FIRE_BLACKHOLEWEAPON )
          {
-            eType = EquipmentItem.EquipmentType.PULSE_RAY;
-            launchCommand = WaitState.LAUNCH_EMERGENCY_TRACTOR;
+            eType = EquipmentItem.EquipmentType.GRAVITY;
+            launchCommand = WaitState.CDETONATEGRAVITYLIST;
             total = 300;
          }
          else
          {
-            eType = EquipmentItem.EquipmentType.PHASER;
-            launchCommand = WaitState.LAUNCH_PHOTON;
+            eType = EquipmentItem.EquipmentType.PHASERS;
+            launchCommand = WaitState.CDETONATEPHASERWEAPONLIST;
 
             switch ( firingKlingon.TypeValue )
             {
-               case ShipItem.ContentType.BATTLE:
+               case ShipItem.ContentType.KCOMMANDER:
                   total = 400;
                   break;
-               case ShipItem.ContentType.FRIGATE:
+               case ShipItem.ContentType.KFRIGATE:
                   total = 200;
                   break;
 
@@ -1270,7 +1270,11 @@ namespace ClassicTrek
          // - apply damage
          var tgt = Utility.Work.Ships.GetId( aTargetSec.ContentId );
          if ( tgt == null )
+         {
+            // A shot into empty space still hands the list on, so the turn goes on.
+            mHandleWaitState( aNextStates );
             return;
+         }
 
          tgt.EnergyValue -= appliedDamage;
 
@@ -1280,9 +1284,9 @@ namespace ClassicTrek
          aNextArg.OtherArg2 = secList;
          aNextArg.OtherArg1 = this;
 
-         if ( aHitType != Utility.HitType.NONE )
+         if ( aHitType != Utility.HitType.MISS )
          {
-            // Destruction is checked only on a hit; a NONE hit carries no damage anyway.
+            // Destruction is checked only on a hit; a MISS carries no damage anyway.
             if ( tgt.EnergyValue < 1 )
             {
                // - ship destroyed
@@ -1304,7 +1308,7 @@ namespace ClassicTrek
                {
                   // ShipDamaged has already turned a supply ship's sector into a wreck, so it is
                   // redrawn at once.
-                  if ( tgt.TypeValue == ShipItem.ContentType.SUPPLYSHIP )
+                  if ( tgt.TypeValue == ShipItem.ContentType.KSUPPLY )
                      FillSector( aTargetSec, true, out string _ );
                }
 
@@ -1362,7 +1366,7 @@ namespace ClassicTrek
             maxchance += 6;
          if ( aDamage > 200 )
             maxchance += 4;
-         else if ( aHitType >= Utility.HitType.GLANCING )
+         else if ( aHitType >= Utility.HitType.GLANCE )
             maxchance += 7;
 
          var rndres = ( maxchance > 0 ? Utility.rnd.Next( maxchance ) : 0 ) - 1;
@@ -1398,9 +1402,9 @@ namespace ClassicTrek
          if ( injEqu != null && !casualty )
          {
             aShip.HurtEquipment( injEqu, out msg );
-            if ( injEqu.EquipTypeValue == EquipmentItem.EquipmentType.MINERALDEPOSIT )
+            if ( injEqu.EquipTypeValue == EquipmentItem.EquipmentType.SR_SENSORS )
             {
-               // A mineral deposit damaged below level 2 changes what the quadrant shows, so it is
+               // SR sensors damaged below level 2 change what the quadrant shows, so it is
                // redrawn.
                if ( (int)injEqu.EquipLevelValue < 2 )
                   FillCurrentQuad();
@@ -1429,9 +1433,9 @@ namespace ClassicTrek
          if ( aRemoveBurst )
             Utility.SoundManager.StartSound( "zzzt" );
 
-         var isNeggy = aNextStates.CompletedItems.Find( x => x.CurrentState == WaitState.DETONATE_NEGATOR ||
-                                                     x.CurrentState == WaitState.DAMAGE_NEGATOR );
-         var isWhale = aNextStates.CompletedItems.Find( x => x.CurrentState == WaitState.DETONATE_WHALE_PLASMA );
+         var isNeggy = aNextStates.CompletedItems.Find( x => x.CurrentState == WaitState.FIREKLINGONPHASERWEAPON ||
+                                                     x.CurrentState == WaitState.FIREKLINGONTORPEDOWEAPON );
+         var isWhale = aNextStates.CompletedItems.Find( x => x.CurrentState == WaitState.FIREBLACKHOLEWEAPON );
          bool isNegatorOrWhaleKill = isNeggy != null;
          bool isWhaleKill = isWhale != null;
 
@@ -1442,10 +1446,10 @@ namespace ClassicTrek
             ResultBox.Show( "They surrendered!", "The supply ship has been disabled, ejected it's cargo,\r\nand self-destructed shortly after ship was abandoned." );
             
             ShipItem cont;
-            if ( Utility.Work.Ships.GetId( aTargetSec.ContentId ).EquipmentValue.GetEquipType( EquipmentItem.EquipmentType.BLACKHOLECONTAINER ) != null )
+            if ( Utility.Work.Ships.GetId( aTargetSec.ContentId ).EquipmentValue.GetEquipType( EquipmentItem.EquipmentType.AD_CARGO ) != null )
                cont = new ShipItem( iQuadId, "Supply Wreck", ShipItem.ContentType.ADWRECK, 100, 100, new PersonnelList(), new EquipmentList() );
             else
-               cont = new ShipItem( iQuadId, "Supply Wreck", ShipItem.ContentType.PULSE, 100, 100, new PersonnelList(), new EquipmentList() );
+               cont = new ShipItem( iQuadId, "Supply Wreck", ShipItem.ContentType.PULSEWRECK, 100, 100, new PersonnelList(), new EquipmentList() );
 
             Utility.Work.Ships.AddItem( cont );
             aTargetSec.ContentId = cont.IdValue;
@@ -1453,22 +1457,23 @@ namespace ClassicTrek
             CompleteNebulaEvent( true );
          }
 
-         // The follow-up list is rebuilt. After a negator or whale-plasma step, the phaser and
-         // photon detonation tasks are left out. aRemoveBurst adds RESTORE_ENT_ANGULAR in front.
+         // The follow-up list is rebuilt. After an enemy shot (a Klingon phaser or disruptor, or the
+         // black hole's gravity), ENTERPRISE_FIRE and KLINGONS_SETUP are left out, so the queued
+         // enemy shots go on without being set up again. aRemoveBurst adds REMOVE_BURST in front.
          if ( isNegatorOrWhaleKill || isWhaleKill )
          {
             if ( aRemoveBurst )
             {
                aNextStates = new WaitStateWithArgList(
-                  new WaitStateWithArg( WaitState.RESTORE_ENT_ANGULAR, this, aTargetSec ),
-                  new WaitStateWithArg( WaitState.SHIP_DOWN_TASK, this ),
-                  new WaitStateWithArg( WaitState.REBUILD_IMAGES ) );
+                  new WaitStateWithArg( WaitState.REMOVE_BURST, this, aTargetSec ),
+                  new WaitStateWithArg( WaitState.KLINGONS_FIRE, this ),
+                  new WaitStateWithArg( WaitState.CHECK_VICTORY ) );
             }
             else
             {
                aNextStates = new WaitStateWithArgList(
-                  new WaitStateWithArg( WaitState.SHIP_DOWN_TASK, this ),
-                  new WaitStateWithArg( WaitState.REBUILD_IMAGES ) );
+                  new WaitStateWithArg( WaitState.KLINGONS_FIRE, this ),
+                  new WaitStateWithArg( WaitState.CHECK_VICTORY ) );
             }
          }
          else
@@ -1476,19 +1481,19 @@ namespace ClassicTrek
             if ( aRemoveBurst )
             {
                aNextStates = new WaitStateWithArgList(
-                  new WaitStateWithArg( WaitState.RESTORE_ENT_ANGULAR, this, aTargetSec ),
-                  new WaitStateWithArg( WaitState.DETONATE_PHASERS_TASK, this ),
-                  new WaitStateWithArg( WaitState.DETONATE_PHOTONS_TASK ),
-                  new WaitStateWithArg( WaitState.SHIP_DOWN_TASK, this ),
-                  new WaitStateWithArg( WaitState.REBUILD_IMAGES ) );
+                  new WaitStateWithArg( WaitState.REMOVE_BURST, this, aTargetSec ),
+                  new WaitStateWithArg( WaitState.ENTERPRISE_FIRE, this ),
+                  new WaitStateWithArg( WaitState.KLINGONS_SETUP ),
+                  new WaitStateWithArg( WaitState.KLINGONS_FIRE, this ),
+                  new WaitStateWithArg( WaitState.CHECK_VICTORY ) );
             }
             else
             {
                aNextStates = new WaitStateWithArgList(
-                  new WaitStateWithArg( WaitState.DETONATE_PHASERS_TASK, this ),
-                  new WaitStateWithArg( WaitState.DETONATE_PHOTONS_TASK ),
-                  new WaitStateWithArg( WaitState.SHIP_DOWN_TASK, this ),
-                  new WaitStateWithArg( WaitState.REBUILD_IMAGES ) );
+                  new WaitStateWithArg( WaitState.ENTERPRISE_FIRE, this ),
+                  new WaitStateWithArg( WaitState.KLINGONS_SETUP ),
+                  new WaitStateWithArg( WaitState.KLINGONS_FIRE, this ),
+                  new WaitStateWithArg( WaitState.CHECK_VICTORY ) );
             }
          }
       }
@@ -1510,7 +1515,7 @@ namespace ClassicTrek
                // destroyed.
                DelayEventCompletion( "Evacuate research", 5000 );
                break;
-            case ShipItem.ContentType.SUPPLYSHIP:
+            case ShipItem.ContentType.KSUPPLY:
                var qc = Utility.Work.GalaxyMap.GetEnterpriseLocation();
                if ( Utility.Work.Events.IsEventQuadrant( qc.Row, qc.Col ) )
                {
@@ -1519,17 +1524,17 @@ namespace ClassicTrek
                break;
 
             case ShipItem.ContentType.KLINGON:
-            case ShipItem.ContentType.KLWRECK:
+            case ShipItem.ContentType.WRECK:
                // Klingon kills count in BatDestroyed and battle kills in CmdDestroyed; wrecks
                // count under their ship type.
                Utility.Work.BatDestroyed++;
                break;
-            case ShipItem.ContentType.FRIGATE:
+            case ShipItem.ContentType.KFRIGATE:
             case ShipItem.ContentType.FRGWRECK:
                Utility.Work.FrgDestroyed++;
                break;
-            case ShipItem.ContentType.BATTLE:
-            case ShipItem.ContentType.BATWRECK:
+            case ShipItem.ContentType.KCOMMANDER:
+            case ShipItem.ContentType.CMDWRECK:
                Utility.Work.CmdDestroyed++;
                break;
          }
@@ -1548,7 +1553,7 @@ namespace ClassicTrek
       {
          // Events are matched by text prefix. The event's turn limit and the victory item's finish
          // stardate move by the same amount, and if either is missing nothing changes.
-         var evntbks = Utility.Work.Events.TheListValue.FindAll( x => x.ETypeValue == EventItem.EType.STAR );
+         var evntbks = Utility.Work.Events.TheListValue.FindAll( x => x.ETypeValue == EventItem.EType.REMOVE_OBJECTIVE );
          var vtc = evntbks.Find( x => x.TextValue.StartsWith( aDesc ) );
          if ( vtc == null )
             return;
@@ -1567,7 +1572,7 @@ namespace ClassicTrek
          // there is no message and no completion. aCaptured only picks the message, and both
          // outcomes count as success.
          const string DESC1 = "Capture/Destroy";
-         var evntbks = Utility.Work.Events.TheListValue.FindAll( x => x.ETypeValue == EventItem.EType.STAR );
+         var evntbks = Utility.Work.Events.TheListValue.FindAll( x => x.ETypeValue == EventItem.EType.REMOVE_OBJECTIVE );
          var vtc = evntbks.Find( x => x.TextValue.StartsWith( DESC1 ) );
 
          if ( vtc == null )
@@ -1583,18 +1588,18 @@ namespace ClassicTrek
             ResultBox.Show( "Supply ship destroyed", "We have accomplished our mission here.\r\n\r\n(wish we could have captured it)" );
 
          vcidit.IsCompleted = true;
-         vcidit.IsSuccess = TriState.YES;
+         vcidit.IsSuccess = TriState.SUCCESS;
       }
 
       // ====================================================================================
       public string ToHitString( Utility.HitType aHitType, int aDamage )
       {
-         // The default covers HIT.
+         // The default covers NORMAL.
          switch ( aHitType )
          {
-            case Utility.HitType.NONE:
+            case Utility.HitType.MISS:
                return "evaded the shot";
-            case Utility.HitType.GLANCING:
+            case Utility.HitType.GLANCE:
                return "glancing hit for " + aDamage + " damage";
             case Utility.HitType.HEAVY:
                return "heavy hit for " + aDamage + " damage";
@@ -1616,12 +1621,12 @@ namespace ClassicTrek
       public void DoFireTorpedo( Sector aFireSector, Sector aTargetSector, EquipmentItem.EquipmentType aEType, WaitStateWithArgList aNextStates )
       {
          // - animate the torpedo
-         if ( aEType == EquipmentItem.EquipmentType.TRANSPORPORTER || aEType == EquipmentItem.EquipmentType.TRACTOR )
+         if ( aEType == EquipmentItem.EquipmentType.DISRUPTOR || aEType == EquipmentItem.EquipmentType.PULSE_DISRUPTOR )
          {
             this.mTorpedo = new SpriteAnimatedSequenceImage( "Images/redTorpSheet.png", "Images/redStar1.png",
                                                               TORPEDO_IMAGE, 2, 8, new System.TimeSpan( 0, 0, 0, 1 ), 150, -1, true );
          }
-         else if ( aEType == EquipmentItem.EquipmentType.QUANTUM_TORPEDO )
+         else if ( aEType == EquipmentItem.EquipmentType.TORPEDOES )
          {
             this.mTorpedo = new SpriteAnimatedSequenceImage( "Images/yellowTorpSheet.png", "Images/star1.png",
                                                               TORPEDO_IMAGE, 2, 8, new System.TimeSpan( 0, 0, 0, 1 ), 150, -1, true );
@@ -1767,7 +1772,7 @@ namespace ClassicTrek
 
          // add visual effects
          ShipItem.ContentType c = loc.GetContentType();
-         if ( !aInVisualRange && c != ShipItem.ContentType.STARBASE )
+         if ( !aInVisualRange && c != ShipItem.ContentType.FBASE )
          {
             sq = Utility.mQuesImage;
             added = sq.AddAnimationToCanvas( this.gc, name, loc.ColToX(), loc.RowToY(), null, out errmsg );
@@ -1789,19 +1794,19 @@ namespace ClassicTrek
                sq = Utility.mKlingonSequenceImage;
                delay = 4;
                break;
-            case ShipItem.ContentType.SUPPLYSHIP:
+            case ShipItem.ContentType.KSUPPLY:
                sq = Utility.mSupplySequenceImage;
                delay = 4;
                break;
-            case ShipItem.ContentType.FRIGATE:
+            case ShipItem.ContentType.KFRIGATE:
                sq = Utility.mFrigateSequenceImage;
                delay = 4;
                break;
-            case ShipItem.ContentType.BATTLE:
+            case ShipItem.ContentType.KCOMMANDER:
                sq = Utility.mBattleSequenceImage;
                delay = 4;
                break;
-            case ShipItem.ContentType.STARBASE:
+            case ShipItem.ContentType.FBASE:
                sq = Utility.mStarbaseSequenceImage;
                delay = 4;
                break;
@@ -1809,13 +1814,13 @@ namespace ClassicTrek
                sq = Utility.mBlackHoleSequenceImage;
                delay = 1;
                break;
-            case ShipItem.ContentType.SECTOR_STAR:
+            case ShipItem.ContentType.STAR:
                sq = Utility.mStarSequenceImage;
                break;
-            case ShipItem.ContentType.SECTOR_REDSTAR:
+            case ShipItem.ContentType.REDSTAR:
                sq = Utility.mRedStarSequenceImage;
                break;
-            case ShipItem.ContentType.SECTOR_BLUESTAR:
+            case ShipItem.ContentType.BLUESTAR:
                sq = Utility.mBlueStarSequenceImage;
                break;
             case ShipItem.ContentType.COLONY1:
@@ -1827,28 +1832,28 @@ namespace ClassicTrek
             case ShipItem.ContentType.ASTEROID1:
                sq = Utility.mAsteroid1Image;
                break;
-            case ShipItem.ContentType.PLANETEX:
+            case ShipItem.ContentType.EXPLORED1:
                sq = Utility.mExplored1Image;
                break;
-            case ShipItem.ContentType.KLWRECK:
+            case ShipItem.ContentType.WRECK:
                sq = Utility.mKlWreckImage;
                break;
-            case ShipItem.ContentType.BATWRECK:
+            case ShipItem.ContentType.CMDWRECK:
                sq = Utility.mBatWreckImage;
                break;
             case ShipItem.ContentType.FRGWRECK:
                sq = Utility.mFrgWreckImage;
                break;
-            case ShipItem.ContentType.ENWRECK:
+            case ShipItem.ContentType.ENTWRECK:
                sq = Utility.mEnWreckImage;
                break;
             case ShipItem.ContentType.ADWRECK:
                sq = Utility.mAdWreckImage;
                break;
-            case ShipItem.ContentType.PULSE:
+            case ShipItem.ContentType.PULSEWRECK:
                sq = Utility.mPulseWreckImage;
                break;
-            case ShipItem.ContentType.EXPLORED:
+            case ShipItem.ContentType.EMPTY:
                sq = Utility.mDotImage;
                break;
             default:

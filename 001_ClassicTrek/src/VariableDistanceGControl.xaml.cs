@@ -6,9 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using DorvaLix;
-using DorvaLix.Map;
-using DorvaLix.Missions;
-using DorvaLix.Utility;
+using static DorvaLix.Utility;
 
 namespace ClassicTrek
 {
@@ -185,8 +183,8 @@ namespace ClassicTrek
             {
                 // potentially in another quadrant, so get impulseLevel/warpLevel from the Enterprise and work out the values
                 //   based on that (not the latest warp/impulse that the Enterprise arrived at)
-                mImpEng = Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.Impulse);
-                mWarpEng = Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.Warp);
+                mImpEng = Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.IMPULSE_DRIVE);
+                mWarpEng = Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.WARP_DRIVE);
                 // Without both engines nothing else changes: colours, the go button and
                 // mValueChanged keep their last state.
                 if (mImpEng == null || mWarpEng == null)
@@ -209,7 +207,7 @@ namespace ClassicTrek
                         timeLbl.Foreground = Brushes.Gray;
                         mEnableGoButton(false);
                     }
-                    else if (mImpEng.EquipLevelValue < 1)               // impulse is damaged
+                    else if (mImpEng.EquipLevelValue < EquipmentItem.EquipLevelType.WEAK)               // impulse is damaged
                     {
                         distanceLbl.Foreground = Brushes.DarkRed;
                         energyLbl.Foreground = Brushes.Gray;
