@@ -55,16 +55,12 @@ namespace WpfGameLib
                 aY = 0;
         }
 
-        /// <summary>
-        /// The newest child of the type that matches aName (with aMatchTagged also its tagged forms), or null.
-        /// </summary>
+        // The newest child of the type named aName (with aMatchTagged also aName_<tag>), or null.
         public Image FindImage(string aName, bool aMatchTagged) => Find<Image>(aName, aMatchTagged);
         public Line FindLine(string aName, bool aMatchTagged) => Find<Line>(aName, aMatchTagged);
         public Shape FindShape(string aName, bool aMatchTagged) => Find<Shape>(aName, aMatchTagged);
 
-        /// <summary>
-        /// Remove every matching image: an Image or an image Rectangle (the scan and map cells).
-        /// </summary>
+        // Remove every matching child; an image is an Image or an image Rectangle (the scan and map cells).
         public void RemoveImageByName(string aName) => RemoveWhere(aE => (aE is Image || aE is Rectangle) && IsMatch(aE.Name, aName));
         public void RemoveShapeByName(string aName) => RemoveWhere(aE => aE is Shape && IsMatch(aE.Name, aName));
         public void RemoveLineByName(string aName) => RemoveWhere(aE => aE is Line && IsMatch(aE.Name, aName));

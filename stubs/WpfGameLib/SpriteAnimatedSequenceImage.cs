@@ -85,7 +85,7 @@ namespace WpfGameLib
         {
             try
             {
-                FrameworkElement lElem = mShape ?? (FrameworkElement)new Image { Source = mImage, Width = mImage.Width, Height = mImage.Height };
+                FrameworkElement lElem = mShape ?? (FrameworkElement)new Image { Source = mImage, Width = mImage.PixelWidth, Height = mImage.PixelHeight };
                 lElem.Name = aName + "_" + (++mTagCounter);
                 Canvas.SetLeft(lElem, aX);
                 Canvas.SetTop(lElem, aY);
