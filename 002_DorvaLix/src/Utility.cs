@@ -290,7 +290,7 @@ namespace DorvaLix
             // 0..aCount-1 covers 100 consecutive values; for aCount 3 the draw is 0..299, and 150
             // gives 1. The clamp keeps the result in range, also for aCount 0, where the result
             // depends on how the clamp treats a maximum below the minimum.
-            return WglUtility.Clamp(rnd.Next(aCount * 100) / 100, 0, aCount - 1);  // expand free digits for greater chance.
+            return Clamp(rnd.Next(aCount * 100) / 100, 0, aCount - 1);  // expand free digits for greater chance.
         }
 
         /// <summary>

@@ -9,18 +9,6 @@ namespace WpfGameLib
         private static readonly NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
 
         /// <summary>
-        /// Limits aValue to [aMinValue, aMaxValue]; the minimum is tested first, as in DorvaLix.Utility.Clamp.
-        /// </summary>
-        public static int Clamp(int aValue, int aMinValue, int aMaxValue)
-        {
-            if (aValue < aMinValue)
-                return aMinValue;
-            if (aValue > aMaxValue)
-                return aMaxValue;
-            return aValue;
-        }
-
-        /// <summary>
         /// Runs aAction(aArg1) for a WPF event handler; an exception is logged and shown, never rethrown.
         /// </summary>
         public static void Arg1ExceptionLogging(Action<object> aAction, object aArg1, string aCallerName, string aDescription)
