@@ -67,24 +67,21 @@ namespace DorvaLix
             }
 
             // Draws r in 0..tot-1, so with 50/35/15 (tot 100) the loop below picks ENERGY for r
-            // 0..50 (51 values), CREW for 51..85 (35 values) and EQUIPMENT for 86..99 (14 values).
+            // 0..49, CREW for 50..84 and EQUIPMENT for 85..99.
             int r = Utility.rnd.Next(tot);
 
             foreach (var tt in mTreasures)
             {
                 r -= tt.Roll;
 
-                // Testing r <= 0 rather than r < 0 makes the first entry win the boundary value,
-                // so the real odds are not exactly proportional to Roll.
-                if (r <= 0)
+                if (r < 0)
                 {
                     return tt.TType;
                 }
             }
 
-            // Reached only when no entry brought r to zero, which the loop above rules out while
-            // tot is positive. If every Roll were zero, Next(0) would return 0 and the first entry
-            // would be picked.
+            // Reached only when no entry brought r below zero, which the loop above rules out
+            // while tot is positive.
             return mTreasures[mTreasures.Count - 1].TType;
         }
 

@@ -32,6 +32,18 @@ namespace DorvaLix.Tests
             Assert.EndsWith(" Basic " + EquipmentItem.ToTypeString(aDevice) + ", added to inventory.", Assert.Single(lMsgs));
         }
 
+        /// <summary>Each find is energy, crew or equipment in the proportions 50/35/15.</summary>
+        [Theory]
+        [InlineData(49, Treasure.TreasureType.ENERGY)]
+        [InlineData(50, Treasure.TreasureType.CREW)]
+        [InlineData(84, Treasure.TreasureType.CREW)]
+        [InlineData(85, Treasure.TreasureType.EQUIPMENT)]
+        public void FindsFollowTheTreasureOdds(int aRoll, Treasure.TreasureType aExpected)
+        {
+            Utility.rnd = new FixedRoll(aRoll);
+            Assert.Equal(aExpected, Treasure.SelectTreasureType(Content.WRECK));
+        }
+
         [Theory]
         [InlineData(Content.ENTWRECK, EType.TORPEDOES)]
         [InlineData(Content.WRECK, EType.DISRUPTOR)]
@@ -62,12 +74,18 @@ namespace DorvaLix.Tests
             Assert.Equal(0, lNone.GetCount() + lNoEquip.GetCount() + lNoEnergy);
         }
 
-        /// <summary>SrScanControl.ExploreScout: the scout's survivors join the crew.</summary>
-        [Fact]
-        public void ScoutSurvivorsJoinTheCrew()
+        /// <summary>
+        /// SrScanControl.ExploreScout: the survivors join the crew; two of them are neither human nor
+        /// Klingon, whatever the roll.
+        /// </summary>
+        [Theory]
+        [InlineData(0)]
+        [InlineData(99)]
+        public void ScoutSurvivorsJoinTheCrew(int aRoll)
         {
             ShipItem lEnt = Game.NewEnterprise();
             Game.SetCrew(lEnt, Game.Crew(Race.HUMAN, Level.ORDINARY, 100));
+            Utility.rnd = new FixedRoll(aRoll);
             PersonnelList lFrom = Treasure.GetScoutPersonnel();
             Assert.Equal(7, lFrom.GetCount());
             Assert.All(lFrom.TheListValue.Take(2), x => Assert.DoesNotContain(x.RaceValue, new[] { Race.HUMAN, Race.KLINGON }));
