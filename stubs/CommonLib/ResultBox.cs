@@ -180,15 +180,8 @@ namespace CommonLib
 
         private static DialogResult[] ButtonResults(MessageBoxButtons aButtons)
         {
-            switch (aButtons)
-            {
-                case MessageBoxButtons.OKCancel: return new[] { DialogResult.OK, DialogResult.Cancel };
-                case MessageBoxButtons.YesNo: return new[] { DialogResult.Yes, DialogResult.No };
-                case MessageBoxButtons.YesNoCancel: return new[] { DialogResult.Yes, DialogResult.No, DialogResult.Cancel };
-                case MessageBoxButtons.RetryCancel: return new[] { DialogResult.Retry, DialogResult.Cancel };
-                case MessageBoxButtons.AbortRetryIgnore: return new[] { DialogResult.Abort, DialogResult.Retry, DialogResult.Ignore };
-                default: return new[] { DialogResult.OK };
-            }
+            // The callers ask only for OK and YesNo.
+            return aButtons == MessageBoxButtons.YesNo ? new[] { DialogResult.Yes, DialogResult.No } : new[] { DialogResult.OK };
         }
 
         private void DrawLine(object aSender, DrawItemEventArgs aArgs)
