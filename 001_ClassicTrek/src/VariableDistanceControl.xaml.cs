@@ -160,11 +160,12 @@ namespace ClassicTrek
         private void speedScrollBar_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             bool? differentQuadrant = mIsDifferentQuadrant?.Invoke();       // if mIsDifferentQuadrant is not null, invoke it and get value
-            // A missing callback, or a null answer from it, leaves the labels and the go button
-            // untouched. This also stops events raised before Init from updating anything.
-            if (differentQuadrant == null)
+            // A missing callback (events raised before Init) leaves the labels and the go button
+            // untouched, as does a null answer (a distance past the galaxy's edge) in speed mode.
+            // Distance mode does not use the answer, so the new distance always goes on.
+            if (differentQuadrant == null && mType != "d")
                 return;
-            UpdateValues((bool)differentQuadrant);
+            UpdateValues(differentQuadrant == true);
         }
 
         /// <summary>
