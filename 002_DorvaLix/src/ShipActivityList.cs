@@ -502,7 +502,7 @@ namespace DorvaLix {
                 tgtisks = true;
                 miraclecost /= 2;
             }
-            // The boost person goes first, can raise the hit only while it is below BEAM, and
+            // The boost person goes first, can raise the hit only while it is below HEAVY, and
             // changes nothing for a KSUPPLY target. didmir1 can still be true for that target, so
             // it still picks which message is shown.
             bool didmir1 = bpi != null && bpi.PersLevelValue >= PersonnelItem.PersLevelType.WEAK && bpi.MiraclePoints > miraclecost && theHit < Utility.HitType.HEAVY;
@@ -511,7 +511,7 @@ namespace DorvaLix {
                 bpi.MiraclePoints -= miraclecost;
             }
             // This is checked after the boost step, so it sees the hit already raised. The
-            // non-KSUPPLY cap is KILL, one level past the boost cap.
+            // non-KSUPPLY cap is CRITICAL, one level past the boost cap.
             bool didmir2 = rpi != null && rpi.PersLevelValue >= PersonnelItem.PersLevelType.WEAK && rpi.MiraclePoints > miraclecost && (!tgtisks && theHit < Utility.HitType.CRITICAL || tgtisks);
             if (didmir2) {
                 if (tgtisks) {
@@ -744,9 +744,9 @@ namespace DorvaLix {
         /// </summary>
         private void FixOneSystem(PersonnelItem aPi, EquipmentList aList, int aMirCost, Action<string, Brush> aAddMessage) {
             foreach (EquipmentItem eit in aList) {
-                // A free pass repairs only up to CRITICAL, unless a miracle was used on the item
+                // A free pass repairs only up to ORDINARY, unless a miracle was used on the item
                 // before, in which case it repairs to max. A paid pass always aims at max.
-                EquipmentItem.EquipLevelType toset = aMirCost >= 0 || eit.MiracleUsed ? eit.EquipMaxLevelValue : EquipmentItem.EquipLevelType.WEAK;
+                EquipmentItem.EquipLevelType toset = aMirCost >= 0 || eit.MiracleUsed ? eit.EquipMaxLevelValue : EquipmentItem.EquipLevelType.ORDINARY;
                 if (toset > eit.EquipLevelValue) {
                     // A free pass needs ticks left to work on. A paid pass also takes items below
                     // max with zero ticks.
