@@ -580,10 +580,11 @@ namespace ClassicTrek
 		}
 
 		/// <summary>
-		/// Enemy phaser-type shot, whose animation step depends on the shooter. A Klingon uses
-		/// cFirePhaserWeapon, a black hole uses fireGravityWeapon (which returns false, so
-		/// detonation follows at once), and anything else uses firePhaserWeapon. No klingonSetup
-		/// follows, so klingonFire keeps taking entries from the queue KlingonsSetup already built.
+		/// Enemy phaser-type shot, whose animation step depends on the shooter. A black hole uses
+		/// FIREBLACKHOLEWEAPON (FireGravityWeapon returns false, so detonation follows at once);
+		/// a Klingon and anything else (the Federation scout) use FIREKLINGONPHASERWEAPON, so
+		/// ShipDamaged knows the shot as part of the enemy round. No klingonSetup follows, so
+		/// klingonFire keeps taking entries from the queue KlingonsSetup already built.
 		/// </summary>
 		private void CDetonatePhaserWeaponList( SrScanControl boardUcArg, List<SourceTarget> gameSquareListArg,
 																								int aDmg, HitType aHType, EquipmentItem.EquipmentType aEType )
@@ -610,7 +611,7 @@ namespace ClassicTrek
 			}
 			else
 			{
-				wa = new WaitStateWithArg( WaitState.FIREPHASERWEAPON, boardUcArg, st );
+				wa = new WaitStateWithArg( WaitState.FIREKLINGONPHASERWEAPON, boardUcArg, st );
 			}
 			WaitStateWithArgList arg = new WaitStateWithArgList(
 				 wa,
@@ -749,6 +750,8 @@ namespace ClassicTrek
 		private bool PreGame( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
 		{
 			Utility.Work.GalaxyMap.Reset();
+			// With no ships, Save knows that no game is in progress.
+			Utility.Work.Ships.Reset();
 			srScan.ClearPreviousRectangles();
 			return false;
 		}
@@ -1675,6 +1678,7 @@ namespace ClassicTrek
 			Utility.Work.mCurShieldStrength = Utility.Work.mMaxShieldStrength;
 			DisplayShieldStrength();
 			Utility.Work.ResetScoreCounts();
+			Utility.Work.mScoutMessageSent = false;
 			// The ship's log reads the Enterprise's crew and equipment, so it follows ship setup.
 			CreateShipsLog( false );
 			LoadLogLbFromEntries( shipLogLb );
@@ -1760,7 +1764,8 @@ namespace ClassicTrek
 						qd.SetUpPlanetEventQuad( Utility.Work.mMissionYear, out eventShip );
 						break;
 				}
-				LocShipItem location = new LocShipItem( eventShip, row, col, 5, 5 );
+				// A mission planet is recorded at its own sector; the missions without one at 5,5.
+				LocShipItem location = qd.GetShipsOfType( eventShip.TypeValue ).Find( x => x.IdValue == eventShip.IdValue ) ?? new LocShipItem( eventShip, row, col, 5, 5 );
 				SetSpecStrings( specEvent.Item1, location, out initStr, out failStr );
 				int limit = Utility.rnd.Next( 50 ) + 50;
 				AddSpecEvent( location, stardate, limit, initStr, failStr, specEvent.Item1 );
