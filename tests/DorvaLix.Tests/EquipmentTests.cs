@@ -22,7 +22,11 @@ namespace DorvaLix.Tests
             Assert.Equal(aLower, lItem.GetLowerLevel());
             Assert.Equal(aNext, lItem.GetNextLevel());
             Assert.Equal(aWarp, EquipmentItem.GetMaxWarp(lItem));
-            Assert.Equal(0, EquipmentItem.GetMaxWarp(null));
+            if (aLevel == Level.INOPERATIVE)
+            {
+                // No warp drive at all gives warp 0 as well.
+                Assert.Equal(0, EquipmentItem.GetMaxWarp(null));
+            }
         }
 
         [Fact]

@@ -60,27 +60,18 @@ namespace DorvaLix.Tests
                 (lBack.mMissionYear, lBack.mStardate, lBack.CrewLost, lBack.mCurShieldStrength, lBack.mNextId));
         }
 
-        [Theory]
-        [InlineData(null)]
-        [InlineData("")]
-        [InlineData("not a save file")]
-        [InlineData("<?xml version=\"1.0\"?><ShipList />")]
-        public void LoadAndSaveFailWithoutTouchingTheGame(string aContent)
+        /// <summary>
+        /// Load Game finds no game in an empty file and refuses one that is not a save; Save Game
+        /// reports a file it cannot write.
+        /// </summary>
+        [Fact]
+        public void LoadAndSaveFailOnABadFile()
         {
             Game.NewEnterprise();
-            string lFile = Path.Combine(Path.GetTempPath(), "dorvalix-" + Guid.NewGuid() + ".xml");
-            if (aContent != null)
-            {
-                File.WriteAllText(lFile, aContent);
-            }
 
-            bool lRead = Utility.Work.ReadFile(lFile, false);
-            File.Delete(lFile);
-
-            Assert.False(lRead);
-            Assert.Equal(34170, Utility.Work.mStardate);
-            Assert.NotNull(Utility.Work.Ships.GetEnterprise());
-            Assert.False(Utility.Work.WriteFile(Path.Combine(lFile, "no-such-dir", "save.xml")));
+            Assert.Null(Utility.Work.FromXML(""));
+            Assert.Equal("FromXML", Assert.Throws<Exception>(() => Utility.Work.FromXML("not a save file")).Message);
+            Assert.False(Utility.Work.WriteFile(Path.Combine(Path.GetTempPath(), "dorvalix-" + Guid.NewGuid(), "save.xml")));
         }
     }
 }

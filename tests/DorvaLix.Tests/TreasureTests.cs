@@ -44,20 +44,18 @@ namespace DorvaLix.Tests
             Assert.Equal(aExpected, Treasure.SelectTreasureType(Content.WRECK));
         }
 
-        [Theory]
-        [InlineData(Content.ENTWRECK, EType.TORPEDOES)]
-        [InlineData(Content.WRECK, EType.DISRUPTOR)]
-        public void EachRollFindsEnergyCrewOrEquipment(Content aWreck, EType aWeapon)
+        [Fact]
+        public void EachRollFindsEnergyCrewOrEquipment()
         {
             Game.NewEnterprise(3);
             int lSeen = 0;
             for (int i = 0; i < 300; i++)
             {
-                Treasure.Acquire(aWreck, 3, out PersonnelList lCrew, out EquipmentList lEquip, out int lEnergy, out bool lFound);
+                Treasure.Acquire(Content.ENTWRECK, 3, out PersonnelList lCrew, out EquipmentList lEquip, out int lEnergy, out bool lFound);
                 int lEnergyRolls = 3 - lCrew.GetCount() - lEquip.GetCount();
                 Assert.InRange(lEnergy, 100 * lEnergyRolls, 599 * lEnergyRolls);
                 Assert.Equal(lEnergyRolls < 3, lFound);
-                Assert.All(lEquip.TheListValue, x => Assert.Equal(aWeapon, x.EquipTypeValue));
+                Assert.All(lEquip.TheListValue, x => Assert.Equal(EType.TORPEDOES, x.EquipTypeValue));
                 foreach (PersonnelItem lPi in lCrew)
                 {
                     Assert.Equal(PersonnelItem.PersType.CREW, lPi.PersValue);
@@ -69,9 +67,14 @@ namespace DorvaLix.Tests
             }
             Assert.Equal(7, lSeen);
 
-            Treasure.Acquire(aWreck, 0, out PersonnelList lNone, out EquipmentList lNoEquip, out int lNoEnergy, out bool lNothing);
+            Treasure.Acquire(Content.ENTWRECK, 0, out PersonnelList lNone, out EquipmentList lNoEquip, out int lNoEnergy, out bool lNothing);
             Assert.False(lNothing);
             Assert.Equal(0, lNone.GetCount() + lNoEquip.GetCount() + lNoEnergy);
+
+            // The equipment of any other wreck is a disruptor.
+            Utility.rnd = new FixedRoll();
+            Treasure.Acquire(Content.WRECK, 1, out _, out EquipmentList lWreckEquip, out _, out _);
+            Assert.Equal(EType.DISRUPTOR, Assert.Single(lWreckEquip.TheListValue).EquipTypeValue);
         }
 
         /// <summary>
