@@ -55,6 +55,23 @@ namespace WpfGameLib
                 aY = 0;
         }
 
+        /// <summary>
+        /// Measures as the extent of the children (largest Left + width, Top + height), so a board
+        /// in an Auto row or column takes the size of what is drawn on it.
+        /// </summary>
+        protected override Size MeasureOverride(Size aConstraint)
+        {
+            base.MeasureOverride(aConstraint);
+            Size lExtent = new Size();
+            foreach (UIElement lChild in InternalChildren)
+            {
+                GetPosition(lChild, out double lX, out double lY);
+                lExtent.Width = Math.Max(lExtent.Width, lX + lChild.DesiredSize.Width);
+                lExtent.Height = Math.Max(lExtent.Height, lY + lChild.DesiredSize.Height);
+            }
+            return lExtent;
+        }
+
         // The newest child of the type named aName (with aMatchTagged also aName_<tag>), or null.
         public Image FindImage(string aName, bool aMatchTagged) => Find<Image>(aName, aMatchTagged);
         public Line FindLine(string aName, bool aMatchTagged) => Find<Line>(aName, aMatchTagged);
