@@ -1639,8 +1639,8 @@ namespace ClassicTrek
          Point uPoint = aFireSector.ToUlPoint();
          Point dPoint = aTargetSector.ToUlPoint();
          // Placed at 0,0, then moved by the animation from the upper-left of the firing sector to
-         // that of the target over 800 ms.
-         mTorpedo.AddAnimationToCanvas( gc, mTorpedo.Name, 0, 0, null, out string errmsg );
+         // that of the target over 800 ms, above the sector sprites (z 1 to 5).
+         mTorpedo.AddAnimationToCanvas( gc, mTorpedo.Name, 0, 0, 6, out string errmsg );
          Image im = this.gc.FindImage( this.mTorpedo.Name, true );
          this.mTorpedo.AddDoubleAnimation( uPoint.X, dPoint.X, new System.TimeSpan( 0, 0, 0, 0, 800 ), false, 1,
                                            Canvas.LeftProperty, FillBehavior.Stop );
@@ -1680,7 +1680,8 @@ namespace ClassicTrek
       {
          Point fromPoint = aFireSector.ToCenterPoint();
          Point toPoint = aTargetSector.ToCenterPoint();
-         if ( !gc.AddLineAbsolute( aName, fromPoint, toPoint, aColor, 3, null, null, null, out string errmsg, out Line l ) )
+         // Above the sector sprites (z 1 to 5), as the torpedo is.
+         if ( !gc.AddLineAbsolute( aName, fromPoint, toPoint, aColor, 3, 6, null, null, out string errmsg, out Line l ) )
          {
             logger.Error( "DrawLineToTarget: got err: " + errmsg );
             return null;

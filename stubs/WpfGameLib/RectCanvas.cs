@@ -57,7 +57,8 @@ namespace WpfGameLib
 
         /// <summary>
         /// Measures as the extent of the children (largest Left + width, Top + height), so a board
-        /// in an Auto row or column takes the size of what is drawn on it.
+        /// in an Auto row or column takes the size of what is drawn on it. The extent is limited to
+        /// the space offered, so a board in a star cell (the galaxy map) is not clipped to its cell.
         /// </summary>
         protected override Size MeasureOverride(Size aConstraint)
         {
@@ -69,7 +70,7 @@ namespace WpfGameLib
                 lExtent.Width = Math.Max(lExtent.Width, lX + lChild.DesiredSize.Width);
                 lExtent.Height = Math.Max(lExtent.Height, lY + lChild.DesiredSize.Height);
             }
-            return lExtent;
+            return new Size(Math.Min(lExtent.Width, aConstraint.Width), Math.Min(lExtent.Height, aConstraint.Height));
         }
 
         // The newest child of the type named aName (with aMatchTagged also aName_<tag>), or null.
