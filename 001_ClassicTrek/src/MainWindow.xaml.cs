@@ -597,15 +597,10 @@ namespace ClassicTrek
 				ResultBox.ShowError( "CDetonatePhaserWeaponList: Can't find Enterprise" );
 				return;
 			}
-			bool isKlingon = from.IsKlingon();
 			bool isBlackHole = from.IsBlackHole();
 			SourceTarget st = new SourceTarget( from, to, aHType, aDmg, aEType );
 			WaitStateWithArg wa;
-			if ( isKlingon )
-			{
-				wa = new WaitStateWithArg( WaitState.FIREKLINGONPHASERWEAPON, boardUcArg, st );
-			}
-			else if ( isBlackHole )
+			if ( isBlackHole )
 			{
 				wa = new WaitStateWithArg( WaitState.FIREBLACKHOLEWEAPON, boardUcArg, st );
 			}
