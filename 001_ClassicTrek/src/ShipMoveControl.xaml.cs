@@ -172,10 +172,9 @@ namespace ClassicTrek {
         }
 
         /// <summary>
-        /// Time passes here before the energy check, so the pass-time callback and Work.mStardate
-        /// are both advanced even when the warp is then refused for lack of energy. Example:
-        /// distance 2.5 gives 500 energy and 25 time units. With a modifier of 2.0 the cost becomes
-        /// 250. The ship needs strictly more energy than the cost, so 250 energy against a cost of
+        /// Time passes only after the energy check, so a warp refused for lack of energy advances
+        /// neither the pass-time callback nor Work.mStardate. Example: distance 2.5 gives 500
+        /// energy and 25 time units. With a modifier of 2.0 the cost becomes 250. The ship needs strictly more energy than the cost, so 250 energy against a cost of
         /// 250 is refused.
         /// </summary>
         public static Boolean CheckDeductEnergyForWarpMovement(Quadrant aFrom, Quadrant aTo, out int consumed) {
@@ -186,10 +185,6 @@ namespace ClassicTrek {
             int stardate = (int)(distance * 10);
             ShipItem enterprise = Work.Ships.GetEnterprise();
 
-            stardate = Work.Activities.CheckWarpMiracle(stardate, mAddMessage);
-
-            mPassTime(stardate);
-            Work.mStardate += stardate;  //we need both updates
             double wfactor = Work.GetShipActivityModifier(enterprise, null, ShipActivity.WARP_MOVE);
             // Dividing by the modifier means a factor above 1 lowers the cost and a factor below 1
             // raises it.
@@ -198,6 +193,11 @@ namespace ClassicTrek {
                 ResultBox.ShowError("Not enough energy for warp engines (" + consumed + ").");
                 return false;
             }
+
+            stardate = Work.Activities.CheckWarpMiracle(stardate, mAddMessage);
+
+            mPassTime(stardate);
+            Work.mStardate += stardate;  //we need both updates
             enterprise.EnergyValue -= consumed;
             return true;
         }
@@ -213,7 +213,7 @@ namespace ClassicTrek {
             this.FillBattleTab(enterprise);
             this.FillRepairTab(enterprise, klingonCount.Value);
             // Two decimals are used, and a missing distance shows as "0.10".
-            this.distanceScrollBar.SetThumbValue(this.DestDistance?.ToString("0.00") ?? "0.10");
+            this.distanceScrollBar.SetThumbValue(this.DestDistance?.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) ?? "0.10");
             Boolean? diffquad;
             // The speed thumb is set only when the destination quadrant can be worked out.
             // Otherwise it keeps its value.

@@ -181,8 +181,8 @@ namespace ClassicTrek
         /// <summary>
         /// Charges a warp jump between two quadrants. Energy is 200 per quadrant of straight-line
         /// distance and time is 10 ticks per quadrant, both truncated to whole numbers; e.g. a
-        /// diagonal hop of 1.414 costs 282 energy and 14 ticks. Returns false with energy unchanged
-        /// when the ship is missing or short of energy.
+        /// diagonal hop of 1.414 costs 282 energy and 14 ticks. Returns false with energy and time
+        /// unchanged when the ship is missing or short of energy.
         /// </summary>
         public static Boolean CheckDeductEnergyForWarpMovement(Quadrant aFrom, Quadrant aTo, out Int32 consumed)
         {
@@ -193,13 +193,6 @@ namespace ClassicTrek
 
             Int32 stardateBoost = (Int32)(distance * 10);
             ShipItem enterprise = Work.Ships.GetEnterprise();
-
-            // Miracle Worker?
-            stardateBoost = Work.Activities.CheckWarpMiracle(stardateBoost, mAddMessage);
-
-
-            mPassTime(stardateBoost);
-            Work.mStardate += stardateBoost;
 
             Double factor = Work.GetShipActivityModifier(enterprise, null, Utility.ShipActivity.WARP_MOVE);
 
@@ -214,6 +207,13 @@ namespace ClassicTrek
                 ResultBox.ShowError("Not enough energy for warp engines (" + consumed + ").");
                 return false;
             }
+
+            // Miracle Worker?
+            stardateBoost = Work.Activities.CheckWarpMiracle(stardateBoost, mAddMessage);
+
+
+            mPassTime(stardateBoost);
+            Work.mStardate += stardateBoost;
 
             enterprise.EnergyValue -= consumed;
             return true;
@@ -429,7 +429,7 @@ namespace ClassicTrek
         private void SetMoveBtns(Boolean aIsDiffQuad, Double aDistance)
         {
             // A distance under 0.01 is treated as staying put.
-            if ((aDistance < 0.01) || (aIsDiffQuad == false))
+            if (aDistance < 0.01)
             {
                 DisableAll();
                 return;
@@ -441,13 +441,18 @@ namespace ClassicTrek
             EquipmentItem   warp  = Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.WARP_DRIVE);
             Int32           max   = EquipmentItem.GetMaxWarp(warp);
 
-            // Without a navigation lock the Go button stays disabled and the reason is shown.
-            if (ent.HasLockon(out String error) == false)
+            // Without a navigation lock a jump to another quadrant keeps the Go button disabled and
+            // the reason is shown.
+            if (aIsDiffQuad && ent.HasLockon(out String error) == false)
             {
                 DisableAll();
                 ResultBox.ShowWarning("Galactic Navigation unavailable due to: " + error);
                 return;
             }
+
+            // Otherwise the speed bar sets Go for its current speed: impulse within the
+            // quadrant, warp to another one.
+            spdScrollBar.UpdateValues(aIsDiffQuad);
         }
 
         private void DisableAll()

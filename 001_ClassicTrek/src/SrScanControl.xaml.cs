@@ -1347,8 +1347,9 @@ namespace ClassicTrek
             shieldPercent += 10;
 
          // The lower bound of 10 means any hit on raised shields costs at least 10 shield points,
-         // even a smaller one. The caller floors hull damage at 0 for that case.
-         int shieldDamage = Utility.Clamp( (int)( aDamage * shieldPercent / 100.0 ), 10, Utility.Work.mMaxShieldStrength );
+         // even a smaller one. The caller floors hull damage at 0 for that case. The shields never
+         // absorb more than they hold; the rest of the hit reaches the hull.
+         int shieldDamage = Math.Min( Utility.Clamp( (int)( aDamage * shieldPercent / 100.0 ), 10, Utility.Work.mMaxShieldStrength ), Utility.Work.mCurShieldStrength );
          return shieldDamage;
       }
 

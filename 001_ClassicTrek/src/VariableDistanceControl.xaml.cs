@@ -110,7 +110,7 @@ namespace ClassicTrek
         public void SetThumbValue(string aDecimalValue)
         {
             double val;
-            if (!Double.TryParse(aDecimalValue, out val))
+            if (!Double.TryParse(aDecimalValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val))
                 return;
             // The cast truncates toward zero, so 1.509 becomes 150.
             int setVal = (int)(val * 100);

@@ -116,9 +116,9 @@ namespace DorvaLix
                                || dSec.IsAsteroid() || dSec.IsStar()
                                || dSec.IsBlackHole() || dSec.IsShip())
                     {
-                        // Steps below 0.1 still lie inside the ship's own sector, so the ship
-                        // never counts as blocking itself.
-                        if (d >= 0.1)
+                        // The ship never counts as blocking itself; any other sector, the
+                        // adjacent one included, blocks.
+                        if (dSec.Row != curSec.Row || dSec.Col != curSec.Col)
                         {
                             errmsg = "Blocked by " + ShipItem.TypeToName(dSec.GetContentType()) + " at " + dSec.ToShortString();
                             badSec = dSec;

@@ -11,7 +11,7 @@ namespace DorvaLix
     [Serializable()]
     public class EquipmentItem : InventoryItem
     {
-        public static string CLASS_NAME = typeof(PersonnelItem).ToString();
+        public static string CLASS_NAME = typeof(EquipmentItem).ToString();
         private static Logger logger = LogManager.GetCurrentClassLogger();
 
         public enum EquipLevelType

@@ -18,7 +18,7 @@ namespace DorvaLix
         //
         // Static variables
         //
-        public static string CLASS_NAME = typeof(PersonnelList).ToString();
+        public static string CLASS_NAME = typeof(EquipmentList).ToString();
         private static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
 
         //
@@ -114,7 +114,7 @@ namespace DorvaLix
         //
         public void Set(EquipmentList aFrom)
         {
-            mTheList = new List<EquipmentItem>();
+            mTheList = new List<EquipmentItem>(aFrom.mTheList.Count);
             foreach (EquipmentItem item in aFrom.mTheList)
             {
                 mTheList.Add(new EquipmentItem(item));

@@ -116,7 +116,7 @@ namespace DorvaLix
         }
         public EventItem GetItem(int idx)
         {
-            if (idx >= mTheList.Count) { return null; }
+            if (idx < 0 || idx >= mTheList.Count) { return null; }
             return mTheList[idx];
         }
 
@@ -482,7 +482,9 @@ namespace DorvaLix
                 if ( (!cItem.CompletedValue)
                 && cItem.SpyValue != null
                 && cItem.SpyValue.QuadRValue == aQuadR
-                && cItem.SpyValue.QuadCValue == aQuadC)
+                && cItem.SpyValue.QuadCValue == aQuadC
+                && cItem.SpyValue.SecRValue == aSecR
+                && cItem.SpyValue.SecCValue == aSecC)
                 {
                     return true;
                 }
@@ -539,8 +541,9 @@ namespace DorvaLix
                 }
             }
             List<ResultLine> msgs;
+            EventItem addGrave = GetTypeStatus(EventItem.SpecEvent.GRAVEYARD, EventItem.EType.ADDOBJECTIVE);
             EventItem rmGrave = GetTypeStatus(EventItem.SpecEvent.GRAVEYARD, EventItem.EType.REMOVE_OBJECTIVE);
-            if (rmGrave != null && !rmGrave.CompletedValue)
+            if (rmGrave != null && addGrave.CompletedValue && !rmGrave.CompletedValue)
             {
                 Quadrant cQuad = Utility.Work.GalaxyMap.GetEnterpriseLocation();
                 if (cQuad.Row == rmGrave.SpyValue.QuadRValue
@@ -588,9 +591,9 @@ namespace DorvaLix
                     // the turn becomes 60 and the message says 10 starticks.
                     int nDate = Utility.Work.mStardate + 10;
                     if (nDate < rmSRescue.TurnValue) { rmSRescue.TurnValue = nDate; }
-                    // This call also writes nDate into the victory item's FinishStardate, so the
-                    // objective list shows the same deadline as the remove event.
-                    Utility.Work.Events.SetEventCompletionDate(EventItem.SpecEvent.SRESCUE, nDate);
+                    // This call also writes the due turn into the victory item's FinishStardate, so
+                    // the objective list shows the same deadline as the remove event.
+                    Utility.Work.Events.SetEventCompletionDate(EventItem.SpecEvent.SRESCUE, rmSRescue.TurnValue);
                     int cTurns = rmSRescue.TurnValue - Utility.Work.mStardate;
                     Utility.Work.mScoutMessageSent = true;
                     msgs = new List<ResultLine>();

@@ -358,7 +358,7 @@ namespace DorvaLix
         public void DoLrScan()
         {
             Quadrant lEnterQu = GetEnterpriseLocation();
-            if (Utility.Work.Ships.GetEnterprise() == null)
+            if (lEnterQu == null || Utility.Work.Ships.GetEnterprise() == null)
             {
                 return;
             }

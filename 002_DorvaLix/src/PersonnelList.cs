@@ -93,7 +93,7 @@ namespace DorvaLix
 
         public void Set(PersonnelList aFrom)
         {
-            mTheList = new List<PersonnelItem>();
+            mTheList = new List<PersonnelItem>(aFrom.mTheList.Count);
             foreach (PersonnelItem ri in aFrom.mTheList)
             {
                 mTheList.Add(new PersonnelItem(ri));

@@ -763,9 +763,6 @@ namespace DorvaLix {
 				if ((!aShowRange2) && ((row == (tdOffcenterX - 2)) || (row == (tdOffcenterX + 2)))) {
 					continue; // don't show outer ring
 				}
-				if ((!aShowRange1) && ((row == (tdOffcenterX - 1)) || (row == (tdOffcenterX + 1)))) {
-					continue; // don't show before last ring
-				}
 				for (int col = tdOffcenterY - 2; col <= tdOffcenterY + 2; col++) {
 					if (col < 0 || col >= Sectors [0].Count) {
 						continue; // col is off quadrant, skip
@@ -773,7 +770,7 @@ namespace DorvaLix {
 					if ((!aShowRange2) && ((col == (tdOffcenterY - 2)) || (col == (tdOffcenterY + 2)))) {
 						continue; // don't show outer ring
 					}
-					if ((!aShowRange1) && ((col == (tdOffcenterY - 1)) || (col == (tdOffcenterY + 1)))) {
+					if ((!aShowRange1) && (Math.Abs (row - tdOffcenterX) <= 1) && (Math.Abs (col - tdOffcenterY) <= 1)) {
 						continue; // don't show before last ring
 					}
 					if (row == tdOffcenterX && col == tdOffcenterY) {
@@ -854,9 +851,8 @@ namespace DorvaLix {
 				foreach (Sector ssq in lsq) {
 					if (ssq.IsSupplyShip ()) {
 						ssq.ContentId = -1;
-						// break leaves only the inner loop, so the first supply ship in each row
-						// is cleared.
-						break;
+						// Only the first supply ship in the quadrant is cleared.
+						return;
 					}
 				}
 			}

@@ -67,7 +67,7 @@ namespace DorvaLix {
         /// Reads the source's fields directly, so the copy does not depend on its accessors.
         /// </summary>
         public void Set(ShipActivityList aFrom) {
-            mTheList = new List<ShipActivityItem>();
+            mTheList = new List<ShipActivityItem>(aFrom.mTheList.Count);
             foreach (ShipActivityItem si in aFrom.mTheList) {
                 mTheList.Add(new ShipActivityItem(si));
             }

@@ -110,7 +110,7 @@ namespace DorvaLix
         // Set this instance to a copy of aFrom.
         public void Set(ShipList aFrom)
         {
-            mTheList = new List<ShipItem>();
+            mTheList = new List<ShipItem>(aFrom.mTheList.Count);
             // Reads aFrom's private fields directly; a null aFrom throws here, which ReadFile
             // catches and turns into false.
             foreach (ShipItem item in aFrom.mTheList)

@@ -118,9 +118,9 @@ namespace DorvaLix {
         /// Set new values
         /// </summary>
         public void Set(ShipLogEntryList aFrom) {
-          mTheList = new List<ShipLogEntryItem>();
           // This reads aFrom's field directly, so a null aFrom throws a NullReferenceException
-          // after mTheList has already been replaced.
+          // before mTheList is replaced, and the list keeps its entries.
+          mTheList = new List<ShipLogEntryItem>(aFrom.mTheList.Count);
           foreach (ShipLogEntryItem s in aFrom.mTheList) {
             mTheList.Add(new ShipLogEntryItem(s));
           }
@@ -468,8 +468,9 @@ namespace DorvaLix {
             string saveFile = rdr.ReadToEnd();
             rdr.Close();
             ShipLogEntryList bld = FromXML(saveFile);
-            // An empty file makes FromXML return null, and Set then throws on it, so this returns
-            // false. Otherwise Set copies each read item into this list and takes the read CurIdx.
+            // An empty file makes FromXML return null, and Set then throws on it before changing
+            // anything, so this returns false. Otherwise Set copies each read item into this list
+            // and takes the read CurIdx.
             Set(bld);
           } catch (Exception Ex) {
             logger.Info("ReadFile: Got exception '" + Ex + "'");

@@ -416,9 +416,11 @@ namespace DorvaLix
                     aCurrent.AddItem(ee);
                 }
 
-                // Reports the amount actually added, which can be 0 or negative when the stack was
-                // already full.
-                messages.Add("Found " + fqty + " " + ee.LevelName() + ", added to inventory.");
+                // Reports the amount actually added; a stack already full takes none.
+                if (fqty > 0)
+                    messages.Add("Found " + fqty + " " + ee.LevelName() + ", added to inventory.");
+                else
+                    messages.Add("Found " + ee.QuantityValue + " " + ee.LevelName() + ", but had no room for it (full).");
             }
         }
     }

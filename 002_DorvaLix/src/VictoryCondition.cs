@@ -48,7 +48,8 @@ namespace DorvaLix
 
         private void Set(VictoryCondition aFrom)
         {
-            Items = new List<VictoryConditionItem>();
+            // aFrom is read before Items is replaced, so a null aFrom leaves the items as they were.
+            Items = new List<VictoryConditionItem>(aFrom.Items.Count);
 
             foreach (VictoryConditionItem item in aFrom.Items)
             {
@@ -65,10 +66,10 @@ namespace DorvaLix
         {
             VictoryConditionItem vci = Items.Find(x => x.Name == SAVEFEDERATION_CONDITION);
             // An objective already completed keeps its recorded outcome, and the galaxy map is not
-            // checked again.
+            // checked again. Without the objective nothing is decided.
             if (vci == null || vci.IsCompleted)
             {
-                return vci.IsSuccess;
+                return vci?.IsSuccess ?? TriState.UNDECIDED;
             }
             // Any Klingon left on the map keeps this objective open and the outcome undecided.
             if (Work.GalaxyMap.GetKlingonCount() > 0)
@@ -187,9 +188,11 @@ namespace DorvaLix
             bool ok;
             try
             {
-                StreamWriter file = new StreamWriter(fileName);
-                file.Write(ToXML());
-                file.Close();
+                using (StreamWriter file = new StreamWriter(fileName))
+                {
+                    file.Write(ToXML());
+                    file.Close();
+                }
                 ok = true;
             }
             catch (Exception e)

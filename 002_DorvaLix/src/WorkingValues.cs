@@ -226,9 +226,11 @@ namespace DorvaLix
 		{
 			try
 			{
-				var sw = new StreamWriter(fileName);
-				sw.Write(ToXML());
-				sw.Close();
+				using (var sw = new StreamWriter(fileName))
+				{
+					sw.Write(ToXML());
+					sw.Close();
+				}
 			}
 			catch (Exception ex)
 			{

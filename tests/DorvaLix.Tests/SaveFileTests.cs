@@ -62,13 +62,18 @@ namespace DorvaLix.Tests
 
         /// <summary>
         /// Load Game finds no game in an empty file and refuses one that is not a save; Save Game
-        /// reports a file it cannot write.
+        /// reports a file it cannot write. A list read from an empty file keeps what it held.
         /// </summary>
         [Fact]
         public void LoadAndSaveFailOnABadFile()
         {
             Game.NewEnterprise();
+            Utility.Work.LogEntries.AddEntry("Year 1", "Blue");
+            string lEmpty = Path.GetTempFileName();
 
+            Assert.False(Utility.Work.LogEntries.ReadFile(lEmpty));
+            File.Delete(lEmpty);
+            Assert.Single(Utility.Work.LogEntries.TheListValue);
             Assert.Null(Utility.Work.FromXML(""));
             Assert.Equal("FromXML", Assert.Throws<Exception>(() => Utility.Work.FromXML("not a save file")).Message);
             Assert.False(Utility.Work.WriteFile(Path.Combine(Path.GetTempPath(), "dorvalix-" + Guid.NewGuid(), "save.xml")));

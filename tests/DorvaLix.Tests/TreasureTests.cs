@@ -12,12 +12,12 @@ namespace DorvaLix.Tests
     {
         /// <summary>
         /// SrScanControl.ExploreWreckage on an alien wreck: one device whatever the count; a new
-        /// type is added, a stack already at its limit stays there.
+        /// type is added, a stack already at its limit stays there and says so.
         /// </summary>
         [Theory]
-        [InlineData(Content.ADWRECK, EType.ADEVICE, 1)]
-        [InlineData(Content.PULSEWRECK, EType.PULSE_DISRUPTOR, 10)]
-        public void ExploringAnAlienWreckFindsOneDevice(Content aWreck, EType aDevice, int aStock)
+        [InlineData(Content.ADWRECK, EType.ADEVICE, 1, ", added to inventory.")]
+        [InlineData(Content.PULSEWRECK, EType.PULSE_DISRUPTOR, 10, ", but had no room for it (full).")]
+        public void ExploringAnAlienWreckFindsOneDevice(Content aWreck, EType aDevice, int aStock, string aReport)
         {
             ShipItem lEnt = Game.NewEnterprise();
             lEnt.EquipmentValue.GetEquipType(EType.PULSE_DISRUPTOR).QuantityValue = 10;
@@ -29,7 +29,7 @@ namespace DorvaLix.Tests
             Assert.True(lFound);
             Assert.Equal(0, lEnergy);
             Assert.Equal(aStock, lEnt.EquipmentValue.GetEquipType(aDevice).QuantityValue);
-            Assert.EndsWith(" Basic " + EquipmentItem.ToTypeString(aDevice) + ", added to inventory.", Assert.Single(lMsgs));
+            Assert.Equal("Found 1 Basic " + EquipmentItem.ToTypeString(aDevice) + aReport, Assert.Single(lMsgs));
         }
 
         /// <summary>Each find is energy, crew or equipment in the proportions 50/35/15.</summary>

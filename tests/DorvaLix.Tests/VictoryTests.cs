@@ -50,8 +50,10 @@ namespace DorvaLix.Tests
         {
             Game.NewEnterprise();
             VictoryCondition lVictory = Utility.Work.Victory;
-            lVictory.Items.Add(FedItem());
             var lLines = new List<ResultLine>();
+            // Without the objective nothing is decided yet.
+            Assert.Equal(Tri.UNDECIDED, lVictory.VictorySaveFederation(lLines));
+            lVictory.Items.Add(FedItem());
 
             Assert.Equal(Tri.SUCCESS, lVictory.VictorySaveFederation(lLines));
             Assert.True(lVictory.Items[0].IsCompleted);
@@ -81,7 +83,7 @@ namespace DorvaLix.Tests
 
         /// <summary>
         /// SrScanControl.ExplorePlanet sends the landing party away while a mission event of the
-        /// quadrant is open (MainWindow.AddSpecEvent adds a start and a fail event).
+        /// planet is open (MainWindow.AddSpecEvent adds a start and a fail event).
         /// </summary>
         [Fact]
         public void APlanetIsOnMissionUntilBothItsEventsAreDone()
