@@ -174,8 +174,8 @@ namespace ClassicTrek {
         /// <summary>
         /// Time passes only after the energy check, so a warp refused for lack of energy advances
         /// neither the pass-time callback nor Work.mStardate. Example: distance 2.5 gives 500
-        /// energy and 25 time units. With a modifier of 2.0 the cost becomes 250. The ship needs strictly more energy than the cost, so 250 energy against a cost of
-        /// 250 is refused.
+        /// energy and 25 time units. With a modifier of 2.0 the cost becomes 250. The ship needs
+        /// strictly more energy than the cost, so 250 energy against a cost of 250 is refused.
         /// </summary>
         public static Boolean CheckDeductEnergyForWarpMovement(Quadrant aFrom, Quadrant aTo, out int consumed) {
             double distance = DistanceBetweenPoints(aFrom.Col, aFrom.Row, aTo.Col, aTo.Row);

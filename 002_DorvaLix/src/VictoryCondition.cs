@@ -191,7 +191,6 @@ namespace DorvaLix
                 using (StreamWriter file = new StreamWriter(fileName))
                 {
                     file.Write(ToXML());
-                    file.Close();
                 }
                 ok = true;
             }

@@ -229,7 +229,6 @@ namespace DorvaLix
 				using (var sw = new StreamWriter(fileName))
 				{
 					sw.Write(ToXML());
-					sw.Close();
 				}
 			}
 			catch (Exception ex)
