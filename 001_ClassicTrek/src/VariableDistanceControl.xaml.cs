@@ -46,7 +46,7 @@ namespace ClassicTrek
             // runs. Init swaps in the speed list when the type is not "d".
             SetupVariableDistance();
             if (speedScrollBar != null)
-                speedScrollBar.Maximum = mHundredVals.Count - 1;
+                speedScrollBar.Maximum = mHundredVals.Count;
         }
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace ClassicTrek
             if (mType == "d")
             {
                 descLbl.Content = "Distance";
-                speedScrollBar.Maximum = mHundredVals.Count - 1;
+                speedScrollBar.Maximum = mHundredVals.Count;
                 SetEnergyTimeLabels(0, 0);
                 // A page click moves five entries along the distance list.
                 speedScrollBar.LargeChange = 5;
@@ -310,7 +310,7 @@ namespace ClassicTrek
             int delta = 999;
             for (int i = 0; i < mHundredVals.Count; i++)
             {
-                if (Math.Abs(mHundredVals[i]) - hundVal < delta)
+                if (Math.Abs(mHundredVals[i] - hundVal) < delta)
                 {
                     delta = Math.Abs(mHundredVals[i] - hundVal);
                     ndx = i;

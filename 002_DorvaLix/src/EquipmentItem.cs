@@ -228,10 +228,10 @@ namespace DorvaLix
         {
             try
             {
-                var theWriter = new System.IO.StreamWriter(fileName);
-
-                theWriter.Write(ToXML());
-                theWriter.Close();
+                using (var theWriter = new System.IO.StreamWriter(fileName))
+                {
+                    theWriter.Write(ToXML());
+                }
             }
             catch (Exception theException)
             {

@@ -144,7 +144,7 @@ namespace DorvaLix
         //
         public EquipmentItem GetItem(int idx)
         {
-            if (idx >= mTheList.Count)
+            if (idx < 0 || idx >= mTheList.Count)
             {
                 return null;
             }
@@ -398,9 +398,10 @@ namespace DorvaLix
             try
             {
                 // This overwrites any existing file of that name.
-                StreamWriter fs = new StreamWriter(fileName);
-                fs.Write(this.ToXML());
-                fs.Close();
+                using (StreamWriter fs = new StreamWriter(fileName))
+                {
+                    fs.Write(this.ToXML());
+                }
             }
             catch (Exception ex)
             {

@@ -367,9 +367,10 @@ namespace DorvaLix
             try
             {
                 // Open file as text for writing.
-                StreamWriter writer = new StreamWriter(fileName);
-                writer.Write(ToXML());
-                writer.Close();
+                using (StreamWriter writer = new StreamWriter(fileName))
+                {
+                    writer.Write(ToXML());
+                }
             } // try
             catch (Exception ex)
             {

@@ -421,9 +421,10 @@ namespace DorvaLix
             bool rtnValue;
             try
             {
-                StreamWriter writer = new StreamWriter(fileName);
-                writer.Write(ToXML());
-                writer.Close();
+                using (StreamWriter writer = new StreamWriter(fileName))
+                {
+                    writer.Write(ToXML());
+                }
                 rtnValue = true;
             }
             catch (Exception e)

@@ -61,6 +61,8 @@ namespace DorvaLix
         }
         public void Set(Galaxy aFrom)
         {
+            // aFrom is read before the reset, so a null aFrom throws with this galaxy unchanged.
+            List<List<Quadrant>> lFromQuadrants = aFrom.Quadrants;
             Reset();
             CreateEmptyQuadrants();
 
@@ -71,7 +73,7 @@ namespace DorvaLix
                     // aFrom must have at least RowCount x ColCount quadrants, or indexing throws.
                     // Each quadrant goes through Quadrant's copy constructor rather than being
                     // shared.
-                    Quadrants[c][r] = new Quadrant(aFrom.Quadrants[c][r]);
+                    Quadrants[c][r] = new Quadrant(lFromQuadrants[c][r]);
                 }
             }
         }
@@ -507,9 +509,10 @@ namespace DorvaLix
         {
             try
             {
-                System.IO.StreamWriter lSaveFile = new System.IO.StreamWriter(fileName);
-                lSaveFile.Write(ToXML());
-                lSaveFile.Close();
+                using (System.IO.StreamWriter lSaveFile = new System.IO.StreamWriter(fileName))
+                {
+                    lSaveFile.Write(ToXML());
+                }
             }
             catch (Exception e)
             {
@@ -528,9 +531,10 @@ namespace DorvaLix
                 String text = lFile.ReadToEnd();
                 lFile.Close();
 
-                // FromXML returns null for empty text, and Set then throws, so an empty file also
-                // returns false. A parse failure leaves the current quadrants untouched, but a
-                // failure inside Set leaves them reset or partly copied.
+                // FromXML returns null for empty text, and Set then throws before changing
+                // anything, so an empty file also returns false. A parse failure leaves the current
+                // quadrants untouched, but a failure later inside Set leaves them reset or partly
+                // copied.
                 Galaxy lNewGalaxy = FromXML(text);
                 Set(lNewGalaxy);
             }

@@ -179,9 +179,10 @@ namespace DorvaLix
 			try
 			{
 				// Replaces any existing file. Errors from ToXML end up in the catch as well.
-				StreamWriter sw = new StreamWriter( fileName);
-				sw.Write( ToXML());
-				sw.Close();
+				using( StreamWriter sw = new StreamWriter( fileName))
+				{
+					sw.Write( ToXML());
+				}
 			}
 			catch( Exception ex)
 			{

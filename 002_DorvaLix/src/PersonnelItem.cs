@@ -265,10 +265,10 @@ namespace DorvaLix
         {
             try
             {
-                // If Write throws, Close is skipped and the writer stays open until collected.
-                StreamWriter lSr = new StreamWriter(fileName);
-                lSr.Write(ToXML());
-                lSr.Close();
+                using (StreamWriter lSr = new StreamWriter(fileName))
+                {
+                    lSr.Write(ToXML());
+                }
             }
             catch (Exception lEx)
             {

@@ -118,8 +118,7 @@ namespace DorvaLix
 
         public PersonnelItem GetItem(int idx)
         {
-            // Only the upper bound is checked; idx must not be negative.
-            if (idx >= mTheList.Count) return null;
+            if ((idx < 0) || (idx >= mTheList.Count)) return null;
             PersonnelItem retValue = mTheList[idx];
             return retValue;
         }
@@ -321,9 +320,10 @@ namespace DorvaLix
         {
             try
             {
-                StreamWriter sr = new StreamWriter(fileName);
-                sr.Write(this.ToXML());
-                sr.Close();
+                using (StreamWriter sr = new StreamWriter(fileName))
+                {
+                    sr.Write(this.ToXML());
+                }
             }
             catch (Exception ex)
             {
@@ -670,6 +670,8 @@ namespace DorvaLix
         public void InflictCasualties(int casualties, bool aInjuryOnly, out string msg)
         {
             PersonnelList crewMembers  = GetCrew();
+            // A list with no CREW entry has nobody to hit, so no casualties are reported.
+            if (crewMembers == null) { msg = null; return; }
             // The crew is expanded to one entry per person so each casualty hits a single
             // individual. Someone injured stays in the list and can be picked again.
             List<PersonnelItem> indivList = crewMembers.CrewToIndividuals();

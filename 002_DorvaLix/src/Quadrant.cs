@@ -77,9 +77,11 @@ namespace DorvaLix {
 		/// </summary>
 		public void Set (Quadrant aFrom) {
 			int x, y;
+			// aFrom is read before the reset, so a null aFrom throws with this quadrant unchanged.
+			int tdRow = aFrom.Row;
 			Reset ();
 			CreateEmptySectors ();
-			Row = aFrom.Row;
+			Row = tdRow;
 			Col = aFrom.Col;
 			IsExplored = aFrom.IsExplored;
 			IsNebula = aFrom.IsNebula;
@@ -201,7 +203,8 @@ namespace DorvaLix {
 			SetupQuadrant (Row, Col, tNumStars, tNumAsteroids, tNumKlingons, false, false, true, aYear);
 
 			// take 1 random sector two away from the black hole and put a planet there for this mission
-			List<Sector> tL = GetAdjacentSectors (GetBholeLocation (), false, true);
+			// Only an empty sector is taken, so nothing placed above is overwritten.
+			List<Sector> tL = GetAdjacentSectors (GetBholeLocation (), false, true).FindAll (x => x.IsEmpty ());
 			// The sector is picked even when no planet is added. The pick throws if the quadrant
 			// has no black hole.
 			Sector tdS = tL [Utility.rnd.Next (tL.Count)];
@@ -443,9 +446,9 @@ namespace DorvaLix {
 
 		public bool WriteFile (string fileName) {
 			try {
-				StreamWriter writer = new StreamWriter (fileName);
-				writer.Write (ToXML ());
-				writer.Close ();
+				using (StreamWriter writer = new StreamWriter (fileName)) {
+					writer.Write (ToXML ());
+				}
 			} catch (Exception e) {
 				logger.Info ("WriteFile: Got exception '" + e + "'");
 				return false;
@@ -459,8 +462,8 @@ namespace DorvaLix {
 				string tOut = reader.ReadToEnd ();
 				reader.Close ();
 				Quadrant tQ = FromXML (tOut);
-				// An empty file makes FromXML return null, and Set then throws, so ReadFile
-				// returns false.
+				// An empty file makes FromXML return null, and Set then throws before changing
+				// anything, so ReadFile returns false.
 				Set (tQ);
 			} catch (Exception e) {
 				logger.Info ("ReadFile: Got exception '" + e + "'");

@@ -208,9 +208,10 @@ namespace DorvaLix
       {
          try
          {
-            StreamWriter sw = new StreamWriter(fileName);
-            sw.Write(ToXML());
-            sw.Close();
+            using (StreamWriter sw = new StreamWriter(fileName))
+            {
+               sw.Write(ToXML());
+            }
          }
          catch (Exception e)
          {

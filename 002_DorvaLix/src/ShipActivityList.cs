@@ -80,9 +80,9 @@ namespace DorvaLix {
             mTheList.Add(aitem);
         }
         public int GetCount() { return mTheList.Count; }
-        // Returns null if idx is >= count
+        // Returns null if idx is negative or >= count
         public ShipActivityItem GetItem(int idx) {
-            if (idx >= mTheList.Count) return null;
+            if (idx < 0 || idx >= mTheList.Count) return null;
             return mTheList[idx];
         }
         // Removes requested index.  Returns false if index is out of range.
@@ -211,9 +211,9 @@ namespace DorvaLix {
         /// </summary>
         public bool WriteFile(string fileName) {
             try {
-                StreamWriter outfile = new StreamWriter(fileName);
-                outfile.Write(ToXML());
-                outfile.Close();
+                using (StreamWriter outfile = new StreamWriter(fileName)) {
+                    outfile.Write(ToXML());
+                }
             } catch (Exception ex) {
                 logger.Info("WriteFile: Got exception '" + ex + "'");
                 return false;

@@ -228,7 +228,7 @@ namespace DorvaLix
             buf.AppendLine(aIndent + "    mEnergy=" + mEnergy + ", MaxEnergy=" + mMaxEnergy );
             buf.AppendLine();
             if (mPersonnel == null || mPersonnel.GetCount()<1)
-                buf.Append(aIndent + "    mPersonnel is null or empty");
+                buf.AppendLine(aIndent + "    mPersonnel is null or empty");
             else {
                 buf.AppendLine(aIndent + "    mPersonnel (Count=" + mPersonnel.GetCount() + "):");
                 for (int i = 0; i < mPersonnel.GetCount(); i++) {
@@ -252,25 +252,25 @@ namespace DorvaLix
                     }
                     buf.AppendLine(s);
                 }
-                buf.AppendLine(aIndent + "    mEquipment (Count=" + mEquipment.GetCount() + "):");
-                for (int i = 0; i < mEquipment.GetCount(); i++) {
-                    string s;
-                    switch (aDepth) {
-                        case LogDocDepth.LIST_CONTENTS:
-                            s = mEquipment[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", aDepth );
-                            break;
-                        case LogDocDepth.LIST_ITEM_CONTENTS:
-                            s = mEquipment[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", LogDocDepth.LIST_ITEMS);
-                            break;
-                        case LogDocDepth.LIST_ITEMS:
-                            s = mEquipment[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", LogDocDepth.THIS_ONLY);
-                            break;
-                        default:
-                            s = "unknown";
-                            break;
-                    }
-                    buf.AppendLine(s);
+            }
+            buf.AppendLine(aIndent + "    mEquipment (Count=" + mEquipment.GetCount() + "):");
+            for (int i = 0; i < mEquipment.GetCount(); i++) {
+                string s;
+                switch (aDepth) {
+                    case LogDocDepth.LIST_CONTENTS:
+                        s = mEquipment[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", aDepth );
+                        break;
+                    case LogDocDepth.LIST_ITEM_CONTENTS:
+                        s = mEquipment[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", LogDocDepth.LIST_ITEMS);
+                        break;
+                    case LogDocDepth.LIST_ITEMS:
+                        s = mEquipment[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", LogDocDepth.THIS_ONLY);
+                        break;
+                    default:
+                        s = "unknown";
+                        break;
                 }
+                buf.AppendLine(s);
             }
             buf.AppendLine(aIndent + "    End of ShipItem");
             return buf.ToString();

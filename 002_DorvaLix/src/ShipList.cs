@@ -446,9 +446,10 @@ namespace DorvaLix
             {
                 // A relative fileName resolves against the process's current directory; an
                 // existing file is overwritten.
-                System.IO.StreamWriter sw = new System.IO.StreamWriter(fileName);
-                sw.Write(ToXML());
-                sw.Close();
+                using (System.IO.StreamWriter sw = new System.IO.StreamWriter(fileName))
+                {
+                    sw.Write(ToXML());
+                }
             }
             catch (Exception ex)
             {

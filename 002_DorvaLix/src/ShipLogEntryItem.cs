@@ -179,9 +179,10 @@ namespace DorvaLix
             {
                 // A relative fileName resolves against the process's current directory; an
                 // existing file is overwritten.
-                StreamWriter sw = new StreamWriter(fileName);
-                sw.Write(ToXML());
-                sw.Close();
+                using (StreamWriter sw = new StreamWriter(fileName))
+                {
+                    sw.Write(ToXML());
+                }
             }
             catch (Exception ex)
             {

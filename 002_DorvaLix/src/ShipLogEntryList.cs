@@ -444,11 +444,11 @@ namespace DorvaLix {
         /// <returns>true=file was completely written</returns>
         public bool WriteFile(string fileName) {
           try {
-            // An existing file is overwritten. Close flushes the writer, so the text is not
-            // complete on disk until it runs.
-            StreamWriter outputFile = new StreamWriter(fileName);
-            outputFile.Write(ToXML());
-            outputFile.Close();
+            // An existing file is overwritten. Leaving the using block flushes and closes the
+            // writer, so the text is not complete on disk until then.
+            using (StreamWriter outputFile = new StreamWriter(fileName)) {
+              outputFile.Write(ToXML());
+            }
           } catch (Exception Ex) {
             // Any failure is logged at Info and reported only through the false return.
             logger.Info("WriteFile: Got exception '" + Ex + "'");

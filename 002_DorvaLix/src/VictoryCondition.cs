@@ -275,10 +275,10 @@ namespace DorvaLix
                 int vcol;
                 int srow;
                 int scol;
-                // Names that do not parse are skipped. Only the quadrant part of the name is
-                // compared with the Enterprise's quadrant, and the sector part is ignored.
+                // Names that do not parse are skipped. The quadrant part of the name is compared
+                // with the Enterprise's quadrant, and the sector part with row and col.
                 if (!item.IsCompleted && VictoryConditionItem.ExtractCoordFromString(item.Name, out vrow, out vcol, out srow, out scol) &&
-                    vrow == entQuad.Row && vcol == entQuad.Col)
+                    vrow == entQuad.Row && vcol == entQuad.Col && srow == row && scol == col)
                 {
                     return item;
                 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Xunit;
 using EType = DorvaLix.EquipmentItem.EquipmentType;
@@ -62,18 +63,26 @@ namespace DorvaLix.Tests
 
         /// <summary>
         /// Load Game finds no game in an empty file and refuses one that is not a save; Save Game
-        /// reports a file it cannot write. A list read from an empty file keeps what it held.
+        /// reports a file it cannot write. A list, quadrant or galaxy read from an empty file keeps
+        /// what it held.
         /// </summary>
         [Fact]
         public void LoadAndSaveFailOnABadFile()
         {
             Game.NewEnterprise();
             Utility.Work.LogEntries.AddEntry("Year 1", "Blue");
+            var lQuad = new Quadrant { Row = 3 };
+            var lGalaxy = new Galaxy();
+            lGalaxy.Quadrants.Add(new List<Quadrant> { lQuad });
             string lEmpty = Path.GetTempFileName();
 
             Assert.False(Utility.Work.LogEntries.ReadFile(lEmpty));
+            Assert.False(lQuad.ReadFile(lEmpty));
+            Assert.False(lGalaxy.ReadFile(lEmpty));
             File.Delete(lEmpty);
             Assert.Single(Utility.Work.LogEntries.TheListValue);
+            Assert.Equal(3, lQuad.Row);
+            Assert.Same(lQuad, Assert.Single(Assert.Single(lGalaxy.Quadrants)));
             Assert.Null(Utility.Work.FromXML(""));
             Assert.Equal("FromXML", Assert.Throws<Exception>(() => Utility.Work.FromXML("not a save file")).Message);
             Assert.False(Utility.Work.WriteFile(Path.Combine(Path.GetTempPath(), "dorvalix-" + Guid.NewGuid(), "save.xml")));
