@@ -145,8 +145,8 @@ namespace ClassicTrek
         /// </summary>
         private void SetScrollbarThumb()
         {
-            double pixelsPerClick = 1.0 / speedScrollBar.Maximum;
-            speedScrollBar.ViewportSize = (speedScrollBar.Maximum - speedScrollBar.Minimum) * pixelsPerClick / (1 - pixelsPerClick);
+            double stepFraction = 1.0 / speedScrollBar.Maximum;
+            speedScrollBar.ViewportSize = (speedScrollBar.Maximum - speedScrollBar.Minimum) * stepFraction / (1 - stepFraction);
         }
 
         /// <summary>
@@ -197,10 +197,10 @@ namespace ClassicTrek
                     return;
                 }
 
-                // Thumb position 1 maps to the 0 entry, so warpSpeed 0 means impulse.
-                int warpSpeed = (int)speedScrollBar.Value - 1;
+                // Thumb position 1 maps to the 0 entry, so speedIndex 0 means impulse.
+                int speedIndex = (int)speedScrollBar.Value - 1;
                 dist = ToVariableDistance((int)speedScrollBar.Value);
-                if (warpSpeed == 0)
+                if (speedIndex == 0)
                 {
                     distanceLbl.Content = "Impulse";
                     // Impulse is only offered within the current quadrant.

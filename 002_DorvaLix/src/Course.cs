@@ -199,15 +199,15 @@ namespace DorvaLix
             destDistance = Utility.DistanceBetweenPoints(curX, curY, dX, dY);
             // Galaxy coordinates count 10 per quadrant, and distances are given in quadrant units.
             // For example, 25 coordinate units becomes 2.5.
-            destDistance = destDistance / 10;
+            destDistance = destDistance / Quadrant.ColCount;
             errmsg = null;
             return true;
         }
 
         public static bool GetGalSecCoord(Quadrant aQuad, Sector aSec, out double aXCoord, out double aYCoord)
         {
-            int colCount = 10;
-            int rowCount = 10;
+            int colCount = Quadrant.ColCount;
+            int rowCount = Quadrant.RowCount;
             if (aQuad == null || aSec == null)
             {
                 aXCoord = 0;
@@ -229,8 +229,8 @@ namespace DorvaLix
             dSec = null;
             int colCount = Galaxy.ColCount;
             int rowCount = Galaxy.RowCount;
-            int colSpacing = 10;
-            int rowSpacing = 10;
+            int colSpacing = Quadrant.ColCount;
+            int rowSpacing = Quadrant.RowCount;
 
             // Distance is in quadrant units, so it is scaled by 10 to get sector units. A course
             // of 0 with distance 1.5 moves +15 in X.
@@ -259,7 +259,7 @@ namespace DorvaLix
 
             // Truncating the remainder gives the sector within the quadrant. For example, an X of
             // 23.5 gives sector column 3.
-            dSec = dQuad.GetSector((int)(destY % rowSpacing), (int)(destX % rowSpacing));
+            dSec = dQuad.GetSector((int)(destY % rowSpacing), (int)(destX % colSpacing));
             if(dSec == null)
             {
                 errmsg = "No destination sector";

@@ -21,7 +21,7 @@ namespace DorvaLix
         [XmlIgnore]
         private Action<object> mHandleWaitState;
 
-        // 10 rows (0-9), 10 columns (0-9)
+        // RowCount rows by ColCount columns (8x8 up to 10x10, see SetGalaxySize)
         public List<List<Quadrant>> Quadrants; // format [row][column]
 
         public Galaxy() { Reset(); }
@@ -45,13 +45,12 @@ namespace DorvaLix
         {
             List<List<Quadrant>> lQuadrants = new List<List<Quadrant>>();
 
-            for (int c = 0; c < RowCount; c++)
+            for (int r = 0; r < RowCount; r++)
             {
                 List<Quadrant> lNewList = new List<Quadrant>();
-                for (int r = 0; r < ColCount; r++)
+                for (int c = 0; c < ColCount; c++)
                 {
-                    // The outer index is the row, matching the [row][column] layout.
-                    lNewList.Add(new Quadrant(c, r, false));
+                    lNewList.Add(new Quadrant(r, c, false));
                 }
 
                 // Rows are appended to the existing Quadrants list, so Reset must run first or the
@@ -66,14 +65,14 @@ namespace DorvaLix
             Reset();
             CreateEmptyQuadrants();
 
-            for (int c = 0; c < RowCount; c++)
+            for (int r = 0; r < RowCount; r++)
             {
-                for (int r = 0; r < ColCount; r++)
+                for (int c = 0; c < ColCount; c++)
                 {
                     // aFrom must have at least RowCount x ColCount quadrants, or indexing throws.
                     // Each quadrant goes through Quadrant's copy constructor rather than being
                     // shared.
-                    Quadrants[c][r] = new Quadrant(lFromQuadrants[c][r]);
+                    Quadrants[r][c] = new Quadrant(lFromQuadrants[r][c]);
                 }
             }
         }
@@ -113,21 +112,21 @@ namespace DorvaLix
                     {
                         Quadrant lQu = Quadrants[r][c];
 
-                        int lKlingonsQuad = Utility.rnd.Next(8);
-                        // Random.Next(n) returns 0..n-1. With 3 Klingons in year 2 the bound is 6,
-                        // giving 0..5 starbases. A bound of 0 or less is forced to 0 because Next
+                        int lStarsQuad = Utility.rnd.Next(8);
+                        // Random.Next(n) returns 0..n-1. With 3 stars in year 2 the bound is 6,
+                        // giving 0..5 asteroids. A bound of 0 or less is forced to 0 because Next
                         // throws on a negative argument.
-                        int lStarbasesQuad = 7 - lKlingonsQuad + aYear;
-                        if (lStarbasesQuad > 0)
+                        int lAsteroidsQuad = 7 - lStarsQuad + aYear;
+                        if (lAsteroidsQuad > 0)
                         {
-                            lStarbasesQuad = Utility.rnd.Next(lStarbasesQuad);
+                            lAsteroidsQuad = Utility.rnd.Next(lAsteroidsQuad);
                         }
                         else
                         {
-                            lStarbasesQuad = 0;
+                            lAsteroidsQuad = 0;
                         }
-                        int lPlanetsQuad = 0;
-                        lQu.SetupQuadrant(r, c, lKlingonsQuad, lStarbasesQuad, lPlanetsQuad, false, false, false, aYear);
+                        int lKlingonsQuad = 0;
+                        lQu.SetupQuadrant(r, c, lStarsQuad, lAsteroidsQuad, lKlingonsQuad, false, false, false, aYear);
                     }
                 }
             }
@@ -161,16 +160,16 @@ namespace DorvaLix
             }
 
             // Put Enterprise in a random quadrant
-            GetRandomNonEventQuadrant(out int r2, out int c2 );
-            Quadrant lQu2 = Quadrants[r2][c2];
+            GetRandomNonEventQuadrant(out int lEntRow, out int lEntCol );
+            Quadrant lEntQu = Quadrants[lEntRow][lEntCol];
             // In year 3 this gives 6000, and the ship is created with 5400 (90%) as its first
             // value.
             int lShipBasePower = 4500 + aYear * 500;
-            ShipItem lSh2 = Utility.Work.Ships.AddNewShip("Enterprise", (int)(lShipBasePower * 0.9), lShipBasePower, PersonnelList.GenerateEnterpriseComplement(), EquipmentList.GenerateEnterpriseComplement(), ShipItem.ContentType.ENTERPRISE);
-            Utility.Work.mEnterpriseId = lSh2.IdValue;
-            lQu2.PlaceItemRandom(lSh2.IdValue, false);
+            ShipItem lEnterprise = Utility.Work.Ships.AddNewShip(Utility.ENTERPRISE_NAME, (int)(lShipBasePower * 0.9), lShipBasePower, PersonnelList.GenerateEnterpriseComplement(), EquipmentList.GenerateEnterpriseComplement(), ShipItem.ContentType.ENTERPRISE);
+            Utility.Work.mEnterpriseId = lEnterprise.IdValue;
+            lEntQu.PlaceItemRandom(lEnterprise.IdValue, false);
             // The starting quadrant is marked explored so the player sees it at once.
-            lQu2.IsExplored = true;
+            lEntQu.IsExplored = true;
         }
 
         private void GetRandomNonEventQuadrant(out int aRow, out int aCol)
@@ -194,9 +193,9 @@ namespace DorvaLix
         {
             int lRow, lCol;
 
-            int numColon = numPl - aMissionPlanets;
+            int numColonies = numPl - aMissionPlanets;
             int numMissionPlanet = aMissionPlanets;
-            while (numColon > 0)
+            while (numColonies > 0)
             {
                 lRow = Utility.rnd.Next(Quadrants.Count);
                 lCol = Utility.rnd.Next(Quadrants[0].Count);
@@ -206,7 +205,7 @@ namespace DorvaLix
                     ShipItem.ContentType lContentType = ShipItem.ContentType.COLONY1;
                     ShipItem lSh = Utility.Work.Ships.AddNewShip("Colony", 2000, 2000, new PersonnelList(), new EquipmentList(), lContentType);
                     lQu.PlaceItemRandom(lSh.IdValue, false);
-                    numColon--;
+                    numColonies--;
                 }
             }
             while (numMissionPlanet > 0)
@@ -343,10 +342,10 @@ namespace DorvaLix
                 for (int c = 0; c < ColCount; c++)
                 {
                     Quadrant lQu = Quadrants[r][c];
-                    int lKlingonsQuad = 2 + r / 2;
-                    int lStarbasesQuad = 2 + c / 2;
-                    int lPlanetsQuad = 1;
-                    lQu.SetupQuadrant(r, c, lKlingonsQuad, lPlanetsQuad, lStarbasesQuad, false, true, false, 3);
+                    int lStarsQuad = 2 + r / 2;
+                    int lKlingonsQuad = 2 + c / 2;
+                    int lAsteroidsQuad = 1;
+                    lQu.SetupQuadrant(r, c, lStarsQuad, lAsteroidsQuad, lKlingonsQuad, false, true, false, 3);
                 }
             }
         }
@@ -390,30 +389,30 @@ namespace DorvaLix
                             if (IsOuterRing(dR, dC))
                             {
                                 // Outer-ring corners are never revealed, and no outer-ring cell is
-                                // revealed below long-range level 4. At level 4 only the
+                                // revealed below long-range level SUPERB. At level SUPERB only the
                                 // straight-line cells (2,0), (0,2), (-2,0) and (0,-2) are
-                                // revealed; level 5 adds the rest.
+                                // revealed; level LEGENDARY adds the rest.
                                 if (dR == -2 && dC == -2 || dR == -2 && dC == 2
                                         || dR == 2 && dC == -2 || dR == 2 && dC == 2
-                                        || (int)lEqLrScan.EquipLevelValue < 4)
+                                        || lEqLrScan.EquipLevelValue < EquipmentItem.EquipLevelType.SUPERB)
                                 {
                                     continue;
                                 }
-                                if (dR == 0 || dC == 0 || (int)lEqLrScan.EquipLevelValue >= 5)
+                                if (dR == 0 || dC == 0 || lEqLrScan.EquipLevelValue >= EquipmentItem.EquipLevelType.LEGENDARY)
                                 {
                                     Quadrants[lR][lC].IsExplored = true;
                                 }
                             }
                             else if (IsInnerRing(dR, dC))
                             {
-                                // Inner ring: edge neighbours need long-range level 2, and
-                                // diagonal neighbours need level 3.
-                                if ((int)lEqLrScan.EquipLevelValue < 2)
+                                // Inner ring: edge neighbours need long-range level ORDINARY, and
+                                // diagonal neighbours need level VETERAN.
+                                if (lEqLrScan.EquipLevelValue < EquipmentItem.EquipLevelType.ORDINARY)
                                 {
                                     continue;
                                 }
                                 else if (((dR == -1 && dC == -1) || (dR == -1 && dC == 1)
-                                        || (dR == 1 && dC == -1) || (dR == 1 && dC == 1)) && (int)lEqLrScan.EquipLevelValue < 3)
+                                        || (dR == 1 && dC == -1) || (dR == 1 && dC == 1)) && lEqLrScan.EquipLevelValue < EquipmentItem.EquipLevelType.VETERAN)
                                 {
                                     continue;
                                 }
@@ -425,9 +424,9 @@ namespace DorvaLix
                             else
                             {
                                 // The Enterprise's own quadrant is revealed when either sensor is
-                                // at level 2 or more.
-                                if ((lEqSrScan == null || (int)lEqSrScan.EquipLevelValue < 2)
-                                        && (lEqLrScan == null || (int)lEqLrScan.EquipLevelValue < 2))
+                                // at level ORDINARY or more.
+                                if ((lEqSrScan == null || lEqSrScan.EquipLevelValue < EquipmentItem.EquipLevelType.ORDINARY)
+                                        && (lEqLrScan == null || lEqLrScan.EquipLevelValue < EquipmentItem.EquipLevelType.ORDINARY))
                                 {
                                     continue;
                                 }
@@ -487,8 +486,8 @@ namespace DorvaLix
                     XmlSerializer lSerializer;
                     lSerializer = new XmlSerializer(typeof(Galaxy));
 
-                    System.IO.StringReader lSw = new System.IO.StringReader(xml);
-                    lGalaxy = (Galaxy)lSerializer.Deserialize(lSw);
+                    System.IO.StringReader lReader = new System.IO.StringReader(xml);
+                    lGalaxy = (Galaxy)lSerializer.Deserialize(lReader);
                 }
                 catch (Exception e)
                 {
@@ -549,9 +548,9 @@ namespace DorvaLix
         {
             // Returns the first match in row-major order, or null if the Enterprise is in no
             // quadrant.
-            foreach (List<Quadrant> lQuadColList in Quadrants)
+            foreach (List<Quadrant> lQuadRowList in Quadrants)
             {
-                foreach (Quadrant lQu in lQuadColList)
+                foreach (Quadrant lQu in lQuadRowList)
                 {
                     if (lQu.GetEnterpriseLocation() != null)
                     {
@@ -566,9 +565,9 @@ namespace DorvaLix
         {
             // Matches on each quadrant's stored Row/Col instead of indexing, so out-of-range
             // coordinates return null rather than throwing.
-            foreach (List<Quadrant> lQuadColList in Quadrants)
+            foreach (List<Quadrant> lQuadRowList in Quadrants)
             {
-                foreach (Quadrant lQu in lQuadColList)
+                foreach (Quadrant lQu in lQuadRowList)
                 {
                     if (lQu.Row == aRow && lQu.Col == aCol)
                     {

@@ -119,7 +119,7 @@ namespace DorvaLix
             // ADWRECK and PULSEWRECK always yield exactly one fixed item and ignore treasureCnt.
             if (aConType == ShipItem.ContentType.ADWRECK)
             {
-                EquipmentItem anoneq = new EquipmentItem(
+                EquipmentItem newEquip = new EquipmentItem(
                     Utility.Work.GetNextId(),
                     EquipmentItem.EquipmentType.ADEVICE,
                     EquipmentItem.EquipLevelType.ORDINARY,
@@ -127,12 +127,12 @@ namespace DorvaLix
                     EquipmentItem.ToTypeString(EquipmentItem.EquipmentType.ADEVICE),
                     1, 0, 99);
 
-                foundEquip.AddItem(anoneq);
+                foundEquip.AddItem(newEquip);
                 isFound = true;
             }
             else if (aConType == ShipItem.ContentType.PULSEWRECK)
             {
-                EquipmentItem anoneq = new EquipmentItem(
+                EquipmentItem newEquip = new EquipmentItem(
                     Utility.Work.GetNextId(),
                     EquipmentItem.EquipmentType.PULSE_DISRUPTOR,
                     EquipmentItem.EquipLevelType.ORDINARY,
@@ -140,7 +140,7 @@ namespace DorvaLix
                     EquipmentItem.ToTypeString(EquipmentItem.EquipmentType.PULSE_DISRUPTOR),
                     1, 0, 99);
 
-                foundEquip.AddItem(anoneq);
+                foundEquip.AddItem(newEquip);
                 isFound = true;
             }
             else
@@ -158,16 +158,16 @@ namespace DorvaLix
                             break;
 
                         case TreasureType.EQUIPMENT:
-                            EquipmentItem anoneq = GetFoundEquipment(aConType);
-                            foundEquip.AddItem(anoneq);
+                            EquipmentItem newEquip = GetFoundEquipment(aConType);
+                            foundEquip.AddItem(newEquip);
                             isFound = true;
                             break;
 
                         default:
                             // CREW and anything else not handled above fall here. UNDECIDED allows
                             // any race.
-                            var apers = GetRescuedPersonnel(Utility.TriState.UNDECIDED);
-                            foundPeople.AddItem(apers);
+                            var rescuedPers = GetRescuedPersonnel(Utility.TriState.UNDECIDED);
+                            foundPeople.AddItem(rescuedPers);
                             isFound = true;
                             break;
                     }

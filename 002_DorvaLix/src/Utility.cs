@@ -317,7 +317,7 @@ namespace DorvaLix
         public static double ConvertRadiansToDegrees(double radians)
         {
             // 180/pi = 57.29577951308232
-            return 57.29577951308232 * radians;
+            return 180 / Math.PI * radians;
         }
 
         public static SolidColorBrush ToSolidColorBrush(string aColorName)

@@ -199,14 +199,14 @@ namespace DorvaLix
 		/// </summary>
 		public WorkingValues FromXML(string xml)
 		{
-			WorkingValues aWv = null;
+			WorkingValues wv = null;
 
 			if (xml != null && xml.Length > 0)
 			{
 				try
 				{
 					var ser = new XmlSerializer(typeof(WorkingValues));
-					aWv = (WorkingValues)ser.Deserialize(new StringReader(xml));
+					wv = (WorkingValues)ser.Deserialize(new StringReader(xml));
 				}
 				catch (Exception ex)
 				{
@@ -214,7 +214,7 @@ namespace DorvaLix
 					throw new Exception("FromXML", ex);
 				}
 			}
-			return aWv;
+			return wv;
 		}
 
 
@@ -253,12 +253,12 @@ namespace DorvaLix
 				string strInput = sr.ReadToEnd();
 				sr.Close();
 
-				WorkingValues aWv = FromXML(strInput);
+				WorkingValues wv = FromXML(strInput);
 				// The galaxy size is set from the loaded mission year before copying, so the copy
 				// made in Set carries the sized galaxy. An empty file makes FromXML return null,
 				// and this line then throws. That exception is caught below and reported as false.
-				aWv.GalaxyMap.SetGalaxySize(aWv.mMissionYear);
-				Set(aWv);
+				wv.GalaxyMap.SetGalaxySize(wv.mMissionYear);
+				Set(wv);
 
 			}
 			catch (Exception ex)
@@ -281,19 +281,19 @@ namespace DorvaLix
 	    public EquipmentItem GetEnterpriseEquipment(EquipmentItem.EquipmentType aEquipType)
 	    {
 	        // Get the Enterprise and then get the Equipment item
-	        ShipItem aShip = Utility.Work.Ships.GetEnterprise();
+	        ShipItem enterprise = Utility.Work.Ships.GetEnterprise();
 
 	        // Null when no Enterprise ship exists.
-	        return (aShip == null) ? null : aShip.EquipmentValue.GetEquipType(aEquipType);
+	        return (enterprise == null) ? null : enterprise.EquipmentValue.GetEquipType(aEquipType);
 	    }
 
 
         public PersonnelItem GetEnterprisePersonnel(PersonnelItem.PersType aPersType)
         {
             // Get the Enterprise and then get the Personnel item
-            ShipItem aShip = Utility.Work.Ships.GetEnterprise();
+            ShipItem enterprise = Utility.Work.Ships.GetEnterprise();
 
-            return (aShip == null) ? null : aShip.PersonnelValue.GetPersType(aPersType);
+            return (enterprise == null) ? null : enterprise.PersonnelValue.GetPersType(aPersType);
         }
 
 
