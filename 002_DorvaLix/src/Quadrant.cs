@@ -144,8 +144,8 @@ namespace DorvaLix {
 
 			for (int x = 0; x < aNumAsteroids; x++) {
 				ShipItem.ContentType tt = ShipItem.ContentType.ASTEROID1;
-				ShipItem tdAstroid = Utility.Work.Ships.AddNewShip ("Asteroid", 100, 100, new PersonnelList (), new EquipmentList (), tt);
-				PlaceItemRandom (tdAstroid?.IdValue ?? -1, false);
+				ShipItem tdAsteroid = Utility.Work.Ships.AddNewShip ("Asteroid", 100, 100, new PersonnelList (), new EquipmentList (), tt);
+				PlaceItemRandom (tdAsteroid?.IdValue ?? -1, false);
 			}
 			return PlaceKlingons (null, aNumKlingons, aYear);
 		}
@@ -313,24 +313,24 @@ namespace DorvaLix {
 			PersonnelItem tpPers;
 			PersonnelItem.PersLevelType tLvl;
 			switch (Utility.Work.mMissionYear) {
-				case 5: // always learned, low chance exceptional
+				case 5: // mostly SUPERB, low chance LEGENDARY
 					// Next(100) > 70 holds for 71..99, i.e. 29 of 100 rolls. The year-3 test (>
 					// 20) holds on 79 and the year-2 test (> 50) on 49.
 					tLvl = Utility.rnd.Next (100) > 70
 						? PersonnelItem.PersLevelType.LEGENDARY
 						: PersonnelItem.PersLevelType.SUPERB;
 					break;
-				case 4: // mostly veteran, low chance learned
+				case 4: // mostly VETERAN, low chance SUPERB
 					tLvl = Utility.rnd.Next (100) > 70
 						? PersonnelItem.PersLevelType.SUPERB
 						: PersonnelItem.PersLevelType.VETERAN;
 					break;
-				case 3: // mostly veteran, low chance normal
+				case 3: // mostly VETERAN, low chance ORDINARY
 					tLvl = Utility.rnd.Next (100) > 20
 						? PersonnelItem.PersLevelType.VETERAN
 						: PersonnelItem.PersLevelType.ORDINARY;
 					break;
-				case 2: // even chance veteran or normal
+				case 2: // even chance VETERAN or ORDINARY
 					tLvl = Utility.rnd.Next (100) > 50
 						? PersonnelItem.PersLevelType.VETERAN
 						: PersonnelItem.PersLevelType.ORDINARY;
@@ -459,9 +459,9 @@ namespace DorvaLix {
 		public bool ReadFile (string fileName) {
 			try {
 				StreamReader reader = new StreamReader (fileName);
-				string tOut = reader.ReadToEnd ();
+				string tXml = reader.ReadToEnd ();
 				reader.Close ();
-				Quadrant tQ = FromXML (tOut);
+				Quadrant tQ = FromXML (tXml);
 				// An empty file makes FromXML return null, and Set then throws before changing
 				// anything, so ReadFile returns false.
 				Set (tQ);
@@ -486,9 +486,9 @@ namespace DorvaLix {
 				return null;
 			}
 			Point tPt = (Point)aPt;
-			int tCol = (int)(tPt.X / 80.0);
-			int tRow = (int)(tPt.Y / 80.0);
-			if ((tCol < 0) || (tCol >= 10) || (tRow < 0) || (tRow >= 10)) {
+			int tCol = (int)(tPt.X / Sector.PixelWidth);
+			int tRow = (int)(tPt.Y / Sector.PixelHeight);
+			if ((tCol < 0) || (tCol >= ColCount) || (tRow < 0) || (tRow >= RowCount)) {
 				return null;
 			}
 			aOffset = GetClickRelativeLocInSector (tPt);
@@ -498,10 +498,10 @@ namespace DorvaLix {
 		public Point GetClickRelativeLocInSector (Point aPt) {
 			// The offset is from the sector centre: (170, 95) falls in column 2, row 1 with offset
 			// (-30, -25).
-			int tInsectX = (int)(aPt.X % 80.0);
-			int tInsectY = (int)(aPt.Y % 80.0);
-			int x = tInsectX - 40;
-			int y = tInsectY - 40;
+			int tInSectorX = (int)(aPt.X % Sector.PixelWidth);
+			int tInSectorY = (int)(aPt.Y % Sector.PixelHeight);
+			int x = tInSectorX - Sector.PixelWidth / 2;
+			int y = tInSectorY - Sector.PixelHeight / 2;
 			return new Point (x, y);
 		}
 
@@ -755,28 +755,28 @@ namespace DorvaLix {
 				return lRet;
 			}
 
-			int tdOffcenterX = centerS.Row;
-			int tdOffcenterY = centerS.Col;
+			int tdCenterRow = centerS.Row;
+			int tdCenterCol = centerS.Col;
 
 			// for simplicity we are always using a 5x5 drawing area
-			for (int row = tdOffcenterX - 2; row <= tdOffcenterX + 2; row++) {
+			for (int row = tdCenterRow - 2; row <= tdCenterRow + 2; row++) {
 				if (row < 0 || row >= Sectors.Count) {
 					continue; // row is off quadrant, skip
 				}
-				if ((!aShowRange2) && ((row == (tdOffcenterX - 2)) || (row == (tdOffcenterX + 2)))) {
+				if ((!aShowRange2) && ((row == (tdCenterRow - 2)) || (row == (tdCenterRow + 2)))) {
 					continue; // don't show outer ring
 				}
-				for (int col = tdOffcenterY - 2; col <= tdOffcenterY + 2; col++) {
+				for (int col = tdCenterCol - 2; col <= tdCenterCol + 2; col++) {
 					if (col < 0 || col >= Sectors [0].Count) {
 						continue; // col is off quadrant, skip
 					}
-					if ((!aShowRange2) && ((col == (tdOffcenterY - 2)) || (col == (tdOffcenterY + 2)))) {
+					if ((!aShowRange2) && ((col == (tdCenterCol - 2)) || (col == (tdCenterCol + 2)))) {
 						continue; // don't show outer ring
 					}
-					if ((!aShowRange1) && (Math.Abs (row - tdOffcenterX) <= 1) && (Math.Abs (col - tdOffcenterY) <= 1)) {
+					if ((!aShowRange1) && (Math.Abs (row - tdCenterRow) <= 1) && (Math.Abs (col - tdCenterCol) <= 1)) {
 						continue; // don't show before last ring
 					}
-					if (row == tdOffcenterX && col == tdOffcenterY) {
+					if (row == tdCenterRow && col == tdCenterCol) {
 						continue; // this is the ship not an adjacent sector
 					}
 					// show it
@@ -791,17 +791,17 @@ namespace DorvaLix {
 		/// black hole, then updates both events and renames the victory condition. It throws if no
 		/// such empty sector exists.
 		/// </summary>
-		public void MoveResearchBase (int aSecRValue, int aSecCValue, EventItem ei) {
+		public void MoveResearchBase (int aSecRow, int aSecCol, EventItem ei) {
 			VictoryConditionItem vci =
 				Utility.Work.Victory.Items.Find (x => x.Name == ei.TextValue);
 			if (vci == null) {
 				logger.Error ("Cannot find victory condition for research base. Keeping same");
 				return;
 			}
-			EventItem deliev = Utility.Work.Events.TheListValue.FindAll (x => !x.CompletedValue
+			EventItem evacEvent = Utility.Work.Events.TheListValue.FindAll (x => !x.CompletedValue
 				&& x.ETypeValue == EventItem.EType.REMOVE_OBJECTIVE)
 				.Find (x => x.TextValue.StartsWith ("Evacuate research base"));
-			if (deliev == null) {
+			if (evacEvent == null) {
 				logger.Error ("Cannot find fulfillment condition for research base. Keeping same");
 				return;
 			}
@@ -809,19 +809,19 @@ namespace DorvaLix {
 			List<Sector> lSec = GetAdjacentSectors (GetBholeLocation (), true, false);
 			// The id is read before the source is cleared. The source is never a candidate, since
 			// non-empty sectors are dropped below.
-			int tdStarBase = Sectors [aSecRValue] [aSecCValue].ContentId;
+			int tdBaseId = Sectors [aSecRow] [aSecCol].ContentId;
 			// cleanup any non-empty sectors in the list
-			for (int hello = lSec.Count - 1; hello >= 0; hello--) {
-				if (!lSec [hello].IsEmpty ()) {
-					lSec.RemoveAt (hello);
+			for (int i = lSec.Count - 1; i >= 0; i--) {
+				if (!lSec [i].IsEmpty ()) {
+					lSec.RemoveAt (i);
 				}
 			}
 			Sector tsOut = lSec [Utility.rnd.Next (lSec.Count)];
-			tsOut.ContentId = tdStarBase;
-			Sectors [aSecRValue] [aSecCValue].ContentId = -1;
+			tsOut.ContentId = tdBaseId;
+			Sectors [aSecRow] [aSecCol].ContentId = -1;
 
 			ei.SpyValue.AddCoordinates (Row, Col, tsOut.Row, tsOut.Col);
-			deliev.SpyValue.AddCoordinates (Row, Col, tsOut.Row, tsOut.Col);
+			evacEvent.SpyValue.AddCoordinates (Row, Col, tsOut.Row, tsOut.Col);
 			vci.Name = "Evacuate research base at " +
 				" Quad " + Row + "," + Col + "; Sec " + tsOut.Row + "," + tsOut.Col;
 		}

@@ -202,17 +202,15 @@ namespace DorvaLix
 
       public Point ToCenterPoint()
       {
-         int dx = ColToX() + (PixelWidth / 2);
-         int dy = RowToY() + (PixelHeight / 2);
-         Point aPoint = new Point(dx, dy);
-         return aPoint;
+         int x = ColToX() + (PixelWidth / 2);
+         int y = RowToY() + (PixelHeight / 2);
+         return new Point(x, y);
       }
       public Point ToUlPoint()
       {
-         int dx = ColToX();
-         int dy = RowToY();
-         Point aPoint = new Point(dx, dy);
-         return aPoint;
+         int x = ColToX();
+         int y = RowToY();
+         return new Point(x, y);
       }
 
       /// <summary>
@@ -220,8 +218,7 @@ namespace DorvaLix
       /// </summary>
       public Point ToPoint()
       {
-         Point aPoint = new Point(Col, Row);
-         return aPoint;
+         return new Point(Col, Row);
       }
 
       public int ColToX()
@@ -406,15 +403,15 @@ namespace DorvaLix
       /// </summary>
       public bool HasWreck()
       {
-         ContentType aType = GetContentType();
-         bool rc = (aType == ContentType.CMDWRECK || aType == ContentType.ENTWRECK || aType == ContentType.FRGWRECK
-           || aType == ContentType.WRECK || aType == ContentType.ADWRECK || aType == ContentType.PULSEWRECK);
+         ContentType type = GetContentType();
+         bool rc = (type == ContentType.CMDWRECK || type == ContentType.ENTWRECK || type == ContentType.FRGWRECK
+           || type == ContentType.WRECK || type == ContentType.ADWRECK || type == ContentType.PULSEWRECK);
          return rc;
       }
 
       public bool InVisualRange(Sector loc, bool aIsNebula)
       {
-         // All sectors within two rows and cols match unless the SR Sensors are damaged
+         // Outside a nebula, SR Sensors SUPERB or better see all; else only within two rows and cols
          EquipmentItem sr = Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.SR_SENSORS);
          // With no SR sensor item, or inside a nebula, the distance test below always applies.
          if (!aIsNebula && sr != null && sr.EquipLevelValue >= EquipmentItem.EquipLevelType.SUPERB)
@@ -432,15 +429,15 @@ namespace DorvaLix
 
       public bool IsSupplyShip()
       {
-         ContentType aType = GetContentType();
-         bool rc = ( aType == ContentType.KSUPPLY);
+         ContentType type = GetContentType();
+         bool rc = ( type == ContentType.KSUPPLY);
          return rc;
       }
 
       public bool IsScoutShip()
       {
-         ContentType aType = GetContentType();
-         bool rc = (aType == ContentType.FEDSCOUT);
+         ContentType type = GetContentType();
+         bool rc = (type == ContentType.FEDSCOUT);
          return rc;
       }
 

@@ -218,7 +218,7 @@ namespace DorvaLix
             if (!WithinLoggerLevel(logger,aLevel))
                 return "";
             StringBuilder buf = new StringBuilder();
-            // Min produces a single line with no trailing newline.
+            // THIS_ONLY produces a single line with no trailing newline.
             if ( aDepth == LogDocDepth.THIS_ONLY) {
                 buf.Append(aIndent + aHeader + " " + ToString());
                 return buf.ToString();
@@ -237,15 +237,15 @@ namespace DorvaLix
                         case LogDocDepth.LIST_CONTENTS:
                             s = mPersonnel[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", aDepth );
                             break;
-                        // Item depth is remapped: Full asks items for Verbose, and Verbose asks
-                        // them for Min. Basic passes through unchanged.
+                        // Item depth is remapped: LIST_ITEM_CONTENTS asks items for LIST_ITEMS, and
+                        // LIST_ITEMS asks them for THIS_ONLY. LIST_CONTENTS passes through unchanged.
                         case LogDocDepth.LIST_ITEM_CONTENTS:
                             s = mPersonnel[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", LogDocDepth.LIST_ITEMS);
                             break;
                         case LogDocDepth.LIST_ITEMS:
                             s = mPersonnel[i].LogitDetailToString(aLevel, aIndent + "    ", "[" + i + "]:", LogDocDepth.THIS_ONLY);
                             break;
-                        // Min returned earlier, so only an unlisted depth reaches this.
+                        // THIS_ONLY returned earlier, so only an unlisted depth reaches this.
                         default:
                             s = "unknown";
                             break;
@@ -474,7 +474,7 @@ namespace DorvaLix
             double v=0;
             EquipmentItem.EquipLevelType lt;
             EquipmentItem ei = EquipmentValue.GetEquipType(aEquipmentType);
-            // Missing equipment counts as ORDINARY. ORDINARY and REGULAR both give 0.
+            // Missing equipment counts as ORDINARY. ORDINARY and lower all give 0.
             lt = ei?.EquipLevelValue ?? EquipmentItem.EquipLevelType.ORDINARY;
             switch (lt) {
                 case EquipmentItem.EquipLevelType.VETERAN: v = 0.1; break;
@@ -598,8 +598,8 @@ namespace DorvaLix
             double equipBonus = GetEquipmentMod(activity.EquipmentTypeValue);
             // The two personnel bonuses count at half weight, while the equipment and crew bonuses
             // count in full.
-            double persBonus = GetPersonnelMod(activity.BoostPersonnelTypeValue) /2;
-            double doctorBonus = GetPersonnelMod(activity.BoostEquipPersTypeValue) /2;
+            double boostPersBonus = GetPersonnelMod(activity.BoostPersonnelTypeValue) /2;
+            double boostEquipPersBonus = GetPersonnelMod(activity.BoostEquipPersTypeValue) /2;
             double crewBonus = GetPersonnelMod(PersonnelItem.PersType.CREW);
             PersonnelItem doctor = mPersonnel.GetPersType(PersonnelItem.PersType.DOCTOR);
             PersonnelItem.PersLevelType lt = PersonnelItem.PersLevelType.ORDINARY;
@@ -608,10 +608,10 @@ namespace DorvaLix
                 // doctor it stays ORDINARY.
                 lt = doctor.PersLevelMaxValue;
             }
-            double boost = (equipBonus + persBonus + doctorBonus + crewBonus) * 100;
+            double boost = (equipBonus + boostPersBonus + boostEquipPersBonus + crewBonus) * 100;
             // The summed fractions are scaled to a percentage and compared with a roll of 0 to 99.
-            // For example, VETERAN equipment 0.1 plus SUPERB personnel 0.2/2 plus a LEGENDARY
-            // doctor 0.4/2 plus crew 0 gives a boost of 40, which is a 40% chance of one extra
+            // For example, VETERAN equipment 0.1 plus crew 0.2/2 (boost personnel) plus a LEGENDARY
+            // engineer 0.4/2 plus crew 0.2 again gives a boost of 60, which is a 60% chance of one extra
             // level. A boost of 0 never raises the level and a boost of 100 or more always does.
             // The LEGENDARY check keeps lt+1 inside the enum.
             if ( Utility.rnd.Next(100) < boost && lt < PersonnelItem.PersLevelType.LEGENDARY ) {
@@ -623,7 +623,7 @@ namespace DorvaLix
         public PersonnelItem GetRandomHitLeader() {
             List<PersonnelItem> hitList = new List<PersonnelItem>();
             foreach (PersonnelItem pi in mPersonnel.TheListValue) {
-                // CREW and ERROR entries are never picked, and only REGULAR or higher can be hit.
+                // CREW and ERROR entries are never picked, and only ORDINARY or higher can be hit.
                 // This relies on the PersLevelType enum order. The method returns null when nobody
                 // qualifies.
                 if (pi.PersValue != PersonnelItem.PersType.CREW && pi.PersValue != PersonnelItem.PersType.ERROR) {
@@ -639,7 +639,7 @@ namespace DorvaLix
         public EquipmentItem GetRandomHitEquipment() {
             List<EquipmentItem> hitList = new List<EquipmentItem>();
             foreach (EquipmentItem ei in mEquipment.TheListValue) {
-                // ERROR entries are never picked, and only REGULAR or higher can be hit. This
+                // ERROR entries are never picked, and only ORDINARY or higher can be hit. This
                 // relies on the EquipLevelType enum order. The method returns null when nothing
                 // qualifies.
                 if (ei.EquipTypeValue !=EquipmentItem.EquipmentType.ERROR) {

@@ -282,9 +282,9 @@ namespace DorvaLix
         {
             for (int cnt = 0; cnt < mTheList.Count; cnt++)
             {
-                // Casting both sides to object compares references, so only the very same
+                // == compares references (no operator == is defined), so only the very same
                 // PersonnelList instance matches; an equal but separate PersonnelList does not.
-                if ((object)mTheList[cnt].PersonnelValue == (object)aValue)
+                if (mTheList[cnt].PersonnelValue == aValue)
                 {
                     return cnt;
                 }
@@ -299,7 +299,7 @@ namespace DorvaLix
             {
                 // Reference comparison as in FindPersonnel: only the same PersonnelList instance
                 // matches.
-                if ((object)item.PersonnelValue == (object)aValue)
+                if (item.PersonnelValue == aValue)
                 {
                     return item;
                 }
@@ -353,7 +353,7 @@ namespace DorvaLix
             }
 
             StringBuilder sb = new StringBuilder();
-            // At Detail3 only the one summary line is produced, with no items and no leading
+            // At THIS_ONLY only the one summary line is produced, with no items and no leading
             // newline.
             if (aDepth == LogDocDepth.THIS_ONLY)
             {
@@ -367,26 +367,26 @@ namespace DorvaLix
                          " (" + aDepth + "):");
             for (int cnt = 0; cnt < mTheList.Count; cnt++)
             {
-                string indError;
-                // Each item is logged one level deeper than the list: Simple1 gives items Detail2
-                // and Detail2 gives Detail3, while Terse0 is passed through unchanged. Any other
-                // depth yields "unknown" for every item.
+                string itemStg;
+                // Each item is logged one level deeper than the list: LIST_ITEM_CONTENTS gives items
+                // LIST_ITEMS and LIST_ITEMS gives THIS_ONLY, while LIST_CONTENTS is passed through
+                // unchanged. Any other depth yields "unknown" for every item.
                 switch (aDepth)
                 {
                     case LogDocDepth.LIST_CONTENTS:
-                        indError = mTheList[cnt].LogitDetailToString(aLevel, aIndent + "    ", "[" + cnt + "]:", aDepth);
+                        itemStg = mTheList[cnt].LogitDetailToString(aLevel, aIndent + "    ", "[" + cnt + "]:", aDepth);
                         break;
                     case LogDocDepth.LIST_ITEM_CONTENTS:
-                        indError = mTheList[cnt].LogitDetailToString(aLevel, aIndent + "    ", "[" + cnt + "]:", LogDocDepth.LIST_ITEMS);
+                        itemStg = mTheList[cnt].LogitDetailToString(aLevel, aIndent + "    ", "[" + cnt + "]:", LogDocDepth.LIST_ITEMS);
                         break;
                     case LogDocDepth.LIST_ITEMS:
-                        indError = mTheList[cnt].LogitDetailToString(aLevel, aIndent + "    ", "[" + cnt + "]:", LogDocDepth.THIS_ONLY);
+                        itemStg = mTheList[cnt].LogitDetailToString(aLevel, aIndent + "    ", "[" + cnt + "]:", LogDocDepth.THIS_ONLY);
                         break;
                     default:
-                        indError = "unknown";
+                        itemStg = "unknown";
                         break;
                 }
-                sb.AppendLine(indError);
+                sb.AppendLine(itemStg);
             }
             sb.AppendLine(aIndent + "        mHeader='" + mHeader + "'");
             sb.Append(aIndent + "    End of ShipList");
@@ -641,7 +641,7 @@ namespace DorvaLix
             int newId = (Utility.Work == null) ? -1 : Utility.Work.GetNextId();
             // Every name except "Enterprise" gets the id appended, e.g. "Scout" with id 7 becomes
             // "Scout #7", or "Scout #-1" when no id could be taken.
-            string newName = ((aName == "Enterprise") ? aName : (aName + " #" + newId));
+            string newName = ((aName == Utility.ENTERPRISE_NAME) ? aName : (aName + " #" + newId));
             ShipItem ship = new ShipItem(newId, newName, aType, aEnergy, aMaxEnergy, aList, aEqList);
             // The new ship itself is stored, not a copy, so changes made through the returned
             // reference show in the list.
