@@ -44,7 +44,7 @@ namespace DorvaLix
             int numCrewTypes = 0;
             string strLevel;
             StringBuilder sb = new StringBuilder();
-            PersonnelItem pi0 = null;
+            PersonnelItem lastListed = null;
             List<PersonnelItem> items = new List<PersonnelItem>();
             items.Add(mLegendary);
             items.Add(mSuperb);
@@ -70,7 +70,7 @@ namespace DorvaLix
                     }
                     // Remembers the last listed item so the race name can be taken from it. Every
                     // slot should hold the same race.
-                    pi0 = pi;
+                    lastListed = pi;
                     if (sb.Length > 0)
                     {
                         sb.Append(", " + pi.QuantityValue + " " + strLevel);
@@ -84,13 +84,13 @@ namespace DorvaLix
             }
 
             // No level has any crew.
-            if(pi0 == null)
+            if(lastListed == null)
             {
                 return "unk";
             }
 
             // Gives text such as "3 Veteran, 2 Ordinary Humans".
-            sb.Append(" " + pi0.RaceName() + "s");
+            sb.Append(" " + lastListed.RaceName() + "s");
             return sb.ToString();
         }
 
@@ -106,7 +106,7 @@ namespace DorvaLix
                 {
                     foreach(PersonnelItem crewSub in pi.SubItems)
                     {
-                        AddorIncrement(summary, crewSub);
+                        AddOrIncrement(summary, crewSub);
                     }
                 }
             }
@@ -114,7 +114,7 @@ namespace DorvaLix
             return summary;
         }
 
-        private static void AddorIncrement(List<CrewSummary> summary, PersonnelItem pi)
+        private static void AddOrIncrement(List<CrewSummary> summary, PersonnelItem pi)
         {
             foreach (CrewSummary cs in summary)
             {
@@ -153,7 +153,7 @@ namespace DorvaLix
 
         /// <summary>
         /// Adds the quantity to the matching level, or copies the item into an empty slot. Levels
-        /// not listed here are ignored, unlike in AddorIncrement.
+        /// not listed here are ignored, unlike in AddOrIncrement.
         /// </summary>
         public void AddIncrement(PersonnelItem pi)
         {

@@ -166,7 +166,7 @@ namespace DorvaLix
 
             var theDoc = new System.Text.StringBuilder();
 
-            // D_INLINE produces a single line built from ToString. Every other depth produces the
+            // THIS_ONLY produces a single line built from ToString. Every other depth produces the
             // multi-line block below.
             if (aDepth == LogDocDepth.THIS_ONLY)
             {
@@ -187,10 +187,10 @@ namespace DorvaLix
             try
             {
                 var theSerializer = new XmlSerializer(typeof(EquipmentItem));
-                using (var aSW = new IdLibrary.Utf8StringWriter())
+                using (var theWriter = new IdLibrary.Utf8StringWriter())
                 {
-                    theSerializer.Serialize(aSW, this);
-                    return aSW.ToString();
+                    theSerializer.Serialize(theWriter, this);
+                    return theWriter.ToString();
                 }
             }
             catch (Exception theException)
@@ -442,11 +442,11 @@ namespace DorvaLix
             return "Error";
         }
 
-        public static object CreateEquipLbLine(EquipmentItem pi, string aHeader)
+        public static object CreateEquipLbLine(EquipmentItem aItem, string aHeader)
         {
             // A null item returns the header string itself rather than a ListBoxItem, which is why
             // the return type is object.
-            if (pi == null)
+            if (aItem == null)
             {
                 return (aHeader);
             }
@@ -455,25 +455,25 @@ namespace DorvaLix
 
             // When the maximum allowed is above the quantity, the entry shows both, as in "2/3
             // Basic Warp Drives". The plural "s" is added unless the quantity is exactly 1.
-            if (pi.MaxAllowedValue > pi.mQuantity)
+            if (aItem.MaxAllowedValue > aItem.mQuantity)
             {
-                theEntry = pi.mQuantity + "/" + pi.MaxAllowedValue + " " + pi.LevelName() + ((pi.mQuantity != 1) ? "s" : "");
+                theEntry = aItem.mQuantity + "/" + aItem.MaxAllowedValue + " " + aItem.LevelName() + ((aItem.mQuantity != 1) ? "s" : "");
             }
-            else if (pi.mQuantity == 1)
+            else if (aItem.mQuantity == 1)
             {
-                theEntry = pi.LevelName();
+                theEntry = aItem.LevelName();
             }
             else
             {
-                theEntry = pi.mQuantity + " " + pi.LevelName() + ((pi.mQuantity != 1) ? "s" : "");
+                theEntry = aItem.mQuantity + " " + aItem.LevelName() + ((aItem.mQuantity != 1) ? "s" : "");
             }
             
             // The repair time is shown only while the level is below its maximum and some ticks
             // remain. With a level of WEAK, a maximum of SUPERB and 5 ticks, the entry ends in "
             // [5 starticks to repair]".
-            if (pi.mEquipMaxLevel > pi.mEquipLevel && pi.TicksToRepair > 0)
+            if (aItem.mEquipMaxLevel > aItem.mEquipLevel && aItem.TicksToRepair > 0)
             {
-                theEntry += " [" + pi.TicksToRepair + " starticks to repair]";
+                theEntry += " [" + aItem.TicksToRepair + " starticks to repair]";
             }
 
             var theLbLine = new ListBoxItem
@@ -484,11 +484,11 @@ namespace DorvaLix
             // Levels are compared by their enum order, so only INOPERATIVE (and ERROR at -1)
             // counts as below WEAK and is drawn red. Any level short of its maximum is drawn dark
             // goldenrod, and everything else keeps the dark blue set above.
-            if (pi.EquipLevelValue < EquipLevelType.WEAK)
+            if (aItem.EquipLevelValue < EquipLevelType.WEAK)
             {
                 theLbLine.Foreground = Utility.ToSolidColorBrush("Red");
             }
-            else if (pi.EquipLevelValue < pi.EquipMaxLevelValue)
+            else if (aItem.EquipLevelValue < aItem.EquipMaxLevelValue)
             {
                 theLbLine.Foreground = Utility.ToSolidColorBrush("DarkGoldenrod");
             }

@@ -129,8 +129,7 @@ namespace DorvaLix
             // A copy is stored, so later changes to the caller's item do not reach the list. The
             // items handed out by the indexer, GetItem and the Get* lookups are the live stored
             // items.
-            EquipmentItem temp = new EquipmentItem(item);
-            mTheList.Add(temp);
+            mTheList.Add(new EquipmentItem(item));
         }
         //
         //
@@ -313,9 +312,9 @@ namespace DorvaLix
             StringBuilder sb = new StringBuilder();
             string s;
 
-            // Count depth gives the one-line header only. For item lines, V1 passes V1 on, V2 logs
-            // items at V3, and V3 logs items at Count. Any other depth prints "unknown" for each
-            // item.
+            // THIS_ONLY depth gives the one-line header only. For item lines, LIST_CONTENTS passes
+            // LIST_CONTENTS on, LIST_ITEM_CONTENTS logs items at LIST_ITEMS, and LIST_ITEMS logs
+            // items at THIS_ONLY. Any other depth prints "unknown" for each item.
             if (aDepth == LogDocDepth.THIS_ONLY)
             {
                 sb.Append(aIndent + aHeader + " PersonnelList. CurIdx=" + mCurIdx + ", item count=" + mTheList.Count + ":");
@@ -467,7 +466,7 @@ namespace DorvaLix
                 return (false);
             }
 
-            try //Delete Id 3 section
+            try //Delete first item section
             {
                 t2.Logit(LogLevel.Info, "", "Tester:4: created list:", LogDocDepth.LIST_CONTENTS);
                 int i = t2.FindId(-1);
@@ -563,9 +562,9 @@ namespace DorvaLix
             logger.Trace("UpdateSample:1:");
             // This stops at the first item that fails. Earlier items stay updated, and later ones
             // are not touched.
-            foreach (EquipmentItem href in mTheList)
+            foreach (EquipmentItem item in mTheList)
             {
-                if (!href.UpdateSample())
+                if (!item.UpdateSample())
                 {
                     return false;
                 }
@@ -651,7 +650,7 @@ namespace DorvaLix
                 {
                     maxLevel = EquipmentItem.EquipLevelType.VETERAN;
                 }
-                //47.11.4. A Starbase will always restore any inoperative equipment to the highest possible condition allowed by the Dorvalix, 2.7.3.
+                //A Starbase will always restore any inoperative equipment to the highest possible condition allowed.
                 if (item.EquipLevelValue < maxLevel)
                 {
                     item.EquipLevelValue = maxLevel;
@@ -668,21 +667,21 @@ namespace DorvaLix
         //
         //
         //
-        public void AddOrIncrementItem(EquipmentItem.EquipmentType item, EquipmentItem.EquipLevelType aType, int aMax)
+        public void AddOrIncrementItem(EquipmentItem.EquipmentType aEquipType, EquipmentItem.EquipLevelType aLevel, int aMax)
         {
             // Items are matched by type only. An existing item keeps its level and its maximum,
-            // aType and aMax are ignored, and only its quantity goes up by one.
-            EquipmentItem follies = GetEquipType(item);
-            if (follies != null)
+            // aLevel and aMax are ignored, and only its quantity goes up by one.
+            EquipmentItem equipItem = GetEquipType(aEquipType);
+            if (equipItem != null)
             {
-                follies.QuantityValue = follies.QuantityValue + 1;
+                equipItem.QuantityValue = equipItem.QuantityValue + 1;
             }
             else
             {
-                // The id comes from Utility.Work when it is set, and is -1 otherwise. aType is
+                // The id comes from Utility.Work when it is set, and is -1 otherwise. aLevel is
                 // used for both the current and the maximum level.
-                follies = new EquipmentItem(Utility.Work?.GetNextId() ?? -1, item, aType, aType, EquipmentItem.ToTypeString(item), 1, 0, aMax);
-                mTheList.Add(follies);
+                equipItem = new EquipmentItem(Utility.Work?.GetNextId() ?? -1, aEquipType, aLevel, aLevel, EquipmentItem.ToTypeString(aEquipType), 1, 0, aMax);
+                mTheList.Add(equipItem);
             }
             return;
         }
@@ -724,7 +723,7 @@ namespace DorvaLix
         //
         public EquipmentItem.EquipmentType GetRandomPromotableCandidate()
         {
-            EquipmentItem.EquipmentType item;
+            EquipmentItem.EquipmentType equipType;
 
             // There are at most 10 random draws, each type having a 1 in 7 chance. ERROR can come
             // back even when some type could still be promoted, if none of the draws hit it.
@@ -732,22 +731,22 @@ namespace DorvaLix
             {
                 switch (Utility.rnd.Next(7))
                 {
-                    case 0: item = EquipmentItem.EquipmentType.TORPEDOES; break;
-                    case 1: item = EquipmentItem.EquipmentType.PHASERS; break;
-                    case 2: item = EquipmentItem.EquipmentType.IMPULSE_DRIVE; break;
-                    case 3: item = EquipmentItem.EquipmentType.SR_SENSORS; break;
-                    case 4: item = EquipmentItem.EquipmentType.LR_SENSORS; break;
-                    case 5: item = EquipmentItem.EquipmentType.SICK_BAY; break;
-                    default: item = EquipmentItem.EquipmentType.WARP_DRIVE; break;
+                    case 0: equipType = EquipmentItem.EquipmentType.TORPEDOES; break;
+                    case 1: equipType = EquipmentItem.EquipmentType.PHASERS; break;
+                    case 2: equipType = EquipmentItem.EquipmentType.IMPULSE_DRIVE; break;
+                    case 3: equipType = EquipmentItem.EquipmentType.SR_SENSORS; break;
+                    case 4: equipType = EquipmentItem.EquipmentType.LR_SENSORS; break;
+                    case 5: equipType = EquipmentItem.EquipmentType.SICK_BAY; break;
+                    default: equipType = EquipmentItem.EquipmentType.WARP_DRIVE; break;
                 }
 
                 // Precondition: each of the seven types drawn above must be in the list, because
                 // the item found here is used without a null check.
-                EquipmentItem follies = GetEquipType(item);
-                EquipmentItem.EquipLevelType newlevel = follies.GetNextLevel();
+                EquipmentItem equipItem = GetEquipType(equipType);
+                EquipmentItem.EquipLevelType newlevel = equipItem.GetNextLevel();
                 if (newlevel != EquipmentItem.EquipLevelType.ERROR)
                 {
-                    return (item);
+                    return (equipType);
                 }
             }
             return (EquipmentItem.EquipmentType.ERROR);
@@ -755,9 +754,9 @@ namespace DorvaLix
         //
         //
         //
-        public string Promote(EquipmentItem.EquipmentType aPersType)
+        public string Promote(EquipmentItem.EquipmentType aEquipType)
         {
-            EquipmentItem item = GetEquipType(aPersType);
+            EquipmentItem item = GetEquipType(aEquipType);
             if (item == null)
             {
                 // A type not in the list yields null rather than a message.

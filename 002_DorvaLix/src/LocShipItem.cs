@@ -7,8 +7,7 @@ using static WpfGameLib.IdLibrary;
 namespace DorvaLix
 {
   //=======================================================================================
-  // Holds other ShipItems with location where it can be found in a given galaxy
-  // Goal is a ShipItem with coordinates where it can be found
+  // A ShipItem together with the quadrant and sector where it can be found in a given galaxy.
   [Serializable]
   public class LocShipItem : ShipItem
   {
@@ -166,22 +165,22 @@ namespace DorvaLix
     public LocShipItem FromXML(string xml)
     {
       // Guard if no xml
-      LocShipItem flc = null;
+      LocShipItem newItem = null;
       // Null or empty input returns null rather than throwing. Any other parse failure is logged
       // and rethrown, wrapped. This instance is never changed.
-      if (xml == null || xml.Length == 0) return flc;
+      if (xml == null || xml.Length == 0) return newItem;
 
       try
       {
         XmlSerializer ser = new XmlSerializer(typeof(LocShipItem));
-        flc = (LocShipItem)ser.Deserialize(new StringReader(xml));
+        newItem = (LocShipItem)ser.Deserialize(new StringReader(xml));
       }
       catch (Exception ex)
       {
         logger.Error($"FromXML: Got exception '{ex}'");
         throw new Exception($"FromXML", ex);
       }
-      return flc;
+      return newItem;
     }
 
     public bool WriteFile(string fileName)
@@ -211,8 +210,8 @@ namespace DorvaLix
         sr.Close();
         // FromXML returns null for an empty file. Set(null) then throws, and the catch below turns
         // that into a false result.
-        LocShipItem flc = FromXML(xml);
-        Set(flc);
+        LocShipItem newItem = FromXML(xml);
+        Set(newItem);
       }
       catch (Exception ex)
       {
