@@ -165,15 +165,13 @@ namespace DorvaLix
 
         public override string ToString()
         {
-            string lReturn = "mId=" + mId + ", " +
+            return "mId=" + mId + ", " +
                 "mPersType=" + mPersType + ", " +
                 "mLevel=" + mLevel + ", " +
                 "mMaxLevel=" + mMaxLevel + ", " +
                 "mRace='" + mRace + "', " +
                 "Name='" + mName + "', " +
                 "Qty=" + mQuantity;
-
-            return lReturn;
         }
 
         // ========================================================
@@ -196,7 +194,7 @@ namespace DorvaLix
 
             StringBuilder lSb = new StringBuilder();
 
-            // ID depth gives a single line with no trailing newline; every other depth gives the
+            // THIS_ONLY depth gives a single line with no trailing newline; every other depth gives the
             // multi-line block.
             if (aDepth == LogDocDepth.THIS_ONLY)
             {
@@ -480,7 +478,7 @@ namespace DorvaLix
             }
         }
 
-        public string GetRepairMessage(EquipmentItem subPi)
+        public string GetRepairMessage(EquipmentItem aEquipItem)
         {
             string lRepairer = RankName();
             // RankName returns "Crew" for CREW and otherwise joins the type and name, so it cannot
@@ -489,7 +487,7 @@ namespace DorvaLix
             {
                 lRepairer = "Crew";
             }
-            string lSubString = subPi.NameValue + " to " + EquipmentItem.ToLevelString(subPi.EquipLevelValue);
+            string lSubString = aEquipItem.NameValue + " to " + EquipmentItem.ToLevelString(aEquipItem.EquipLevelValue);
             return lRepairer + " repairs " + lSubString;
         }
 

@@ -107,8 +107,7 @@ namespace DorvaLix
         /// </summary>
         public void AddItem(PersonnelItem item)
         {
-            PersonnelItem current = new PersonnelItem (item);
-            mTheList.Add(current);
+            mTheList.Add(new PersonnelItem (item));
         }
 
         public int GetCount()
@@ -119,8 +118,7 @@ namespace DorvaLix
         public PersonnelItem GetItem(int idx)
         {
             if ((idx < 0) || (idx >= mTheList.Count)) return null;
-            PersonnelItem retValue = mTheList[idx];
-            return retValue;
+            return mTheList[idx];
         }
 
         public bool RemoveAt(int aIdx)
@@ -215,8 +213,7 @@ namespace DorvaLix
 
         public override string ToString()
         {
-            string retMe = ("mTheList= " + (mTheList == null ? "null" : ("(Cnt=" + mTheList.Count + ")")) + ", mCurIdx=" + mCurIdx);
-            return retMe;
+            return "mTheList= " + (mTheList == null ? "null" : ("(Cnt=" + mTheList.Count + ")")) + ", mCurIdx=" + mCurIdx;
         }
 
         public void Logit(LogLevel aLevel, string aIndent, string aHeader, LogDocDepth aDepth)
@@ -469,7 +466,7 @@ namespace DorvaLix
             }
             else
             {
-                // Use different orig Ids
+                // Three default items, all with the same Id -1
                 theItem = PersonnelItem.BuildSample(-1);
                 theList.AddItem(theItem);
                 theItem = PersonnelItem.BuildSample(-1);
@@ -505,12 +502,12 @@ namespace DorvaLix
 
 
         /// <summary>
-        /// Sums the best five officers of one race by level, weighted 0.25, 0.20, 0.15 and 0.10
+        /// Sums the best five crew members of one race by level, weighted 0.25, 0.20, 0.15 and 0.10
         /// from LEGENDARY down.
         /// </summary>
         public double GetRaceBonus(PersonnelItem.RaceType aRace)
         {
-            int numOfficers = 5;
+            int slotsLeft = 5;
 
             PersonnelList raceList = GetAllRace(aRace);
             PersonnelList bonusList = new PersonnelList();
@@ -518,10 +515,10 @@ namespace DorvaLix
             // Fills the five slots from the best level down. With 2 VETERAN and 4 ORDINARY: 2*0.15
             // + 3*0.10 = 0.60, and the sixth person is left out. Only the first entry of each
             // level is looked at.
-            AddToBonusList(raceList, bonusList, PersonnelItem.PersLevelType.LEGENDARY, ref numOfficers);
-            AddToBonusList(raceList, bonusList, PersonnelItem.PersLevelType.SUPERB, ref numOfficers);
-            AddToBonusList(raceList, bonusList, PersonnelItem.PersLevelType.VETERAN, ref numOfficers);
-            AddToBonusList(raceList, bonusList, PersonnelItem.PersLevelType.ORDINARY, ref numOfficers);
+            AddToBonusList(raceList, bonusList, PersonnelItem.PersLevelType.LEGENDARY, ref slotsLeft);
+            AddToBonusList(raceList, bonusList, PersonnelItem.PersLevelType.SUPERB, ref slotsLeft);
+            AddToBonusList(raceList, bonusList, PersonnelItem.PersLevelType.VETERAN, ref slotsLeft);
+            AddToBonusList(raceList, bonusList, PersonnelItem.PersLevelType.ORDINARY, ref slotsLeft);
 
             double bonus = 0;
             foreach (PersonnelItem ri in bonusList)
@@ -594,12 +591,12 @@ namespace DorvaLix
                     {
                         if (rj.PersLevelValue < rj.PersLevelMaxValue)
                         {
-                            bool hl = StarbaseHealItem(rj, aAddMessage);
-                            if (hl) { someHealing = true; }
+                            bool healed = StarbaseHealItem(rj, aAddMessage);
+                            if (healed) { someHealing = true; }
                             // With aCriticalOnly only one group per crew entry is healed. The
                             // break leaves the inner loop only, so later officers can still be
                             // healed.
-                            if (hl && aCriticalOnly) break;
+                            if (healed && aCriticalOnly) break;
                         }
                     }
                     if (someHealing)
@@ -612,35 +609,35 @@ namespace DorvaLix
                 }
                 else if (ri.PersLevelValue < ri.PersLevelMaxValue)
                 {
-                    bool hl = StarbaseHealItem(ri, aAddMessage);
-                    if (hl) { retValue = true; }
+                    bool healed = StarbaseHealItem(ri, aAddMessage);
+                    if (healed) { retValue = true; }
                     // For an officer, aCriticalOnly ends the whole pass after the first heal.
-                    if (hl && aCriticalOnly) { return true; }
+                    if (healed && aCriticalOnly) { return true; }
                 }
             }
 
             return retValue;
         }
 
-        private bool StarbaseHealItem(PersonnelItem ei, Action<string, Brush> aAddMessage)
+        private bool StarbaseHealItem(PersonnelItem pi, Action<string, Brush> aAddMessage)
         {
             // Only healed to Vet
-            PersonnelItem.PersLevelType maxTarget = ei.PersLevelMaxValue;
+            PersonnelItem.PersLevelType maxTarget = pi.PersLevelMaxValue;
             // Starbase healing tops out at VETERAN. An officer whose max is higher stops there,
             // and one already at VETERAN or above is not touched.
             if (maxTarget > PersonnelItem.PersLevelType.VETERAN) { maxTarget = PersonnelItem.PersLevelType.VETERAN; }
-            if (maxTarget <= ei.PersLevelValue) { return false; }
+            if (maxTarget <= pi.PersLevelValue) { return false; }
 
-            if (ei.PersValue != PersonnelItem.PersType.CREW)
+            if (pi.PersValue != PersonnelItem.PersType.CREW)
             {
-                aAddMessage("Starbase restores " + ei.RankName() + " to " + PersonnelItem.ToLevelString(maxTarget), Brushes.Black);
+                aAddMessage("Starbase restores " + pi.RankName() + " to " + PersonnelItem.ToLevelString(maxTarget), Brushes.Black);
             }
             else
             {
-                aAddMessage("Starbase restores " + ei.QuantityValue + " " + ei.RaceLevelName() + " to "  + PersonnelItem.ToLevelString(maxTarget), Brushes.Black);
+                aAddMessage("Starbase restores " + pi.QuantityValue + " " + pi.RaceLevelName() + " to "  + PersonnelItem.ToLevelString(maxTarget), Brushes.Black);
             }
             
-            ei.PersLevelValue = maxTarget;
+            pi.PersLevelValue = maxTarget;
 
             return true;
         }
@@ -783,22 +780,22 @@ namespace DorvaLix
             // promotable.
             for (int t = 0; t < 10; t++)
             {
-                PersonnelItem.PersType aValue;
+                PersonnelItem.PersType persType;
                 // Next(6) yields 0..5; the default arm takes 5.
                 switch (Utility.rnd.Next(6))
                 {
-                    case 0: aValue = PersonnelItem.PersType.CAPTAIN; break;
-                    case 1: aValue = PersonnelItem.PersType.SCIENCE; break;
-                    case 2: aValue = PersonnelItem.PersType.NAVIGATOR; break;
-                    case 3: aValue = PersonnelItem.PersType.WEAPONS; break;
-                    case 4: aValue = PersonnelItem.PersType.ENGINEER; break;
-                    default: aValue = PersonnelItem.PersType.DOCTOR; break;
+                    case 0: persType = PersonnelItem.PersType.CAPTAIN; break;
+                    case 1: persType = PersonnelItem.PersType.SCIENCE; break;
+                    case 2: persType = PersonnelItem.PersType.NAVIGATOR; break;
+                    case 3: persType = PersonnelItem.PersType.WEAPONS; break;
+                    case 4: persType = PersonnelItem.PersType.ENGINEER; break;
+                    default: persType = PersonnelItem.PersType.DOCTOR; break;
                 }
-                PersonnelItem aItem = GetPersType(aValue);
-                PersonnelItem.PersLevelType nextLevel = aItem.GetNextLevel();
+                PersonnelItem officer = GetPersType(persType);
+                PersonnelItem.PersLevelType nextLevel = officer.GetNextLevel();
                 if (nextLevel != PersonnelItem.PersLevelType.ERROR)
                 {
-                    return aValue;
+                    return persType;
                 }
             }
             return PersonnelItem.PersType.ERROR;
@@ -811,15 +808,15 @@ namespace DorvaLix
 
             // Skips CREW and ERROR. ERROR in theLevel marks that nothing has been chosen yet, and
             // the strict < keeps the first type in enum order on ties.
-            foreach (PersonnelItem.PersType aValue in System.Enum.GetValues(typeof(PersonnelItem.PersType)))
+            foreach (PersonnelItem.PersType persType in System.Enum.GetValues(typeof(PersonnelItem.PersType)))
             {
-                if (aValue == PersonnelItem.PersType.CREW) { continue; }
-                if (aValue == PersonnelItem.PersType.ERROR) { continue; }
-                PersonnelItem aItem = GetPersType(aValue);
-                if (aItem.PersLevelValue < theLevel || theLevel == PersonnelItem.PersLevelType.ERROR)
+                if (persType == PersonnelItem.PersType.CREW) { continue; }
+                if (persType == PersonnelItem.PersType.ERROR) { continue; }
+                PersonnelItem officer = GetPersType(persType);
+                if (officer.PersLevelValue < theLevel || theLevel == PersonnelItem.PersLevelType.ERROR)
                 {
-                    theType = aValue;
-                    theLevel = aItem.PersLevelValue;
+                    theType = persType;
+                    theLevel = officer.PersLevelValue;
                 }
             }
             return theType;
@@ -827,18 +824,18 @@ namespace DorvaLix
 
         public string Promote(PersonnelItem.PersType aPersType)
         {
-            PersonnelItem aItem = GetPersType(aPersType);
-            if (aItem == null) { return null; }
+            PersonnelItem officer = GetPersType(aPersType);
+            if (officer == null) { return null; }
             // Taken before the level changes, so the message names the old rank.
-            string msg = aItem.LevelRankName();
-            PersonnelItem.PersLevelType nextLevel = aItem.GetNextLevel();
+            string msg = officer.LevelRankName();
+            PersonnelItem.PersLevelType nextLevel = officer.GetNextLevel();
             if (nextLevel != PersonnelItem.PersLevelType.ERROR)
             {
                 // Raising the max as well makes later starbase healing restore to the new level,
                 // still capped at VETERAN.
-                aItem.PersLevelValue = nextLevel;
-                aItem.PersLevelMaxValue = nextLevel;
-                return msg + " promoted to " + PersonnelItem.ToLevelString(aItem.PersLevelValue);
+                officer.PersLevelValue = nextLevel;
+                officer.PersLevelMaxValue = nextLevel;
+                return msg + " promoted to " + PersonnelItem.ToLevelString(officer.PersLevelValue);
             }
             return msg + " is unpromotable.";
         }
@@ -848,21 +845,21 @@ namespace DorvaLix
 
             PersonnelList personnel = new PersonnelList();
             // Ids come from the running count, so the officers get 1 to 6 and the crew entry 7.
-            personnel.AddItem(new PersonnelItem(personnel.GetCount() + 1, PersonnelItem.PersType.CAPTAIN, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.RaceType.HUMAN, "Kirk", 1, 0, 1, Utility.rnd.Next(50), 1800, new PersonnelList()));
-            personnel.AddItem(new PersonnelItem(personnel.GetCount() + 1, PersonnelItem.PersType.SCIENCE, PersonnelItem.PersLevelType.VETERAN, PersonnelItem.PersLevelType.VETERAN, PersonnelItem.RaceType.VULCAN, "Spock", 1, 0, 1, Utility.rnd.Next(50), 1800, new PersonnelList()));
-            personnel.AddItem(new PersonnelItem(personnel.GetCount() + 1, PersonnelItem.PersType.NAVIGATOR, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.RaceType.HUMAN, "Sulu", 1, 0, 1, Utility.rnd.Next(50), 1800, new PersonnelList()));
-            personnel.AddItem(new PersonnelItem(personnel.GetCount() + 1, PersonnelItem.PersType.WEAPONS, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.RaceType.HUMAN, "Checkov", 1, 0, 1, Utility.rnd.Next(50), 1800, new PersonnelList()));
-            personnel.AddItem(new PersonnelItem(personnel.GetCount() + 1, PersonnelItem.PersType.DOCTOR, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.RaceType.HUMAN, "McCoy", 1, 0, 1, Utility.rnd.Next(50), 1800, new PersonnelList()));
-            personnel.AddItem(new PersonnelItem(personnel.GetCount() + 1, PersonnelItem.PersType.ENGINEER, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.RaceType.HUMAN, "Scott", 1, 0, 1, Utility.rnd.Next(50), 1800, new PersonnelList()));
+            personnel.AddItem(new PersonnelItem(personnel.GetCount() + 1, PersonnelItem.PersType.CAPTAIN, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.RaceType.HUMAN, "Kirk", 1, 0, 1, Utility.rnd.Next(50), ShipActivityList.MAX_LEADER_MIRACLE_POINTS, new PersonnelList()));
+            personnel.AddItem(new PersonnelItem(personnel.GetCount() + 1, PersonnelItem.PersType.SCIENCE, PersonnelItem.PersLevelType.VETERAN, PersonnelItem.PersLevelType.VETERAN, PersonnelItem.RaceType.VULCAN, "Spock", 1, 0, 1, Utility.rnd.Next(50), ShipActivityList.MAX_LEADER_MIRACLE_POINTS, new PersonnelList()));
+            personnel.AddItem(new PersonnelItem(personnel.GetCount() + 1, PersonnelItem.PersType.NAVIGATOR, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.RaceType.HUMAN, "Sulu", 1, 0, 1, Utility.rnd.Next(50), ShipActivityList.MAX_LEADER_MIRACLE_POINTS, new PersonnelList()));
+            personnel.AddItem(new PersonnelItem(personnel.GetCount() + 1, PersonnelItem.PersType.WEAPONS, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.RaceType.HUMAN, "Checkov", 1, 0, 1, Utility.rnd.Next(50), ShipActivityList.MAX_LEADER_MIRACLE_POINTS, new PersonnelList()));
+            personnel.AddItem(new PersonnelItem(personnel.GetCount() + 1, PersonnelItem.PersType.DOCTOR, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.RaceType.HUMAN, "McCoy", 1, 0, 1, Utility.rnd.Next(50), ShipActivityList.MAX_LEADER_MIRACLE_POINTS, new PersonnelList()));
+            personnel.AddItem(new PersonnelItem(personnel.GetCount() + 1, PersonnelItem.PersType.ENGINEER, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.RaceType.HUMAN, "Scott", 1, 0, 1, Utility.rnd.Next(50), ShipActivityList.MAX_LEADER_MIRACLE_POINTS, new PersonnelList()));
 
-            PersonnelList spareParts = new PersonnelList();
-            PersonnelItem casualtyPart = new PersonnelItem(999, PersonnelItem.PersType.CREW, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.RaceType.HUMAN, "Crew", 424, 0, 424, 0, 0, new PersonnelList());
+            PersonnelList crewGroups = new PersonnelList();
+            PersonnelItem crewGroup = new PersonnelItem(999, PersonnelItem.PersType.CREW, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.RaceType.HUMAN, "Crew", 424, 0, 424, 0, 0, new PersonnelList());
             // Added straight to the list rather than through AddItem, so this object is stored
             // without a copy.
-            spareParts.TheListValue.Add(casualtyPart);
+            crewGroups.TheListValue.Add(crewGroup);
 
             personnel.AddItem(new PersonnelItem(personnel.GetCount() + 1, PersonnelItem.PersType.CREW, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.PersLevelType.ORDINARY, PersonnelItem.RaceType.HUMAN, "Crew", 0, 0, 
-                440, Utility.rnd.Next(50), 1800, spareParts));
+                440, Utility.rnd.Next(50), 1800, crewGroups));
             return personnel;
         }
 

@@ -117,10 +117,9 @@ namespace DorvaLix
 
       public override string ToString()
       {
-         string rc = "mActivity=" + mActivity + ", mEquipmentType=" + mEquipmentType
+         return "mActivity=" + mActivity + ", mEquipmentType=" + mEquipmentType
            + ", mBoostEquipPersType=" + mBoostEquipPersType + ", mPersonnelType=" + mPersonnelType
            + ", mBoostPersonnelType=" + mBoostPersonnelType;
-         return rc;
       }
       public void Logit(NLog.LogLevel aLevel, string aIndent, string aHeader, LogDocDepth aDepth)
       {
@@ -129,7 +128,7 @@ namespace DorvaLix
       }
 
       /// <summary>
-      /// Builds nothing and returns an empty string when aLevel is disabled for this logger. BRIEF
+      /// Builds nothing and returns an empty string when aLevel is disabled for this logger. THIS_ONLY
       /// gives one line with no newline. Any other depth gives several lines, each ending in a
       /// newline.
       /// </summary>
@@ -371,21 +370,19 @@ namespace DorvaLix
          {
             return 1.0;
          }
-         double aEquipBoost = aShip.GetEquipmentMod(mEquipmentType);
-         double aPersBoost = aShip.GetPersonnelMod(mPersonnelType);
+         double equipBoost = aShip.GetEquipmentMod(mEquipmentType);
+         double persBoost = aShip.GetPersonnelMod(mPersonnelType);
          // The two boost roles count half. Equipment 0.2, personnel 0.1, both boost roles 0.2,
          // crew 0.05 and racial 0.1 give 1.0+0.2+0.1+0.1+0.1+0.05+0.1 = 1.65.
-         double aBoostPers = aShip.GetPersonnelMod(mBoostPersonnelType) / 2.0;
-         double aBoostEquipPers = aShip.GetPersonnelMod(mBoostEquipPersType) / 2.0;
+         double boostPersBoost = aShip.GetPersonnelMod(mBoostPersonnelType) / 2.0;
+         double boostEquipPersBoost = aShip.GetPersonnelMod(mBoostEquipPersType) / 2.0;
          // The general crew modifier is added whatever the activity.
          double crewBoost = aShip.GetPersonnelMod(PersType.CREW);
 
          // aShip.PersonnelValue must not be null.
          PersonnelList crewL = aShip.PersonnelValue.GetCrew();
          double racialBonus = this.GetRacialBonusForActivity(ActivityValue, crewL);
-         double rc = 1.0 + aEquipBoost + aPersBoost + aBoostPers + aBoostEquipPers + crewBoost + racialBonus;
-
-         return rc;
+         return 1.0 + equipBoost + persBoost + boostPersBoost + boostEquipPersBoost + crewBoost + racialBonus;
       }
 
       public double GetRacialBonusForActivity(ShipActivity aSa, PersonnelList aPersonnelL)
@@ -396,9 +393,8 @@ namespace DorvaLix
             return 0.0;
          }
 
-         RaceType aRace = GetRaceForActivity(aSa);
-         double rc = aPersonnelL.GetRaceBonus(aRace);
-         return rc;
+         RaceType race = GetRaceForActivity(aSa);
+         return aPersonnelL.GetRaceBonus(race);
       }
 
       /// <summary>

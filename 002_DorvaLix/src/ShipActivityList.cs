@@ -76,8 +76,7 @@ namespace DorvaLix {
         // ---------------------------- ShipActivityList methods for lists ---------------------------
         // Add to the LAST position in the ShipActivityList.
         public void AddItem(ShipActivityItem item) {
-            ShipActivityItem aitem = new ShipActivityItem(item); // Deep copy
-            mTheList.Add(aitem);
+            mTheList.Add(new ShipActivityItem(item)); // Deep copy
         }
         public int GetCount() { return mTheList.Count; }
         // Returns null if idx is negative or >= count
@@ -139,9 +138,9 @@ namespace DorvaLix {
             logger.Log(aLevel, tmp);
         }
         /// <summary>
-        /// Returns "" when aLevel is filtered out, which saves building the text. HSUM gives a
-        /// one-line summary. Otherwise each item is logged at a set depth: TOP passes TOP, MIDDLE
-        /// passes BOTTOM, BOTTOM passes HSUM.
+        /// Returns "" when aLevel is filtered out, which saves building the text. THIS_ONLY gives a
+        /// one-line summary. Otherwise each item is logged at a set depth: LIST_CONTENTS passes
+        /// LIST_CONTENTS, LIST_ITEM_CONTENTS passes LIST_ITEMS, LIST_ITEMS passes THIS_ONLY.
         /// </summary>
         public string LogitDetailToString(LogLevel aLevel, string aIndent, string aHeader, IdLibrary.LogDocDepth aDepth) {
             if (!IdLibrary.WithinLoggerLevel(logger, aLevel)) return "";
@@ -418,8 +417,7 @@ namespace DorvaLix {
                 } else {
                     tmp = tsai.GetEquipPersModifiers(aTarget) - 1;
                 }
-                double mult2 = tmp / 2;
-                mult -= mult2;
+                mult -= tmp / 2;
             }
 
             return mult;
@@ -436,21 +434,21 @@ namespace DorvaLix {
             PersonnelItem bpi = Utility.Work.GetEnterprisePersonnel(si.BoostPersonnelTypeValue);
             Utility.HitType theHit = aHType;
             // The comparison is strict, so a person holding exactly the cost cannot dodge.
-            bool didmir1 = bpi != null && bpi.PersLevelValue >= PersonnelItem.PersLevelType.WEAK && bpi.MiraclePoints > DODGEFIRE_MIRACLE_COST && theHit > Utility.HitType.GLANCE;
-            if (didmir1) {
+            bool boostDidMiracle = bpi != null && bpi.PersLevelValue >= PersonnelItem.PersLevelType.WEAK && bpi.MiraclePoints > DODGEFIRE_MIRACLE_COST && theHit > Utility.HitType.GLANCE;
+            if (boostDidMiracle) {
                 theHit--;
                 bpi.MiraclePoints -= DODGEFIRE_MIRACLE_COST;
             }
-            bool didmir2 = rpi != null && rpi.PersLevelValue >= PersonnelItem.PersLevelType.WEAK && rpi.MiraclePoints > DODGEFIRE_MIRACLE_COST && theHit > Utility.HitType.GLANCE;
-            if (didmir2) {
+            bool regDidMiracle = rpi != null && rpi.PersLevelValue >= PersonnelItem.PersLevelType.WEAK && rpi.MiraclePoints > DODGEFIRE_MIRACLE_COST && theHit > Utility.HitType.GLANCE;
+            if (regDidMiracle) {
                 theHit--;
                 rpi.MiraclePoints -= DODGEFIRE_MIRACLE_COST;
             }
-            if (didmir2 & didmir1) {
+            if (regDidMiracle & boostDidMiracle) {
                 aAddMessage(DodgeFireMessage(bpi, rpi), Brushes.Green);
-            } else if (didmir2) {
+            } else if (regDidMiracle) {
                 aAddMessage(DodgeFireMessage(rpi), Brushes.Green);
-            } else if (didmir1) {
+            } else if (boostDidMiracle) {
                 aAddMessage(DodgeFireMessage(bpi), Brushes.Green);
             }
             return theHit;
@@ -497,36 +495,36 @@ namespace DorvaLix {
             PersonnelItem bpi = si == null ? null : Utility.Work.GetEnterprisePersonnel(si.BoostPersonnelTypeValue);
             Utility.HitType theHit = aHType;
             int miraclecost = INCREASEHIT_MIRACLE_COST;
-            bool tgtisks = false;
+            bool tgtIsKSupply = false;
             if (aTgtShip != null && aTgtShip.TypeValue == ShipItem.ContentType.KSUPPLY) {
-                tgtisks = true;
+                tgtIsKSupply = true;
                 miraclecost /= 2;
             }
             // The boost person goes first, can raise the hit only while it is below HEAVY, and
-            // changes nothing for a KSUPPLY target. didmir1 can still be true for that target, so
+            // changes nothing for a KSUPPLY target. boostDidMiracle can still be true for that target, so
             // it still picks which message is shown.
-            bool didmir1 = bpi != null && bpi.PersLevelValue >= PersonnelItem.PersLevelType.WEAK && bpi.MiraclePoints > miraclecost && theHit < Utility.HitType.HEAVY;
-            if (didmir1 && !tgtisks) {
+            bool boostDidMiracle = bpi != null && bpi.PersLevelValue >= PersonnelItem.PersLevelType.WEAK && bpi.MiraclePoints > miraclecost && theHit < Utility.HitType.HEAVY;
+            if (boostDidMiracle && !tgtIsKSupply) {
                 theHit++;
                 bpi.MiraclePoints -= miraclecost;
             }
             // This is checked after the boost step, so it sees the hit already raised. The
             // non-KSUPPLY cap is CRITICAL, one level past the boost cap.
-            bool didmir2 = rpi != null && rpi.PersLevelValue >= PersonnelItem.PersLevelType.WEAK && rpi.MiraclePoints > miraclecost && (!tgtisks && theHit < Utility.HitType.CRITICAL || tgtisks);
-            if (didmir2) {
-                if (tgtisks) {
+            bool regDidMiracle = rpi != null && rpi.PersLevelValue >= PersonnelItem.PersLevelType.WEAK && rpi.MiraclePoints > miraclecost && (!tgtIsKSupply && theHit < Utility.HitType.CRITICAL || tgtIsKSupply);
+            if (regDidMiracle) {
+                if (tgtIsKSupply) {
                     theHit = Utility.HitType.GLANCE;
                 } else {
                     theHit++;
                 }
                 rpi.MiraclePoints -= miraclecost;
             }
-            if (didmir2 & didmir1) {
-                aAddMessage(IncreaseHitMessage(tgtisks, bpi, rpi), Brushes.Green);
-            } else if (didmir2) {
-                aAddMessage(IncreaseHitMessage(tgtisks, rpi), Brushes.Green);
-            } else if (didmir1) {
-                aAddMessage(IncreaseHitMessage(tgtisks, bpi), Brushes.Green);
+            if (regDidMiracle & boostDidMiracle) {
+                aAddMessage(IncreaseHitMessage(tgtIsKSupply, bpi, rpi), Brushes.Green);
+            } else if (regDidMiracle) {
+                aAddMessage(IncreaseHitMessage(tgtIsKSupply, rpi), Brushes.Green);
+            } else if (boostDidMiracle) {
+                aAddMessage(IncreaseHitMessage(tgtIsKSupply, bpi), Brushes.Green);
             }
             return theHit;
         }
@@ -571,9 +569,9 @@ namespace DorvaLix {
             // Each of the regular and boost person holding more than 630 points takes 20% off,
             // with no level check. Example: dist 100 with both gives 40% off and returns 60. dist
             // 7 with one gives 7 - 1.4 = 5.6, truncated to 5.
-            ShipActivityItem aai = GetActivity(Utility.ShipActivity.WARP_MOVE);
-            PersonnelItem rpi = Utility.Work.GetEnterprisePersonnel(aai.PersonnelTypeValue);
-            PersonnelItem bpi = Utility.Work.GetEnterprisePersonnel(aai.BoostPersonnelTypeValue);
+            ShipActivityItem si = GetActivity(Utility.ShipActivity.WARP_MOVE);
+            PersonnelItem rpi = Utility.Work.GetEnterprisePersonnel(si.PersonnelTypeValue);
+            PersonnelItem bpi = Utility.Work.GetEnterprisePersonnel(si.BoostPersonnelTypeValue);
             int bdisc = 0;
             int rdisc = 0;
             if (rpi != null && rpi.MiraclePoints > WARP_MIRACLE_COST) {
@@ -641,35 +639,35 @@ namespace DorvaLix {
 
             PersonnelItem rpi = Utility.Work.GetEnterprisePersonnel(si.PersonnelTypeValue);
             PersonnelItem bpi = Utility.Work.GetEnterprisePersonnel(si.BoostPersonnelTypeValue);
-            PersonnelList sickcrew = aList.GetCrew();
+            PersonnelList shipCrew = aList.GetCrew();
             // The heal cost drops by half the racial bonus, clamped to 10%..90%. Example: bonus
             // 0.5 gives pct 0.25 and a cost of 630 - 157 = 473. The clamps bound it between 567
             // and 63. If GetCrew returns null the cost stays 630.
-            int churMir = HEAL_MIRACLE_COST;
-            if (sickcrew != null) {
-                double pct = si.GetRacialBonusForActivity(Utility.ShipActivity.HEAL_CREW, sickcrew) / 2.0;
+            int regMirCost = HEAL_MIRACLE_COST;
+            if (shipCrew != null) {
+                double pct = si.GetRacialBonusForActivity(Utility.ShipActivity.HEAL_CREW, shipCrew) / 2.0;
                 if (pct < .1) pct = .1;
                 if (pct > .9) pct = .9;
-                churMir -= (int)(churMir * pct);
+                regMirCost -= (int)(regMirCost * pct);
             }
-            int bucMir = churMir;
+            int boostMirCost = regMirCost;
 
             // The boost person heals before the regular person, and both pay the same reduced
             // cost.
-            DoHealing(bpi, bucMir, aList, aAddMessage);
-            DoHealing(rpi, churMir, aList, aAddMessage);
+            DoHealing(bpi, boostMirCost, aList, aAddMessage);
+            DoHealing(rpi, regMirCost, aList, aAddMessage);
         }
 
         /// <summary>
-        /// Anyone above BED gives one free heal and then, only with more points than the cost, one
+        /// Anyone above UNCONSCIOUS gives one free heal and then, only with more points than the cost, one
         /// paid heal. extra is computed before the free heal, and the free heal spends no points.
         /// </summary>
-        private void DoHealing(PersonnelItem crew, int mirCost, PersonnelList aList, Action<string, Brush> aAddMessage) {
-            bool calldo = crew != null && crew.PersLevelValue > PersonnelItem.PersLevelType.UNCONSCIOUS;
-            bool extra = calldo && crew.MiraclePoints > mirCost;
-            if (calldo) {
-                HealOneGroup(crew, aList, -1, aAddMessage);
-                if (extra) HealOneGroup(crew, aList, mirCost, aAddMessage);
+        private void DoHealing(PersonnelItem healer, int mirCost, PersonnelList aList, Action<string, Brush> aAddMessage) {
+            bool canAct = healer != null && healer.PersLevelValue > PersonnelItem.PersLevelType.UNCONSCIOUS;
+            bool extra = canAct && healer.MiraclePoints > mirCost;
+            if (canAct) {
+                HealOneGroup(healer, aList, -1, aAddMessage);
+                if (extra) HealOneGroup(healer, aList, mirCost, aAddMessage);
             }
         }
         /// <summary>
@@ -689,7 +687,7 @@ namespace DorvaLix {
         }
         /// <summary>
         /// People already at their max level are skipped. A free heal (cost &lt; 0) only lifts
-        /// someone from BED to WEAK. A paid heal lifts anyone below max straight to max and charges
+        /// someone from UNCONSCIOUS to WEAK. A paid heal lifts anyone below max straight to max and charges
         /// the healer.
         /// </summary>
         private bool CheckOneGroup(PersonnelItem aPi, PersonnelItem pi, int aMirCost, Action<string, Brush> aAddMessage) {
@@ -714,28 +712,28 @@ namespace DorvaLix {
             PersonnelItem rpi = Utility.Work.GetEnterprisePersonnel(si.PersonnelTypeValue);
             PersonnelItem bpi = Utility.Work.GetEnterprisePersonnel(si.BoostPersonnelTypeValue);
             // The racial bonus always comes from the enterprise crew, not from a list passed in.
-            PersonnelList sickcrew = Utility.Work.Ships.GetEnterprise().PersonnelValue.GetCrew();
-            int churMir = FIX_MIRACLE_COST;
-            if (sickcrew != null) {
-                double pct = si.GetRacialBonusForActivity(Utility.ShipActivity.FIX_THINGS, sickcrew) / 2.0;
+            PersonnelList shipCrew = Utility.Work.Ships.GetEnterprise().PersonnelValue.GetCrew();
+            int regMirCost = FIX_MIRACLE_COST;
+            if (shipCrew != null) {
+                double pct = si.GetRacialBonusForActivity(Utility.ShipActivity.FIX_THINGS, shipCrew) / 2.0;
                 if (pct < .1) pct = .1;
                 if (pct > .9) pct = .9;
-                churMir -= (int)(churMir * pct);
+                regMirCost -= (int)(regMirCost * pct);
             }
-            int bucMir = churMir;
+            int boostMirCost = regMirCost;
 
             // For repairs the regular person acts before the boost person, the reverse of the
             // healing order.
-            DoRepair(rpi, churMir, aList, aAddMessage);
-            DoRepair(bpi, bucMir, aList, aAddMessage);
+            DoRepair(rpi, regMirCost, aList, aAddMessage);
+            DoRepair(bpi, boostMirCost, aList, aAddMessage);
         }
 
-        private void DoRepair(PersonnelItem crew, int mirCost, EquipmentList aList, Action<string, Brush> aAddMessage) {
-            bool calldo = crew != null && crew.PersLevelValue > PersonnelItem.PersLevelType.UNCONSCIOUS;
-            bool extra = calldo && crew.MiraclePoints > mirCost;
-            if (calldo) {
-                FixOneSystem(crew, aList, -1, aAddMessage);
-                if (extra) FixOneSystem(crew, aList, mirCost, aAddMessage);
+        private void DoRepair(PersonnelItem repairer, int mirCost, EquipmentList aList, Action<string, Brush> aAddMessage) {
+            bool canAct = repairer != null && repairer.PersLevelValue > PersonnelItem.PersLevelType.UNCONSCIOUS;
+            bool extra = canAct && repairer.MiraclePoints > mirCost;
+            if (canAct) {
+                FixOneSystem(repairer, aList, -1, aAddMessage);
+                if (extra) FixOneSystem(repairer, aList, mirCost, aAddMessage);
             }
         }
         /// <summary>
@@ -746,8 +744,8 @@ namespace DorvaLix {
             foreach (EquipmentItem eit in aList) {
                 // A free pass repairs only up to ORDINARY, unless a miracle was used on the item
                 // before, in which case it repairs to max. A paid pass always aims at max.
-                EquipmentItem.EquipLevelType toset = aMirCost >= 0 || eit.MiracleUsed ? eit.EquipMaxLevelValue : EquipmentItem.EquipLevelType.ORDINARY;
-                if (toset > eit.EquipLevelValue) {
+                EquipmentItem.EquipLevelType targetLevel = aMirCost >= 0 || eit.MiracleUsed ? eit.EquipMaxLevelValue : EquipmentItem.EquipLevelType.ORDINARY;
+                if (targetLevel > eit.EquipLevelValue) {
                     // A free pass needs ticks left to work on. A paid pass also takes items below
                     // max with zero ticks.
                     if (eit.TicksToRepair > 0 || (eit.EquipLevelValue < eit.EquipMaxLevelValue && aMirCost >= 0)) {
@@ -755,7 +753,7 @@ namespace DorvaLix {
                             eit.TicksToRepair--;
                         } else {
                             eit.MiracleUsed = true;
-                            toset = eit.EquipMaxLevelValue;
+                            targetLevel = eit.EquipMaxLevelValue;
                             aPi.MiraclePoints -= aMirCost;
                             // A paid rush takes 3 ticks off, floored at 0. Example: 5 ticks go to
                             // 2, and 2 ticks go to 0 and finish the item now.
@@ -765,20 +763,20 @@ namespace DorvaLix {
                         // The level changes only once the ticks reach 0. Until then only the tick
                         // count moves.
                         if (eit.TicksToRepair == 0) {
-                            eit.EquipLevelValue = toset;
+                            eit.EquipLevelValue = targetLevel;
                             if (aMirCost > 0) {
                                 aAddMessage("Rushing, " + aPi.GetRepairMessage(eit), Brushes.Green);
                             } else {
                                 aAddMessage(aPi.GetRepairMessage(eit), Brushes.Green);
                             }
                         } else {
-                            string pri = aPi.RankName();
+                            string repairer = aPi.RankName();
                             // The name "unused" is shown as "Crew".
-                            if (pri == "unused") pri = "Crew";
+                            if (repairer == "unused") repairer = "Crew";
                             // A progress message is sent only for a paid rush. Free progress that
                             // does not finish is silent.
                             if (aMirCost > 0) {
-                                aAddMessage(pri + " rushes repairs on " + eit.NameValue, Brushes.Black);
+                                aAddMessage(repairer + " rushes repairs on " + eit.NameValue, Brushes.Black);
                             }
                         }
                         return;
