@@ -278,7 +278,7 @@ namespace DorvaLix
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             if (aDepth == LogDocDepth.THIS_ONLY)
             {
-                // SINGLE gives one line with no trailing newline, while the other depths end every
+                // THIS_ONLY gives one line with no trailing newline, while the other depths end every
                 // line with a newline.
                 sb.Append(aIndent + aHeader + " " + ToString());
             }

@@ -511,7 +511,7 @@ namespace DorvaLix
                 // An item fires on the first check at or after its turn, so an item whose turn has
                 // passed is still processed late rather than dropped.
                 if (Utility.Work.mStardate < cItem.TurnValue) { continue; }
-                EventItem cItem2 = null;
+                EventItem cRemoveItem = null;
                 // The story loop has run, so a graveyard item whose turn has already passed is
                 // completed by now and this arrival check skips it. Otherwise, reaching the item's
                 // quadrant shows Spock's findings and records the objective as a success through
@@ -520,13 +520,13 @@ namespace DorvaLix
                 && mTheList.Count > (i + 1)
                 && mTheList[i + 1].ETypeValue == EventItem.EType.REMOVE_OBJECTIVE)
                 {
-                    cItem2 = mTheList[i + 1];
+                    cRemoveItem = mTheList[i + 1];
                 }
                 List<ResultLine> cDetails;
                 bool cLocalUpdate;
                 // Every branch of ProcessGameEvent returns true, so each due item is marked
                 // completed after its one attempt and is not retried on a later turn.
-                bool cOk = ProcessGameEvent(cItem, cItem2, out cDetails, aCanvas, aWindow, aMessages, Utility.Work.mTurn, out cLocalUpdate);
+                bool cOk = ProcessGameEvent(cItem, cRemoveItem, out cDetails, aCanvas, aWindow, aMessages, Utility.Work.mTurn, out cLocalUpdate);
                 if (cOk)
                 {
                     // The item is marked done before its log is shown, so it cannot fire a second
@@ -626,24 +626,24 @@ namespace DorvaLix
             if (eRemove == null) { return; }
             // Find returns the first victory item with this event id, so at most one per event is
             // updated.
-            VictoryConditionItem cwRichest = Utility.Work.Victory.Items.Find(x => (x.EventId == aSpecEvent));
-            if (cwRichest == null) { return; }
+            VictoryConditionItem cVictoryItem = Utility.Work.Victory.Items.Find(x => (x.EventId == aSpecEvent));
+            if (cVictoryItem == null) { return; }
             eRemove.TurnValue = aStardate;
-            cwRichest.FinishStardate = aStardate;
+            cVictoryItem.FinishStardate = aStardate;
         }
 
         /// <summary>
         /// Marks both the event and its victory item as done and successful, so RemoveObjective
         /// later sees IsCompleted and does not time it out.
         /// </summary>
-        private void CompleteEvent(EventItem rmGrave)
+        private void CompleteEvent(EventItem aEvent)
         {
-            rmGrave.CompletedValue = true;
-            VictoryConditionItem cRemGrave = Utility.Work.Victory.Items.Find(x => (x.EventId == rmGrave.EventId));
-            if (cRemGrave != null)
+            aEvent.CompletedValue = true;
+            VictoryConditionItem cVictoryItem = Utility.Work.Victory.Items.Find(x => (x.EventId == aEvent.EventId));
+            if (cVictoryItem != null)
             {
-                cRemGrave.IsCompleted = true;
-                cRemGrave.IsSuccess = Utility.TriState.SUCCESS;
+                cVictoryItem.IsCompleted = true;
+                cVictoryItem.IsSuccess = Utility.TriState.SUCCESS;
             }
         }
 
@@ -655,8 +655,7 @@ namespace DorvaLix
             switch (ei.ETypeValue)
             {
                 case EventItem.EType.ADDOBJECTIVE:
-                    bool cBool = HandleAddObjectiveEvent(ei, removeEi, out details, aCanvas, aSummaryMsgs, out updateDisplay);
-                    return cBool;
+                    return HandleAddObjectiveEvent(ei, removeEi, out details, aCanvas, aSummaryMsgs, out updateDisplay);
 
                 case EventItem.EType.ADDUNIT:
                     return HandleAddUnitEvent(ei, aCanvas, aSummaryMsgs);
@@ -740,11 +739,11 @@ namespace DorvaLix
             // With a paired remove item, its turn is the deadline. Otherwise the deadline is
             // relative to now. For example, IntArg2 of 20 at stardate 100 gives 120.
             int eDue = (removeEi != null) ? removeEi.TurnValue : ei.IntArg2Value + Utility.Work.mStardate;
-            String eName = ei.StringArg2Value;
-            String eObj = ei.StringArg1Value;
+            String eDescription = ei.StringArg2Value;
+            String eFigureName = ei.StringArg1Value;
             updateDisplay = false;
-            VictoryConditionItem item = new VictoryConditionItem(ei.TextValue, Utility.TriState.UNDECIDED, false, eObj,
-                ei.ESideValue, eDue, eName, eDue, ei.EventId);
+            VictoryConditionItem item = new VictoryConditionItem(ei.TextValue, Utility.TriState.UNDECIDED, false, eFigureName,
+                ei.ESideValue, eDue, eDescription, eDue, ei.EventId);
             // The reward grows with the mission year, for example year 3 gives a score of 300.
             item.Score = 100 * Utility.Work.mMissionYear;
             Utility.Work.Victory.Items.Add(item);
@@ -808,12 +807,12 @@ namespace DorvaLix
         {
             int row, col;
             Utility.Side side = ei.ESideValue;
-            EventItem.EType unitType = ei.ETypeValue;
+            EventItem.EType eventType = ei.ETypeValue;
             // StringArg1 and StringArg2 must parse as integer row and column. Bad text adds a skip
             // message but still returns true, so the event is completed and not retried.
             if (!int.TryParse(ei.StringArg1Value, out row) || !int.TryParse(ei.StringArg2Value, out col))
             {
-                aSummaryMsgs.Add(new ResultLine("Invalid coordinate for reinforcement Type '" + unitType + "', skipping",
+                aSummaryMsgs.Add(new ResultLine("Invalid coordinate for reinforcement Type '" + eventType + "', skipping",
                     System.Drawing.Brushes.DarkRed));
                 return true;
             }

@@ -114,7 +114,7 @@ namespace DorvaLix
             }
 
             StringBuilder sb = new StringBuilder();   // Storage for intermediate text as the log line is developed
-            // Detail3 gives one line with no trailing newline; every other depth, Terse0 included,
+            // THIS_ONLY gives one line with no trailing newline; every other depth, LIST_CONTENTS included,
             // gives the three-line form ending in a newline.
             if (aDepth == LogDocDepth.THIS_ONLY)
             {
@@ -245,7 +245,7 @@ namespace DorvaLix
             {
                 logger.Info("Tester: ToStringP(fi2)=[" + ToStringP(fi2) + "]");
                 logger.Info("");
-                // Terse0 and Detail3 exercise the multi-line and the single-line log forms.
+                // LIST_CONTENTS and THIS_ONLY exercise the multi-line and the single-line log forms.
                 fi2.Logit(LogLevel.Info, "", "Tester: Logit without indent:", LogDocDepth.LIST_CONTENTS);
                 fi2b.Logit(LogLevel.Info, "   ", "Tester: Logit with indent:", LogDocDepth.THIS_ONLY);
             }

@@ -340,7 +340,7 @@ namespace DorvaLix {
 
           StringBuilder sb = new StringBuilder();
 
-          // OnlyLine gives a single header line with no items and no trailing newline.
+          // THIS_ONLY gives a single header line with no items and no trailing newline.
           if (aDepth == LogDocDepth.THIS_ONLY) {
             sb.Append(aIndent + aHeader + " ShipLogEntryList. CurIdx=" + mCurIdx
                 + ", item count=" + mTheList.Count + ":");
@@ -353,9 +353,9 @@ namespace DorvaLix {
 
           for (int i = 0; i < mTheList.Count; i++) {
             string addString;
-            // Each depth hands the items one level less: Complete stays Complete, Reduced becomes
-            // Brief, and Brief becomes OnlyLine. OnlyLine has already returned above, so any other
-            // value logs "unknown" for every item.
+            // Each depth hands the items one level less: LIST_CONTENTS stays LIST_CONTENTS,
+            // LIST_ITEM_CONTENTS becomes LIST_ITEMS, and LIST_ITEMS becomes THIS_ONLY. THIS_ONLY has
+            // already returned above, so any other value logs "unknown" for every item.
             switch (aDepth) {
               case LogDocDepth.LIST_CONTENTS:
                 // Child lines are indented four more spaces than the list header and tagged with
@@ -465,13 +465,13 @@ namespace DorvaLix {
         public bool ReadFile(string fileName) {
           try {
             StreamReader rdr = new StreamReader(fileName);
-            string saveFile = rdr.ReadToEnd();
+            string xmlText = rdr.ReadToEnd();
             rdr.Close();
-            ShipLogEntryList bld = FromXML(saveFile);
+            ShipLogEntryList readList = FromXML(xmlText);
             // An empty file makes FromXML return null, and Set then throws on it before changing
             // anything, so this returns false. Otherwise Set copies each read item into this list
             // and takes the read CurIdx.
-            Set(bld);
+            Set(readList);
           } catch (Exception Ex) {
             logger.Info("ReadFile: Got exception '" + Ex + "'");
             return false;

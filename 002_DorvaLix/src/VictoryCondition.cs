@@ -128,9 +128,7 @@ namespace DorvaLix
         /// </summary>
         public VictoryConditionItem GetByEventId(EventItem.SpecEvent aEventId)
         {
-            VictoryConditionItem rval = Items.Find(x => x.EventId == aEventId);
-
-            return rval;
+            return Items.Find(x => x.EventId == aEventId);
         }
 
         public string ToXML()
@@ -235,10 +233,10 @@ namespace DorvaLix
             {
                 // Items are matched by Name, so an item missing from the snapshot is never
                 // reported.
-                VictoryConditionItem sciVci = saveVictory.Items.Find(x => x.Name == vci.Name);
+                VictoryConditionItem savedVci = saveVictory.Items.Find(x => x.Name == vci.Name);
                 // Only an item that was open in the earlier snapshot and is completed now gets
                 // announced, whatever its outcome.
-                if (sciVci != null && (!sciVci.IsCompleted && vci.IsCompleted))
+                if (savedVci != null && (!savedVci.IsCompleted && vci.IsCompleted))
                 {
                     msgList.Add(new ResultLine(
                         $"Victory Condition   \"{vci.Name}\"  completed for {vci.Score} VP",
@@ -271,14 +269,14 @@ namespace DorvaLix
             Quadrant entQuad = Work.GalaxyMap.GetEnterpriseLocation();
             foreach (VictoryConditionItem item in Items)
             {
-                int vrow;
-                int vcol;
+                int qrow;
+                int qcol;
                 int srow;
                 int scol;
                 // Names that do not parse are skipped. The quadrant part of the name is compared
                 // with the Enterprise's quadrant, and the sector part with row and col.
-                if (!item.IsCompleted && VictoryConditionItem.ExtractCoordFromString(item.Name, out vrow, out vcol, out srow, out scol) &&
-                    vrow == entQuad.Row && vcol == entQuad.Col && srow == row && scol == col)
+                if (!item.IsCompleted && VictoryConditionItem.ExtractCoordFromString(item.Name, out qrow, out qcol, out srow, out scol) &&
+                    qrow == entQuad.Row && qcol == entQuad.Col && srow == row && scol == col)
                 {
                     return item;
                 }

@@ -159,7 +159,7 @@ namespace DorvaLix
 
         /// <summary>
         /// Expects text such as "... Quad 3,4;Sec 5,6". All four outputs stay -1 unless parsing
-        /// succeeds. A null aName throws, and so does a pair with no comma, because lines[1] is
+        /// succeeds. A null aName throws, and so does a pair with no comma, because parts[1] is
         /// read.
         /// </summary>
         public static bool ExtractCoordFromString(string aName, out int qr, out int qc, out int sr, out int sc)
@@ -174,33 +174,33 @@ namespace DorvaLix
                 return false;
             // The 5 skips the length of "Quad ". The quadrant pair comes before the first ';' and
             // the sector pair after it.
-            string[] lines = aName.Substring(ind + 5).Split(';');
-            if (lines.Length < 2)
+            string[] parts = aName.Substring(ind + 5).Split(';');
+            if (parts.Length < 2)
                 return false;
-            string line1 = lines[0];
-            string line2 = lines[1];
+            string quadPart = parts[0];
+            string secPart = parts[1];
 
-            lines = line1.Split(',');
-            if (int.TryParse(lines[0], out int qq_row))
-                qr = qq_row;
+            parts = quadPart.Split(',');
+            if (int.TryParse(parts[0], out int quadRow))
+                qr = quadRow;
             else
                 return false;
-            if (int.TryParse(lines[1], out int qq_col))
-                qc = qq_col;
+            if (int.TryParse(parts[1], out int quadCol))
+                qc = quadCol;
             else
                 return false;
-            ind = line2.IndexOf("Sec ");
+            ind = secPart.IndexOf("Sec ");
             if (ind < 0)
                 return false;
-            // This skips four characters from the start of line2, not from the position where "Sec
+            // This skips four characters from the start of secPart, not from the position where "Sec
             // " was found, so "Sec " has to begin that segment.
-            lines = line2.Substring(4).Split(',');
-            if (int.TryParse(lines[0], out int ss_row))
-                sr = ss_row;
+            parts = secPart.Substring(4).Split(',');
+            if (int.TryParse(parts[0], out int secRow))
+                sr = secRow;
             else
                 return false;
-            if (int.TryParse(lines[1], out int ss_col))
-                sc = ss_col;
+            if (int.TryParse(parts[1], out int secCol))
+                sc = secCol;
             else
                 return false;
 
