@@ -22,7 +22,7 @@ namespace ClassicTrek
       /// <summary>
       /// Static, so every instance shares the last heading set by UpdateArc.
       /// </summary>
-      private static double angleRad = 0.0;
+      private static double mAngleRad = 0.0;
 
       private Action<Object> mHandleWaitState;
       private MainWindow mWindow;
@@ -44,7 +44,7 @@ namespace ClassicTrek
       private Action<char, ShipMoveControl.ControlArea, Quadrant, Sector, double?, double?, bool> mSelectRightSide;
       private Action mDisplayShieldStrength;
 
-      private Ellipse aimEllipse;
+      private Ellipse mAimEllipse;
 
       public SrScanControl()
       {
@@ -114,11 +114,11 @@ namespace ClassicTrek
          }
 
          var enterSec = Utility.Work.GalaxyMap.GetEnterpriseSector();
-         var gc = gs.GetContentType();
+         var ct = gs.GetContentType();
          var enter = Utility.Work.Ships.GetEnterprise();
-         var quKk = Utility.Work.GalaxyMap.GetEnterpriseLocation();
+         var enterQuad = Utility.Work.GalaxyMap.GetEnterpriseLocation();
 
-         if ( !enterSec.InVisualRange( gs, quKk.IsNebula ) && gc != ShipItem.ContentType.FBASE )
+         if ( !enterSec.InVisualRange( gs, enterQuad.IsNebula ) && ct != ShipItem.ContentType.FBASE )
          {
             ResultBox.Show( "Search Result", "Out of visual range" );
             return;
@@ -126,13 +126,13 @@ namespace ClassicTrek
 
          string reason;
          var haslockon = enter.HasLockon( out reason );
-         if ( !haslockon && gc != ShipItem.ContentType.ENTERPRISE && !gs.IsPlanet() )
+         if ( !haslockon && ct != ShipItem.ContentType.ENTERPRISE && !gs.IsPlanet() )
          {
             ResultBox.ShowWarning( "Automatic systems unavailable due to: " + reason );
             return;
          }
 
-         switch ( gc )
+         switch ( ct )
          {
             case ShipItem.ContentType.ENTERPRISE:
                HandleEntClick( pt.Value, enterSec );
@@ -177,12 +177,12 @@ namespace ClassicTrek
                }
                break;
             case ShipItem.ContentType.FBASE:
-               if ( quKk.EnterpriseNextTo( Utility.Work.mEnterpriseId, gs.Row, gs.Col ) )
+               if ( enterQuad.EnterpriseNextTo( Utility.Work.mEnterpriseId, gs.Row, gs.Col ) )
                {
                   // Docking with Klingons present is an emergency rest and restores half the max
                   // shield (integer division: 250 gives 125). Otherwise it is a normal rest with
                   // full shields. IncrementShields caps at max.
-                  if ( quKk.GetKlingonCount() > 0 )
+                  if ( enterQuad.GetKlingonCount() > 0 )
                   {
                      enter.Rest( ShipItem.RestType.SB_COMBAT, mPassTime, mAddMessage );
                      IncrementShields( Utility.Work.mMaxShieldStrength / 2 );
@@ -204,10 +204,10 @@ namespace ClassicTrek
             case ShipItem.ContentType.COLONY1:
             case ShipItem.ContentType.PLANET1:
             case ShipItem.ContentType.EXPLORED1:
-               ExplorePlanet( quKk, gs );
+               ExplorePlanet( enterQuad, gs );
                break;
             case ShipItem.ContentType.FEDSCOUT:
-               ExploreScout( quKk, gs );
+               ExploreScout( enterQuad, gs );
                break;
             case ShipItem.ContentType.STAR:
             case ShipItem.ContentType.REDSTAR:
@@ -234,27 +234,27 @@ namespace ClassicTrek
       {
          var cpt = enterSec.ToCenterPoint();
          var diff = Utility.DistanceBetweenPoints( pt.X, pt.Y, cpt.X, cpt.Y );
-         if ( gc.FindShape( "ORDER_ELLIPSE", true ) == null )
+         if ( gc.FindShape( Sector.ORDER_ELLIPSE, true ) == null )
          {
             // - enterprise is stationary, draw arc
-            angleRad = UpdateArc( pt, enterSec );
+            mAngleRad = UpdateArc( pt, enterSec );
          }
          else
          {
             if ( diff > 10 )
             {
                // - set new course
-               angleRad = UpdateArc( pt, enterSec );
+               mAngleRad = UpdateArc( pt, enterSec );
             }
             else
             {
                var enterShp = Utility.Work.Ships.GetEnterprise();
-               var quadKk = Utility.Work.GalaxyMap.GetEnterpriseLocation();
-               var numKlng = quadKk.GetKlingonCount();
+               var enterQuad = Utility.Work.GalaxyMap.GetEnterpriseLocation();
+               var numKlng = enterQuad.GetKlingonCount();
                List<string> parms = new List<string>();
 
                // - executed an order, ORDER ellispe draggable
-               mSelectRightSide( 's', ShipMoveControl.ControlArea.ALL, null, null, angleRad, 0.1, true );
+               mSelectRightSide( 's', ShipMoveControl.ControlArea.ALL, null, null, mAngleRad, 0.1, true );
                mFillShipMove();
             }
          }
@@ -263,34 +263,34 @@ namespace ClassicTrek
       // ====================================================================================
       private double UpdateArc( Point pt, Sector enterSec )
       {
-         // fifteen is 39, half of the 78 pixel aim ellipse drawn in FillSector.
-         int fifteen = 78 / 2;
+         // aimRadius is 39, half of the 78 pixel aim ellipse drawn in FillSector.
+         int aimRadius = 78 / 2;
          Point o = enterSec.ToCenterPoint();
          double angle = Math.Atan2( pt.Y - o.Y, pt.X - o.X );
 
-         Shape shp = CreateEllipse( "ORDER_ELLIPSE", o,
+         Shape shp = CreateEllipse( Sector.ORDER_ELLIPSE, o,
             10,
             Brushes.Gold,
             Brushes.Black, 
             1 );
          // Each shape is removed by name before it is added, so repeated clicks leave only one.
-         gc.RemoveShapeByName( "ORDER_ELLIPSE" );
+         gc.RemoveShapeByName( Sector.ORDER_ELLIPSE );
          gc.Children.Add( shp );
          Panel.SetZIndex( shp, 12 );
 
          Arc arc = new Arc()
          {
-            Name = "AIM_ARC",
+            Name = Sector.AIM_ARC,
             Center = o,
             StartAngle = angle - 0.1,
             EndAngle = angle + 0.1,
             Stroke = Brushes.Gold,
             StrokeThickness = 18,
             SmallAngle = true,
-            Radius = fifteen - 7
+            Radius = aimRadius - 7
          };
 
-         gc.RemoveShapeByName( "AIM_ARC" );
+         gc.RemoveShapeByName( Sector.AIM_ARC );
          gc.Children.Add( arc );
          Panel.SetZIndex( arc, 12 );
 
@@ -311,7 +311,7 @@ namespace ClassicTrek
          if ( evt != null )
          {
             // - found ship to complete mission!!!
-            Utility.SoundManager.StartSound( "bridge" );
+            Utility.SoundManager.StartSound( Utility.SOUND_BRIDGE );
             List<string> msglst = new List<string>();
             PersonnelList from = Treasure.GetScoutPersonnel();
             from.ReshuffleCrew();
@@ -361,7 +361,7 @@ namespace ClassicTrek
          {
             // - found planet to complete mission!!!
             missionComplete = true;
-            Utility.SoundManager.StartSound( "bridge" );
+            Utility.SoundManager.StartSound( Utility.SOUND_BRIDGE );
             ResultBox.Show( "Transporter Order", "We have accomplished our mission here!" );
             victoryCondEvent.IsCompleted = true;
             victoryCondEvent.IsSuccess = TriState.SUCCESS;
@@ -431,21 +431,21 @@ namespace ClassicTrek
       // ====================================================================================
       public bool DoMovement( Sector gs )
       {
-         var eqip = Utility.Work.GetEnterpriseEquipment( EquipmentItem.EquipmentType.IMPULSE_DRIVE );
-         if ( eqip == null || (int)eqip.EquipLevelValue < 1 )
+         var impulseDrive = Utility.Work.GetEnterpriseEquipment( EquipmentItem.EquipmentType.IMPULSE_DRIVE );
+         if ( impulseDrive == null || impulseDrive.EquipLevelValue < EquipmentItem.EquipLevelType.WEAK )
          {
             ResultBox.ShowError( "Impulse Drive is inoperative." );
             return false;
          }
 
-         var qu = Utility.Work.GalaxyMap.GetEnterpriseSector( out var gq );
-         if ( !Course.CalcAngleDistFromDestLoc( gq, qu, gq, gs, out double wantAng, out double wantDist, out string errmsg ))
+         var fromSec = Utility.Work.GalaxyMap.GetEnterpriseSector( out var fromQuad );
+         if ( !Course.CalcAngleDistFromDestLoc( fromQuad, fromSec, fromQuad, gs, out double wantAng, out double wantDist, out string errmsg ))
          {
             ResultBox.ShowError( "Cannot calculate course to destination" );
             return false;
          }
 
-         if ( Course.BlockedByObject( gq, qu, wantAng, wantDist, out Sector _, out Sector _, out errmsg ) )
+         if ( Course.BlockedByObject( fromQuad, fromSec, wantAng, wantDist, out Sector _, out Sector _, out errmsg ) )
          {
             ResultBox.ShowError( errmsg ?? "Blocked by object" );
             return false;
@@ -457,11 +457,11 @@ namespace ClassicTrek
             return false;
 
          WaitState ws = WaitState.HMOVELIST;
-         string nextwande = "(" + energyConsumed + " energy expended)";
+         string wndText = "(" + energyConsumed + " energy expended)";
          var sl1 = new List<Sector>() { gs };
          ClearAimOverlay( gc, true );
          WaitStateWithArg nws = new WaitStateWithArg( ws, this, sl1, //sector
-                                                      nextwande, null, null, null, null, null, null, null );
+                                                      wndText, null, null, null, null, null, null, null );
 
          mHandleWaitState( new WaitStateWithArgList( nws ) );
          return true;
@@ -470,8 +470,8 @@ namespace ClassicTrek
       // ====================================================================================
       public bool DoWarpMovement( Quadrant gq, Sector gs, int aWarpFactor )
       {
-         var eqip = Utility.Work.GetEnterpriseEquipment( EquipmentItem.EquipmentType.WARP_DRIVE );
-         if ( eqip == null || (int)eqip.EquipLevelValue < 1 )
+         var warpDrive = Utility.Work.GetEnterpriseEquipment( EquipmentItem.EquipmentType.WARP_DRIVE );
+         if ( warpDrive == null || warpDrive.EquipLevelValue < EquipmentItem.EquipLevelType.WEAK )
          {
             ResultBox.ShowError( "Warp Drive is inoperative." );
             return false;
@@ -500,7 +500,7 @@ namespace ClassicTrek
                                       List<Quadrant> passThroughL, out Quadrant breakQuad, out string errmsg )
       {
          // - break by klingons
-         const int KLINGON_MAX_PERCENT = 20;
+         const int KLINGON_BASE_PERCENT = 20;
          const int KLINGON_PERCENT_INCREMENT = 10;
          int maxpercent;
          string klErrmsg = null;
@@ -522,7 +522,7 @@ namespace ClassicTrek
             // Per crossed quadrant holding Klingons, a roll of 0..99 is compared inclusively
             // against 20 plus 10 per Klingon. Two Klingons therefore catch the ship on 41 rolls in
             // 100. The first quadrant that catches it ends the scan.
-            maxpercent = KLINGON_MAX_PERCENT + KLINGON_PERCENT_INCREMENT * numKlingon;
+            maxpercent = KLINGON_BASE_PERCENT + KLINGON_PERCENT_INCREMENT * numKlingon;
 
             if ( numKlingon > 0 && chance <= maxpercent )
             {
@@ -535,9 +535,9 @@ namespace ClassicTrek
             }
          }
 
-         // An engineer below level 1 can never save the drive.
+         // An engineer below WEAK can never save the drive.
          bool fMiracleFailed = false;
-         if ( (int)aEngr.PersLevelValue < 1 )
+         if ( aEngr.PersLevelValue < PersonnelItem.PersLevelType.WEAK )
             fMiracleFailed = true;
 
          for ( int i = 1; i < passThroughL.Count - 1; i++ )
@@ -554,10 +554,10 @@ namespace ClassicTrek
             {
                // The engineer absorbs at most one failure per jump. It takes more than 50 miracle
                // points and costs 50; setting the flag blocks a second save on the same jump.
-               if ( aEngr.MiraclePoints > 50 && !fMiracleFailed )
+               if ( aEngr.MiraclePoints > ShipActivityList.WARPFIX_MIRACLE_COST && !fMiracleFailed )
                {
                   mAddMessage( "Scotty prevented engines from breaking down at " + item.ToShortString(), Brushes.Goldenrod );
-                  aEngr.MiraclePoints -= 50;
+                  aEngr.MiraclePoints -= ShipActivityList.WARPFIX_MIRACLE_COST;
                   fMiracleFailed = true;
                }
                else
@@ -618,18 +618,18 @@ namespace ClassicTrek
       public bool CheckDeductEnergyForWarpMovement( Quadrant aFrom, Sector aFromSec, ref Quadrant aTo, ref Sector aToSec, int aWarpFactor, out int consumed )
       {
          var passedThrough = QuadrantsPassedThrough( aFrom, aFromSec, aTo, aToSec );
-         var eqip = Utility.Work.GetEnterpriseEquipment( EquipmentItem.EquipmentType.WARP_DRIVE );
+         var warpDrive = Utility.Work.GetEnterpriseEquipment( EquipmentItem.EquipmentType.WARP_DRIVE );
          var engr = Utility.Work.GetEnterprisePersonnel( PersonnelItem.PersType.ENGINEER );
 
          // On a breakdown, the destination (passed by ref) becomes sector 5,5 of the quadrant
          // where the ship dropped out, and the warp drive is marked damaged. Cost and time below
          // are then worked out for the shortened trip, and the caller queues that new destination.
-         if ( CheckForBreakdown( aWarpFactor, eqip, engr, passedThrough,
+         if ( CheckForBreakdown( aWarpFactor, warpDrive, engr, passedThrough,
                                  out Quadrant breakQuad, out string errmsg ) )
          {
             aTo = breakQuad;
             aToSec = breakQuad.GetSector( 5, 5 );
-            eqip.EquipLevelValue = EquipmentItem.EquipLevelType.WEAK;
+            warpDrive.EquipLevelValue = EquipmentItem.EquipLevelType.WEAK;
             this.mAddMessage( "Warp engines damaged by abruptly coming out of warp at Quad " + breakQuad.ToShortString(), Brushes.Red );
             ResultBox.ShowWarning( errmsg );
          }
@@ -653,7 +653,7 @@ namespace ClassicTrek
             return false;
          }
 
-         // - check that doc miracle isn't worked
+         // - apply the warp miracle (navigator/captain), which may shorten the time
          ticks = Utility.Work.Activities.CheckWarpMiracle( ticks, mAddMessage );
 
          mPassTime( ticks );
@@ -852,8 +852,8 @@ namespace ClassicTrek
                   break;
             }
 
-            Line aLine = RectCanvas.CreateLine( "line" + i, uStart, uEnd, hilite, 3 );
-            var sprtAniSeq = new SpriteAnimatedSequenceImage( aLine );
+            Line line = RectCanvas.CreateLine( "line" + i, uStart, uEnd, hilite, 3 );
+            var sprtAniSeq = new SpriteAnimatedSequenceImage( line );
             sprtAniSeq.AddAnimationToCanvas( gc, sprtAniSeq.Name, xplus, yplus, null, out string _ );
             sprtAniSeq.AddDoubleAnimation( 1.0, 0.5,
                                            new TimeSpan( 0, 0, 0, 0, 200 ),
@@ -868,24 +868,23 @@ namespace ClassicTrek
       // ====================================================================================
       private Sector GetCurrentSectorByMouseCoordinate( Point aPosition, out Point? aOffset, out string errmsg )
       {
-         Quadrant aQuad = Utility.Work.GalaxyMap.GetEnterpriseLocation();
+         Quadrant enterQuad = Utility.Work.GalaxyMap.GetEnterpriseLocation();
          aOffset = null;
-         if ( aQuad == null )
+         if ( enterQuad == null )
          {
             errmsg = "Cannot GetEnterprise()";
             return null;
          }
 
          errmsg = null;
-         Sector sec = aQuad.GetSectorByMouseCoordinate( aPosition, out aOffset );
-         return sec;
+         return enterQuad.GetSectorByMouseCoordinate( aPosition, out aOffset );
       }
 
       // ====================================================================================
       public void DoLaunchWeapon( Sector gs, double? aCourse, EquipmentItem.EquipmentType aChoice )
       {
          WaitState wstate;
-         WaitStateWithArg aNextState;
+         WaitStateWithArg nextState;
          int damage;
          Utility.HitType htype = Utility.HitType.NORMAL;
          Point fromPt, toPt;
@@ -900,17 +899,14 @@ namespace ClassicTrek
 
          // - is blocked by a planet
          Sector blockedSec = null;
-         var qu = Utility.Work.GalaxyMap.GetEnterpriseSector( out var gq );
-         fromPt = qu.ToPoint();
+         var enterSec = Utility.Work.GalaxyMap.GetEnterpriseSector( out var enterQuad );
+         fromPt = enterSec.ToPoint();
 
-         if ( ( blockedSec = Course.AdjustTargetForBlock( gq, qu, gs, aCourse, out string err ) ) == null )
+         if ( ( blockedSec = Course.AdjustTargetForBlock( enterQuad, enterSec, gs, aCourse, out string err ) ) == null )
          {
             ResultBox.ShowError( err ?? "Cannot calculate angle" );
             return;
          }
-
-         // - since the adjusted position can differ from gs, get the current enterprise quadrant
-         // - for use in damage calculation.
 
          Utility.Work.mStardate += 1;
          mPassTime( 1 );
@@ -974,9 +970,9 @@ namespace ClassicTrek
          }
          var l = new List<Sector>() { blockedSec };
 
-         aNextState = new WaitStateWithArg( wstate, this, l, damage, htype, aChoice, null, null, null, null, null );
+         nextState = new WaitStateWithArg( wstate, this, l, damage, htype, aChoice, null, null, null, null, null );
 
-         mHandleWaitState( new WaitStateWithArgList( aNextState ) );
+         mHandleWaitState( new WaitStateWithArgList( nextState ) );
       }
 
       // ====================================================================================
@@ -1004,9 +1000,9 @@ namespace ClassicTrek
          // - evasive or improved aiming only if we're pointed at enterprise
          var damage = (int)( aBaseDamage * aTotalMod );
 
-         var enqc = Utility.Work.GalaxyMap.GetEnterpriseSector( out var enterQuad );
-         var fromEnterprise = enqc.Col == fromPt.X && enqc.Row == fromPt.Y;
-         var toEnterprise = enqc.Col == toPt.X && enqc.Row == toPt.Y;
+         var enterSec = Utility.Work.GalaxyMap.GetEnterpriseSector( out var enterQuad );
+         var fromEnterprise = enterSec.Col == fromPt.X && enterSec.Row == fromPt.Y;
+         var toEnterprise = enterSec.Col == toPt.X && enterSec.Row == toPt.Y;
 
          // Aim improvement is tried only when the shot starts at the Enterprise sector, and a
          // dodge only when it ends there; any other shot keeps the rolled type. The roll itself
@@ -1043,9 +1039,9 @@ namespace ClassicTrek
       public void DoEnterpriseFire( Sector gs, WaitStateWithArgList aNextStates )
       {
          WaitState wstate;
-         WaitStateWithArg aNextState;
+         WaitStateWithArg nextState;
          Sector enSec = Utility.Work.GalaxyMap.GetEnterpriseSector();
-         var orgtgt = Utility.Work.EnterpriseTarget;
+         var enterTarget = Utility.Work.EnterpriseTarget;
 
          var l = new List<SourceTarget>() { new SourceTarget( enSec, gs, Utility.HitType.NORMAL, 300, EquipmentItem.EquipmentType.PHASERS ) };
 
@@ -1055,11 +1051,11 @@ namespace ClassicTrek
          var klship = Utility.Work.Ships.GetId( gs.ContentId );
          var enterShp = Utility.Work.Ships.GetEnterprise();
 
-         var eqc = orgtgt.EType;
-         var damage = orgtgt.Damage;
-         var htype = orgtgt.HType;
+         var eType = enterTarget.EType;
+         var damage = enterTarget.Damage;
+         var htype = enterTarget.HType;
 
-         switch ( eqc )
+         switch ( eType )
          {
             case EquipmentItem.EquipmentType.PHASERS:
                wstate = WaitState.HDETONATEPHASERWEAPONLIST;
@@ -1073,25 +1069,25 @@ namespace ClassicTrek
                break;
 
             default:
-               ResultBox.ShowError( $"DoEnterpriseFire: Unknown equip '{eqc}'" );
+               ResultBox.ShowError( $"DoEnterpriseFire: Unknown equip '{eType}'" );
                return;
          }
 
-         aNextState = new WaitStateWithArg( wstate, this, l, damage, htype, eqc, null, null, null, null, null );
-         mHandleWaitState( new WaitStateWithArgList( aNextState ) );
+         nextState = new WaitStateWithArg( wstate, this, l, damage, htype, eType, null, null, null, null, null );
+         mHandleWaitState( new WaitStateWithArgList( nextState ) );
       }
 
       // ====================================================================================
       public void DoBlackHoleFire( Sector gs, WaitStateWithArgList aNextStates )
       {
          WaitState wstate;
-         WaitStateWithArg aNextState;
+         WaitStateWithArg nextState;
          var l = new List<Sector>() { gs };
          int damage;
          Utility.HitType htype = Utility.HitType.NORMAL;
          Point fromPt, toPt;
-         Utility.Work.GalaxyMap.GetEnterpriseSector( out var quKk );
-         var sec = quKk.GetBholeLocation();
+         Utility.Work.GalaxyMap.GetEnterpriseSector( out var enterQuad );
+         var sec = enterQuad.GetBholeLocation();
          fromPt = sec.ToPoint();
          toPt = gs.ToPoint();
 
@@ -1099,19 +1095,19 @@ namespace ClassicTrek
          var amode = Utility.ShipActivity.FIRE_PHASERS;
          var totalMod = 1.0;
 
-         var damageTypeWaitCmd = GetKlingonBaseDamage( amode, shp, out EquipmentItem.EquipmentType eType, out wstate, Utility.Work.mMissionYear );
-         var u = new ShipItem( 123, "temp", ShipItem.ContentType.KLINGON, 100, 100, new PersonnelList(), new EquipmentList() );
-         damage = GetWeaponDamage( fromPt, toPt, u, damageTypeWaitCmd, amode, out htype, totalMod );
+         var baseDamage = GetKlingonBaseDamage( amode, shp, out EquipmentItem.EquipmentType eType, out wstate, Utility.Work.mMissionYear );
+         var tempKlingon = new ShipItem( 123, "temp", ShipItem.ContentType.KLINGON, 100, 100, new PersonnelList(), new EquipmentList() );
+         damage = GetWeaponDamage( fromPt, toPt, tempKlingon, baseDamage, amode, out htype, totalMod );
 
-         aNextState = new WaitStateWithArg( wstate, this, l, damage, htype, eType, null, null, null, null, null );
-         mHandleWaitState( new WaitStateWithArgList( aNextState ) );
+         nextState = new WaitStateWithArg( wstate, this, l, damage, htype, eType, null, null, null, null, null );
+         mHandleWaitState( new WaitStateWithArgList( nextState ) );
       }
 
       // ====================================================================================
       public void DoKlingonsFire( SourceTarget aSt, WaitStateWithArgList aNextStates )
       {
          WaitState wstate;
-         WaitStateWithArg aNextState;
+         WaitStateWithArg nextState;
          var l = new List<SourceTarget>() { aSt };
          int damage;
          Utility.HitType htype = Utility.HitType.NORMAL;
@@ -1124,12 +1120,12 @@ namespace ClassicTrek
          var toShp = Utility.Work.Ships.GetId( aSt.To.ContentId );
          var enterShp = Utility.Work.Ships.GetEnterprise();
 
-         var tgtFiready = fromShp.EquipmentValue.GetEquipType( EquipmentItem.EquipmentType.DISRUPTOR );
+         var disruptor = fromShp.EquipmentValue.GetEquipType( EquipmentItem.EquipmentType.DISRUPTOR );
          var amode = Utility.ShipActivity.FIRE_PHASERS;
-         if ( tgtFiready?.QuantityValue > 0 )
+         if ( disruptor?.QuantityValue > 0 )
          {
             amode = Utility.ShipActivity.FIRE_DISRUPTORS;
-            ( (InventoryItem)tgtFiready ).QuantityValue--;
+            disruptor.QuantityValue--;
          }
 
          if ( fromShp.IsBlackHole() )
@@ -1140,16 +1136,16 @@ namespace ClassicTrek
          if ( toShp == enterShp )
             totalMod = Utility.Work.GetShipActivityModifier( fromShp, enterShp, amode );
 
-         var damageTypeWaitCmd = GetKlingonBaseDamage( amode, fromShp, out EquipmentItem.EquipmentType eType, out wstate, Utility.Work.mMissionYear );
+         var baseDamage = GetKlingonBaseDamage( amode, fromShp, out EquipmentItem.EquipmentType eType, out wstate, Utility.Work.mMissionYear );
 
-         damage = GetWeaponDamage( fromPt, toPt, toShp, damageTypeWaitCmd, amode, out htype, totalMod );
+         damage = GetWeaponDamage( fromPt, toPt, toShp, baseDamage, amode, out htype, totalMod );
          // Results are written back onto aSt so later steps read the same damage and hit type.
          l[ 0 ].EType = eType;
          l[ 0 ].Damage = damage;
          l[ 0 ].HType = htype;
 
-         aNextState = new WaitStateWithArg( wstate, this, l, damage, htype, eType, null, null, null, null, null );
-         mHandleWaitState( new WaitStateWithArgList( aNextState ) );
+         nextState = new WaitStateWithArg( wstate, this, l, damage, htype, eType, null, null, null, null, null );
+         mHandleWaitState( new WaitStateWithArgList( nextState ) );
       }
 
       // ====================================================================================
@@ -1201,9 +1197,9 @@ namespace ClassicTrek
          }
 
          // A ship with no crew list gets no bonus.
-         double crl = firingKlingon.PersonnelValue.GetCrew()?
+         double raceBonus = firingKlingon.PersonnelValue.GetCrew()?
                                     .GetRaceBonus( PersonnelItem.RaceType.KLINGON ) ?? 0;
-         total += (int)( total * crl );
+         total += (int)( total * raceBonus );
 
          // Years outside 2..5 are not scaled.
          switch ( aYear )
@@ -1279,10 +1275,10 @@ namespace ClassicTrek
          tgt.EnergyValue -= appliedDamage;
 
          // The first queued state receives this control and the target sector as its arguments.
-         WaitStateWithArg aNextArg = aNextStates.GetFirstItem();
+         WaitStateWithArg nextArg = aNextStates.GetFirstItem();
          secList.Add( aTargetSec );
-         aNextArg.OtherArg2 = secList;
-         aNextArg.OtherArg1 = this;
+         nextArg.OtherArg2 = secList;
+         nextArg.OtherArg1 = this;
 
          if ( aHitType != Utility.HitType.MISS )
          {
@@ -1385,14 +1381,14 @@ namespace ClassicTrek
 
          // Hits of 50 or less only cause casualties; larger hits can also hurt a leader or
          // equipment.
-         bool casualty = aDamage <= 50;
+         bool injuryOnly = aDamage <= 50;
          if ( rndres > 0 )
          {
-            aShip.InflictCasualties( rndres, casualty, out msg );
+            aShip.InflictCasualties( rndres, injuryOnly, out msg );
             if ( msg != null )
                mCommand.AddEntry( msg, Brushes.DarkRed );
          }
-         if ( injPers != null && !casualty )
+         if ( injPers != null && !injuryOnly )
          {
             // Only leader injuries are counted in CrewLost here.
             Utility.Work.CrewLost++;
@@ -1400,14 +1396,14 @@ namespace ClassicTrek
             if ( msg != null )
                mCommand.AddEntry( msg, Brushes.Red );
          }
-         if ( injEqu != null && !casualty )
+         if ( injEqu != null && !injuryOnly )
          {
             aShip.HurtEquipment( injEqu, out msg );
             if ( injEqu.EquipTypeValue == EquipmentItem.EquipmentType.SR_SENSORS )
             {
                // SR sensors damaged below level 2 change what the quadrant shows, so it is
                // redrawn.
-               if ( (int)injEqu.EquipLevelValue < 2 )
+               if ( injEqu.EquipLevelValue < EquipmentItem.EquipLevelType.ORDINARY )
                   FillCurrentQuad();
             }
             if ( msg != null )
@@ -1427,33 +1423,33 @@ namespace ClassicTrek
       }
 
       // ====================================================================================
-      /// <param name="aRemoveBurst">false if 'fire weapon' is called because ship still alive and
-      /// we intercept fire action</param>
+      /// <param name="aRemoveBurst">true after a hit on a surviving target (plays zzzt and queues
+      /// REMOVE_BURST); false after a miss</param>
       private void ShipDamaged( ref WaitStateWithArgList aNextStates, Sector aTargetSec, bool aRemoveBurst )
       {
          if ( aRemoveBurst )
-            Utility.SoundManager.StartSound( "zzzt" );
+            Utility.SoundManager.StartSound( Utility.SOUND_ZZZT );
 
-         var isNeggy = aNextStates.CompletedItems.Find( x => x.CurrentState == WaitState.FIREKLINGONPHASERWEAPON ||
+         var klingonShotState = aNextStates.CompletedItems.Find( x => x.CurrentState == WaitState.FIREKLINGONPHASERWEAPON ||
                                                      x.CurrentState == WaitState.FIREKLINGONTORPEDOWEAPON );
-         var isWhale = aNextStates.CompletedItems.Find( x => x.CurrentState == WaitState.FIREBLACKHOLEWEAPON );
-         bool isNegatorOrWhaleKill = isNeggy != null;
-         bool isWhaleKill = isWhale != null;
+         var blackHoleShotState = aNextStates.CompletedItems.Find( x => x.CurrentState == WaitState.FIREBLACKHOLEWEAPON );
+         bool isKlingonShot = klingonShotState != null;
+         bool isBlackHoleShot = blackHoleShotState != null;
 
          if ( aTargetSec.IsSupplyShip() )
          {
-            int iQuadId = Utility.Work?.GetNextId() ?? -1;
+            int wreckId = Utility.Work?.GetNextId() ?? -1;
 
             ResultBox.Show( "They surrendered!", "The supply ship has been disabled, ejected it's cargo,\r\nand self-destructed shortly after ship was abandoned." );
             
-            ShipItem cont;
+            ShipItem wreck;
             if ( Utility.Work.Ships.GetId( aTargetSec.ContentId ).EquipmentValue.GetEquipType( EquipmentItem.EquipmentType.AD_CARGO ) != null )
-               cont = new ShipItem( iQuadId, "Supply Wreck", ShipItem.ContentType.ADWRECK, 100, 100, new PersonnelList(), new EquipmentList() );
+               wreck = new ShipItem( wreckId, "Supply Wreck", ShipItem.ContentType.ADWRECK, 100, 100, new PersonnelList(), new EquipmentList() );
             else
-               cont = new ShipItem( iQuadId, "Supply Wreck", ShipItem.ContentType.PULSEWRECK, 100, 100, new PersonnelList(), new EquipmentList() );
+               wreck = new ShipItem( wreckId, "Supply Wreck", ShipItem.ContentType.PULSEWRECK, 100, 100, new PersonnelList(), new EquipmentList() );
 
-            Utility.Work.Ships.AddItem( cont );
-            aTargetSec.ContentId = cont.IdValue;
+            Utility.Work.Ships.AddItem( wreck );
+            aTargetSec.ContentId = wreck.IdValue;
             mFillLrGalaxy();
             CompleteNebulaEvent( true );
          }
@@ -1461,7 +1457,7 @@ namespace ClassicTrek
          // The follow-up list is rebuilt. After an enemy shot (a Klingon phaser or disruptor, or the
          // black hole's gravity), ENTERPRISE_FIRE and KLINGONS_SETUP are left out, so the queued
          // enemy shots go on without being set up again. aRemoveBurst adds REMOVE_BURST in front.
-         if ( isNegatorOrWhaleKill || isWhaleKill )
+         if ( isKlingonShot || isBlackHoleShot )
          {
             if ( aRemoveBurst )
             {
@@ -1526,8 +1522,8 @@ namespace ClassicTrek
 
             case ShipItem.ContentType.KLINGON:
             case ShipItem.ContentType.WRECK:
-               // Klingon kills count in BatDestroyed and battle kills in CmdDestroyed; wrecks
-               // count under their ship type.
+               // Klingon (battlecruiser) kills count in BatDestroyed and commander kills in
+               // CmdDestroyed; wrecks count under their ship type.
                Utility.Work.BatDestroyed++;
                break;
             case ShipItem.ContentType.KFRIGATE:
@@ -1542,7 +1538,7 @@ namespace ClassicTrek
 
          mCommand.AddEntry( msg, ( ct == ShipItem.ContentType.ENTERPRISE ) ? Brushes.DarkRed : Brushes.Blue );
 
-         Utility.SoundManager.StartSound( "expl" );
+         Utility.SoundManager.StartSound( Utility.SOUND_EXPL );
          Utility.mExplosionSequenceImage.SetEnding( mHandleWaitState, aNextStates );
          Utility.mExplosionSequenceImage.BeginKeyFrameAnimation( image1 );
       }
@@ -1550,20 +1546,20 @@ namespace ClassicTrek
       /// <summary>
       /// This function will add the Ticks to an active mission with a turn countdown
       /// </summary>
-      private void DelayEventCompletion( string aDesc, int aStarticks )
+      private void DelayEventCompletion( string aDesc, int aTicks )
       {
          // Events are matched by text prefix. The event's turn limit and the victory item's finish
          // stardate move by the same amount, and if either is missing nothing changes.
-         var evntbks = Utility.Work.Events.TheListValue.FindAll( x => x.ETypeValue == EventItem.EType.REMOVE_OBJECTIVE );
-         var vtc = evntbks.Find( x => x.TextValue.StartsWith( aDesc ) );
-         if ( vtc == null )
+         var removeEvents = Utility.Work.Events.TheListValue.FindAll( x => x.ETypeValue == EventItem.EType.REMOVE_OBJECTIVE );
+         var evt = removeEvents.Find( x => x.TextValue.StartsWith( aDesc ) );
+         if ( evt == null )
             return;
-         var vcidit = Utility.Work.Victory.Items.Find( x => x.Name.StartsWith( aDesc ) );
-         if ( vcidit == null )
+         var victoryItem = Utility.Work.Victory.Items.Find( x => x.Name.StartsWith( aDesc ) );
+         if ( victoryItem == null )
             return;
 
-         vtc.TurnValue += aStarticks;
-         vcidit.FinishStardate += aStarticks;
+         evt.TurnValue += aTicks;
+         victoryItem.FinishStardate += aTicks;
       }
 
       // ====================================================================================
@@ -1573,23 +1569,23 @@ namespace ClassicTrek
          // there is no message and no completion. aCaptured only picks the message, and both
          // outcomes count as success.
          const string DESC1 = "Capture/Destroy";
-         var evntbks = Utility.Work.Events.TheListValue.FindAll( x => x.ETypeValue == EventItem.EType.REMOVE_OBJECTIVE );
-         var vtc = evntbks.Find( x => x.TextValue.StartsWith( DESC1 ) );
+         var removeEvents = Utility.Work.Events.TheListValue.FindAll( x => x.ETypeValue == EventItem.EType.REMOVE_OBJECTIVE );
+         var evt = removeEvents.Find( x => x.TextValue.StartsWith( DESC1 ) );
 
-         if ( vtc == null )
+         if ( evt == null )
             return;
-         var vcidit = Utility.Work.Victory.Items.Find( x => x.Name.StartsWith( DESC1 ) );
-         if ( vcidit == null )
+         var victoryItem = Utility.Work.Victory.Items.Find( x => x.Name.StartsWith( DESC1 ) );
+         if ( victoryItem == null )
             return;
 
-         Utility.SoundManager.StartSound( "bridge" );
+         Utility.SoundManager.StartSound( Utility.SOUND_BRIDGE );
          if ( aCaptured )
             ResultBox.Show( "Supply ship captured", "We have accomplished our mission here!\r\n" );
          else
             ResultBox.Show( "Supply ship destroyed", "We have accomplished our mission here.\r\n\r\n(wish we could have captured it)" );
 
-         vcidit.IsCompleted = true;
-         vcidit.IsSuccess = TriState.SUCCESS;
+         victoryItem.IsCompleted = true;
+         victoryItem.IsSuccess = TriState.SUCCESS;
       }
 
       // ====================================================================================
@@ -1637,15 +1633,15 @@ namespace ClassicTrek
             this.mTorpedo = new SpriteAnimatedSequenceImage( "Images/redStarSheet.png", "Images/star1.png",
                                                               TORPEDO_IMAGE, 2, 8, new System.TimeSpan( 0, 0, 0, 1 ), 150, -1, true );
          }
-         Point uPoint = aFireSector.ToUlPoint();
-         Point dPoint = aTargetSector.ToUlPoint();
+         Point fromPoint = aFireSector.ToUlPoint();
+         Point toPoint = aTargetSector.ToUlPoint();
          // Placed at 0,0, then moved by the animation from the upper-left of the firing sector to
          // that of the target over 800 ms, above the sector sprites (z 1 to 5).
          mTorpedo.AddAnimationToCanvas( gc, mTorpedo.Name, 0, 0, 6, out string errmsg );
          Image im = this.gc.FindImage( this.mTorpedo.Name, true );
-         this.mTorpedo.AddDoubleAnimation( uPoint.X, dPoint.X, new System.TimeSpan( 0, 0, 0, 0, 800 ), false, 1,
+         this.mTorpedo.AddDoubleAnimation( fromPoint.X, toPoint.X, new System.TimeSpan( 0, 0, 0, 0, 800 ), false, 1,
                                            Canvas.LeftProperty, FillBehavior.Stop );
-         this.mTorpedo.AddDoubleAnimation( uPoint.Y, dPoint.Y, new System.TimeSpan( 0, 0, 0, 0, 800 ), false, 1,
+         this.mTorpedo.AddDoubleAnimation( fromPoint.Y, toPoint.Y, new System.TimeSpan( 0, 0, 0, 0, 800 ), false, 1,
                                            Canvas.TopProperty, FillBehavior.Stop );
          mTorpedo.SetEnding( mHandleWaitState, aNextStates );
          this.mTorpedo.BeginKeyFrameAnimation( im );
@@ -1696,8 +1692,7 @@ namespace ClassicTrek
       {
          // This name format must match the one FillSector gives each sector image.
          string id = "sec" + aRow + "_" + aCol;
-         var im = gc.FindImage( id, true );
-         return im;
+         return gc.FindImage( id, true );
       }
 
       // ====================================================================================
@@ -1716,8 +1711,8 @@ namespace ClassicTrek
       // ====================================================================================
       public void FillCurrentQuad()
       {
-         var myquadr = Utility.Work.GalaxyMap.GetEnterpriseSector( out var quKk );
-         Fill( quKk, mHandleWaitState );
+         var enterSec = Utility.Work.GalaxyMap.GetEnterpriseSector( out var enterQuad );
+         Fill( enterQuad, mHandleWaitState );
       }
 
       // ====================================================================================
@@ -1873,7 +1868,7 @@ namespace ClassicTrek
          if ( c == ShipItem.ContentType.ENTERPRISE )
          {
             int size = 78;
-            int fifteen = size / 2;
+            int halfSize = size / 2;
             // o is the sector centre; the 78 pixel aim ellipse is placed at o minus 39 so it is
             // centred there. It is green with lockon and red without.
             Point o = new Point( loc.ColToX() + 40, loc.RowToY() + 40 );
@@ -1882,9 +1877,9 @@ namespace ClassicTrek
 
             if ( Utility.Work.Ships.GetEnterprise().HasLockon( out reason ) )
             {
-               this.aimEllipse = new Ellipse()
+               this.mAimEllipse = new Ellipse()
                {
-                  Name = "AIM_ELLIPSE",
+                  Name = Sector.AIM_ELLIPSE,
                   Width = size,
                   Height = size,
                   Stroke = Brushes.Green,
@@ -1893,9 +1888,9 @@ namespace ClassicTrek
             }
             else
             {
-               this.aimEllipse = new Ellipse()
+               this.mAimEllipse = new Ellipse()
                {
-                  Name = "AIM_ELLIPSE",
+                  Name = Sector.AIM_ELLIPSE,
                   Width = size,
                   Height = size,
                   Stroke = Brushes.Red,
@@ -1905,10 +1900,10 @@ namespace ClassicTrek
 
             // Old aim shapes go first so only one aim ellipse is on the canvas.
             ClearAimOverlay( this.gc, true );
-            gc.Children.Add( aimEllipse );
-            Panel.SetZIndex( aimEllipse, 12 );
-            Canvas.SetLeft( aimEllipse, o.X - fifteen );
-            Canvas.SetTop( aimEllipse, o.Y - fifteen );
+            gc.Children.Add( mAimEllipse );
+            Panel.SetZIndex( mAimEllipse, 12 );
+            Canvas.SetLeft( mAimEllipse, o.X - halfSize );
+            Canvas.SetTop( mAimEllipse, o.Y - halfSize );
          }
 
          return added;
@@ -1924,23 +1919,23 @@ namespace ClassicTrek
 
       private void ClearAimOverlay( RectCanvas aGc, bool aIncludeAimEllipse )
       {
-         aGc.RemoveShapeByName( "AIM_ARC" );
-         aGc.RemoveShapeByName( "ORDER_ELLIPSE" );
+         aGc.RemoveShapeByName( Sector.AIM_ARC );
+         aGc.RemoveShapeByName( Sector.ORDER_ELLIPSE );
          if ( aIncludeAimEllipse )
          {
-            aGc.RemoveShapeByName( "AIM_ELLIPSE" );
-            aGc.RemoveShapeByName( "AIM_ELLIPSE" );
-            aGc.RemoveShapeByName( "AIM_ELLIPSE" );
+            aGc.RemoveShapeByName( Sector.AIM_ELLIPSE );
+            aGc.RemoveShapeByName( Sector.AIM_ELLIPSE );
+            aGc.RemoveShapeByName( Sector.AIM_ELLIPSE );
          }
       }
 
       // ====================================================================================
       private Shape CreateEllipse( string aName, Point aCenter, double aRadius, Brush aFill, Brush aStroke, double aStrokeThickness )
       {
-         EllipseGeometry myE = new EllipseGeometry();
-         myE.Center = aCenter;
-         myE.RadiusX = aRadius;
-         myE.RadiusY = aRadius;
+         EllipseGeometry geometry = new EllipseGeometry();
+         geometry.Center = aCenter;
+         geometry.RadiusX = aRadius;
+         geometry.RadiusY = aRadius;
 
          Shape s = new System.Windows.Shapes.Path()
          {
@@ -1948,7 +1943,7 @@ namespace ClassicTrek
             Stroke = Brushes.Black,
             StrokeThickness = 1,
 
-            Data = myE,
+            Data = geometry,
             Name = aName
          };
 
