@@ -73,7 +73,7 @@ namespace ClassicTrek
         // return the Quadrant within the gc Canvas the mouse is hovering over
         private Quadrant GetCurrentQuadrantByMouseCoordinate(Point aPosition, out string? errmsg)
         {
-            int lrc, lrr;
+            int lrr, lrc;
 
             // find the quadrant the mouse is over
             foreach (object o in gc.Children)
@@ -81,13 +81,13 @@ namespace ClassicTrek
                 Rectangle? r = o as Rectangle;
                 if (r != null && LrScanControl.IsInRectangle(r, aPosition))
                 {
-                    if (LrScanControl.ExtractRcFromName(r.Name, out lrc, out lrr))
+                    if (LrScanControl.ExtractRcFromName(r.Name, out lrr, out lrc))
                     {
                         // Setting the tooltip here is the only effect MouseMoveAction relies on,
                         // because it ignores the returned quadrant.
-                        r.ToolTip = GetQuadrantToolTip(lrc, lrr);
+                        r.ToolTip = GetQuadrantToolTip(lrr, lrc);
                         errmsg = null;
-                        return Utility.Work!.GalaxyMap.Quadrants[lrc][lrr];
+                        return Utility.Work!.GalaxyMap.Quadrants[lrr][lrc];
                     }
                 }
             }
@@ -108,10 +108,10 @@ namespace ClassicTrek
                 return t;
             }
 
-            int n = q.GetKlingonCount();
-            int m = q.GetStarCount();
-            if (m > 0) s = s + "   " + m + " stars";
-            if (n > 0) s = s + "   " + n + " Klingons";
+            int klingons = q.GetKlingonCount();
+            int stars = q.GetStarCount();
+            if (stars > 0) s = s + "   " + stars + " stars";
+            if (klingons > 0) s = s + "   " + klingons + " Klingons";
             t.Content = s;
             return t;
         }
@@ -174,11 +174,11 @@ namespace ClassicTrek
             }
 
             // start the warp movement from the beginning
-            string begStr = "(" + energy + " energy expended)";
-            WaitStateWithArg ws14 = new WaitStateWithArg(WaitState.HGALWARPLIST, mSrScan, aQu, aSec, begStr, null, null, null, null, null, null);
+            string energyMsg = "(" + energy + " energy expended)";
+            WaitStateWithArg warpState = new WaitStateWithArg(WaitState.HGALWARPLIST, mSrScan, aQu, aSec, energyMsg, null, null, null, null, null, null);
             // The warp runs through the wait-state handler, not directly. This method only queues
             // the HGALWARPLIST state with the expended energy text.
-            mHandleWaitState((object)new WaitStateWithArgList(ws14, null, null, null, null, null, null, null, null, null));
+            mHandleWaitState(new WaitStateWithArgList(warpState, null, null, null, null, null, null, null, null, null));
             return true;
         }
 
@@ -288,13 +288,13 @@ namespace ClassicTrek
         public bool FillEntry(Quadrant? aQuad, Point aUpperLeft, out string? errmsg)
         {
             errmsg = null;
-            string rcColon = aQuad != null ? "quad" + aQuad.Col + "_" + aQuad.Row : "outside";
+            string cellName = aQuad != null ? "quad" + aQuad.Col + "_" + aQuad.Row : "outside";
             // Removes any previous element with the same name first, so refilling one cell does
             // not stack a second copy on the canvas. Cells outside the galaxy all share the name
             // "outside".
-            gc.RemoveImageByName(rcColon);
-            SpriteAnimatedSequenceImage NewQuad = CreateGalCell(aQuad, out errmsg);
-            return NewQuad.AddAnimationToCanvas(gc, NewQuad.Name, aUpperLeft.X, aUpperLeft.Y, 3, out errmsg);
+            gc.RemoveImageByName(cellName);
+            SpriteAnimatedSequenceImage newCell = CreateGalCell(aQuad, out errmsg);
+            return newCell.AddAnimationToCanvas(gc, newCell.Name, aUpperLeft.X, aUpperLeft.Y, 3, out errmsg);
         }
 
         /// <summary>
@@ -310,14 +310,13 @@ namespace ClassicTrek
         private SpriteAnimatedSequenceImage CreateGalCell(Quadrant? aQuad, out string? errmsg)
         {
             errmsg = null;
-            string rcColon = aQuad!= null ? "quad" + aQuad.Col + "_" + aQuad.Row : "outside";
+            string cellName = aQuad!= null ? "quad" + aQuad.Col + "_" + aQuad.Row : "outside";
 
             // Height and width must equal the row and column steps used in GetPosition.
             Grid gr = new Grid() { Height = 90, Width = 140, HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Top };
             CreateStatRowsColumns(gr);
 
-            string warpBack = "pack://application:,,,/images/lrout.png";
-            Rectangle rect = RectCanvas.CreateImageRectangle(warpBack, warpBack, "back");
+            Rectangle rect = RectCanvas.CreateImageRectangle(packPathO, packPathO, "back");
             if (aQuad != null)
             {
                 string quadPath;
@@ -354,7 +353,7 @@ namespace ClassicTrek
 
             // The cell's name is passed here as well. FillEntry relies on that name to find and
             // remove the cell later.
-            return new SpriteAnimatedSequenceImage(RectCanvas.CreateImageRectangle(gr, rcColon, rcColon));
+            return new SpriteAnimatedSequenceImage(RectCanvas.CreateImageRectangle(gr, cellName, cellName));
         }
 
         /// <summary>
@@ -410,8 +409,8 @@ namespace ClassicTrek
             Grid.SetRow(cr1, 0);
             Grid.SetColumn(cr1, 1);
 
-            string eterPath = "pack://application:,,,/images/enterhalf.png";
-            Rectangle cr2 = RectCanvas.CreateImageRectangle(eterPath, eterPath, "ent");
+            string enterprisePath = "pack://application:,,,/images/enterhalf.png";
+            Rectangle cr2 = RectCanvas.CreateImageRectangle(enterprisePath, enterprisePath, "ent");
             gr.Children.Add(cr2);
             Grid.SetRow(cr2, 1);
             Grid.SetColumn(cr2, 1);
@@ -436,8 +435,8 @@ namespace ClassicTrek
             // (0) Enterprise? If so, upper left "Enterprise"
             if (aQuad.GetEnterpriseLocation() != null)
             {
-                string eterPath = "pack://application:,,,/images/enterhalf.png";
-                cr = RectCanvas.CreateImageRectangle(eterPath, eterPath, "ent");
+                string enterprisePath = "pack://application:,,,/images/enterhalf.png";
+                cr = RectCanvas.CreateImageRectangle(enterprisePath, enterprisePath, "ent");
             }
             else
                 cr = RectCanvas.CreateImageRectangle(dotPath, dotPath, "dot");
@@ -483,7 +482,7 @@ namespace ClassicTrek
             int klingons = aQuad.GetKlingonCount();
             if (klingons > 0)
             {
-                Label starlbl = new Label()
+                Label klingonlbl = new Label()
                 {
                     Content = klingons.ToString(),
                     Foreground = Brushes.Red,
@@ -491,12 +490,12 @@ namespace ClassicTrek
                     HorizontalContentAlignment = HorizontalAlignment.Center,
                     VerticalContentAlignment = VerticalAlignment.Center
                 };
-                gr.Children.Add(starlbl);
-                Grid.SetRow(starlbl, 2);
-                Grid.SetColumn(starlbl, 1);
+                gr.Children.Add(klingonlbl);
+                Grid.SetRow(klingonlbl, 2);
+                Grid.SetColumn(klingonlbl, 1);
                 // Same ordering as the star label: the ZIndex keeps the count above the image
                 // added later.
-                Canvas.SetZIndex(starlbl, 5);
+                Canvas.SetZIndex(klingonlbl, 5);
                 string klingonPath = "pack://application:,,,/images/klinghalf.png";
                 cr2 = RectCanvas.CreateImageRectangle(klingonPath, klingonPath, "klingon");
             }
@@ -517,21 +516,21 @@ namespace ClassicTrek
             }
             else if (ShipItem.IsPlanetType(planet))
             {
-                string hexcolor;
+                string planetPath;
                 switch (planet)
                 {
                     case ContentType.COLONY1:
-                        hexcolor = "pack://application:,,,/images/halfcolony1.png";
+                        planetPath = "pack://application:,,,/images/halfcolony1.png";
                         break;
                     case ContentType.PLANET1:
-                        hexcolor = "pack://application:,,,/images/halfplanet1.png";
+                        planetPath = "pack://application:,,,/images/halfplanet1.png";
                         break;
                     // Every planet type other than COLONY1 and PLANET1 shares the third image.
                     default:
-                        hexcolor = "pack://application:,,,/images/halfexplored1.png";
+                        planetPath = "pack://application:,,,/images/halfexplored1.png";
                         break;
                 }
-                cr3 = RectCanvas.CreateImageRectangle(hexcolor, hexcolor, "colony");
+                cr3 = RectCanvas.CreateImageRectangle(planetPath, planetPath, "colony");
             }
             else
             {

@@ -25,19 +25,19 @@ namespace ClassicTrek
         /// These patterns are not anchored and have a 300 ms match timeout. A timeout throws
         /// instead of returning false.
         /// </summary>
-        private static Regex reQuad = new Regex(@"quad(?<proto>\d+)_(?<port>\d+)_.*",
+        private static Regex reQuad = new Regex(@"quad(?<col>\d+)_(?<row>\d+)_.*",
             RegexOptions.None, TimeSpan.FromMilliseconds(300));
         /// <summary>
         /// Only the "outside" forms can hold an "n" prefix, because Fill passes a null quadrant for
         /// every cell off the map.
         /// </summary>
-        private static Regex reOutNN = new Regex(@"outsiden(?<proto>\d+)_n(?<port>\d+)_.*",
+        private static Regex reOutNN = new Regex(@"outsiden(?<col>\d+)_n(?<row>\d+)_.*",
             RegexOptions.None, TimeSpan.FromMilliseconds(300));
-        private static Regex reOutPN = new Regex(@"outside(?<proto>\d+)_n(?<port>\d+)_.*",
+        private static Regex reOutPN = new Regex(@"outside(?<col>\d+)_n(?<row>\d+)_.*",
             RegexOptions.None, TimeSpan.FromMilliseconds(300));
-        private static Regex reOutNP = new Regex(@"outsiden(?<proto>\d+)_(?<port>\d+)_.*",
+        private static Regex reOutNP = new Regex(@"outsiden(?<col>\d+)_(?<row>\d+)_.*",
             RegexOptions.None, TimeSpan.FromMilliseconds(300));
-        private static Regex reOutPP = new Regex(@"outside(?<proto>\d+)_(?<port>\d+)_.*",
+        private static Regex reOutPP = new Regex(@"outside(?<col>\d+)_(?<row>\d+)_.*",
             RegexOptions.None, TimeSpan.FromMilliseconds(300));
 
         private Action<Object> mHandleWaitState;
@@ -108,7 +108,7 @@ namespace ClassicTrek
 
             String errmsg;
             Quadrant thequad = GetCurrentQuadrantByMouseCoordinate(position.Value, out errmsg);
-            // maybe auto navigate to quad, sector 5,5
+            // the course to sector 5,5 of the clicked quadrant is plotted
             Sector thesec = thequad?.GetSector(5, 5); 
 
             if (thequad == null)
@@ -423,11 +423,11 @@ namespace ClassicTrek
             // Off-map cells get a cross in each of the four slots instead of counts.
             if (aQuad == null)
             {
-                String pp = "pack://application:,,,/images/cross.png";
-                Rectangle cr = RectCanvas.CreateImageRectangle(pp, pp, "cross");
-                Rectangle cr1 = RectCanvas.CreateImageRectangle(pp, pp, "cross1");
-                Rectangle cr2 = RectCanvas.CreateImageRectangle(pp, pp, "cross2");
-                Rectangle cr3 = RectCanvas.CreateImageRectangle(pp, pp, "cross3");
+                String crossPath = "pack://application:,,,/images/cross.png";
+                Rectangle cr = RectCanvas.CreateImageRectangle(crossPath, crossPath, "cross");
+                Rectangle cr1 = RectCanvas.CreateImageRectangle(crossPath, crossPath, "cross1");
+                Rectangle cr2 = RectCanvas.CreateImageRectangle(crossPath, crossPath, "cross2");
+                Rectangle cr3 = RectCanvas.CreateImageRectangle(crossPath, crossPath, "cross3");
                 Add4SectionsToGrid(gr, cr, cr1, cr2, cr3);
             }
             else
@@ -524,20 +524,20 @@ namespace ClassicTrek
                 // The count shares the icon's cell, and z-index 5 draws it on top.
                 Panel.SetZIndex(lbl, 5);
 
-                String dpath;
+                String starPath;
                 if (aQuad.GetBlackHoleCount() > 0)
                 {
-                    dpath = "pack://application:,,,/images/holeS1.png";
+                    starPath = "pack://application:,,,/images/holeS1.png";
                 }
                 else if (aQuad.IsNebula)
                 {
-                    dpath = "pack://application:,,,/images/neb1.png";
+                    starPath = "pack://application:,,,/images/neb1.png";
                 }
                 else
                 {
-                    dpath = "pack://application:,,,/images/star1.png";
+                    starPath = "pack://application:,,,/images/star1.png";
                 }
-                cr1 = RectCanvas.CreateImageRectangle(dpath, dpath, "star");
+                cr1 = RectCanvas.CreateImageRectangle(starPath, starPath, "star");
             }
             else if(aQuad.IsNebula)
             {
@@ -569,7 +569,7 @@ namespace ClassicTrek
             ShipItem.ContentType planetType = aQuad.GetPlanetType();
             Rectangle cr3;
             // A starbase takes the bottom-right slot ahead of any planet. Planet types other than
-            // M and C use the explored picture.
+            // PLANET1 and COLONY1 use the explored picture.
             if (starbasecount > 0)
             {
                 cr3 = RectCanvas.CreateImageRectangle("pack://application:,,,/images/fbase1.png", "pack://application:,,,/images/fbase1.png", "starbase");

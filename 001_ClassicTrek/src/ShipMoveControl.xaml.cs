@@ -164,10 +164,9 @@ namespace ClassicTrek {
             if (!CheckDeductEnergyForWarpMovement(Work.GalaxyMap.GetEnterpriseLocation(), aQu, out consumed)) {
                 return;
             }
-            WaitState ws = WaitState.HLRWARPLIST;
             String msg = "(" + consumed + " energy expended)";
             // The message carries the energy actually deducted after the modifier.
-            WaitStateWithArg wa = new WaitStateWithArg(ws, mSrScan, aQu, aQu.GetSector(5, 5), msg, null, null, null, null, null, null);
+            WaitStateWithArg wa = new WaitStateWithArg(WaitState.HLRWARPLIST, mSrScan, aQu, aQu.GetSector(5, 5), msg, null, null, null, null, null, null);
             mHandleWaitState(new WaitStateWithArgList(wa, null, null, null, null, null, null, null, null, null));
         }
 
@@ -182,7 +181,7 @@ namespace ClassicTrek {
             // The cast truncates. A distance of 2.57 gives 514, not 514.0 rounded.
             consumed = (int)(distance * 200);  //200 energy per LY each warp == 1
             // Truncated as well, so a distance under 0.1 costs no time at all.
-            int stardate = (int)(distance * 10);
+            int stardateBoost = (int)(distance * 10);
             ShipItem enterprise = Work.Ships.GetEnterprise();
 
             double wfactor = Work.GetShipActivityModifier(enterprise, null, ShipActivity.WARP_MOVE);
@@ -194,10 +193,10 @@ namespace ClassicTrek {
                 return false;
             }
 
-            stardate = Work.Activities.CheckWarpMiracle(stardate, mAddMessage);
+            stardateBoost = Work.Activities.CheckWarpMiracle(stardateBoost, mAddMessage);
 
-            mPassTime(stardate);
-            Work.mStardate += stardate;  //we need both updates
+            mPassTime(stardateBoost);
+            Work.mStardate += stardateBoost;  //we need both updates
             enterprise.EnergyValue -= consumed;
             return true;
         }
@@ -209,9 +208,9 @@ namespace ClassicTrek {
             // Any weapon chosen earlier is cleared each time the panel is filled.
             this.ChosenEquipmentType = EquipmentItem.EquipmentType.NONE;
             ShipItem enterprise = Work.Ships.GetEnterprise();
-            Int32? klingonCount = Work.GalaxyMap.GetEnterpriseLocation().GetKlingonCount();
+            Int32 klingonCount = Work.GalaxyMap.GetEnterpriseLocation().GetKlingonCount();
             this.FillBattleTab(enterprise);
-            this.FillRepairTab(enterprise, klingonCount.Value);
+            this.FillRepairTab(enterprise, klingonCount);
             // Two decimals are used, and a missing distance shows as "0.10".
             this.distanceScrollBar.SetThumbValue(this.DestDistance?.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) ?? "0.10");
             Boolean? diffquad;
@@ -220,8 +219,8 @@ namespace ClassicTrek {
             if ((diffquad = IsDifferentQuad(this.DestCourse, this.DestDistance)) != null) {
                 Int32 maxwarp = EquipmentItem.GetMaxWarp(Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.WARP_DRIVE));
                 // With a maximum warp of 6 this gives the string "0.06".
-                String warp1 = "0.0" + maxwarp.ToString();
-                this.spdScrollBar.SetThumbValue(diffquad.Value ? warp1 : "0");
+                String maxWarpThumb = "0.0" + maxwarp.ToString();
+                this.spdScrollBar.SetThumbValue(diffquad.Value ? maxWarpThumb : "0");
             }
             this.FillDestLabel();
             this.SetMoveBtnsFromAngle();
@@ -233,8 +232,7 @@ namespace ClassicTrek {
 
         private void distancescrollbar_ValueChanged(Int32 aValue) { 
             // The bar works in hundredths, so 250 becomes a distance of 2.50.
-            Double value = aValue / 100.0;
-            this.DestDistance = value;
+            this.DestDistance = aValue / 100.0;
             this.FillDestLabel();
             this.SetMoveBtnsFromAngle();
             Double curwarp = this.spdScrollBar.GetThumbValue();
@@ -245,9 +243,9 @@ namespace ClassicTrek {
             // speed 0 gets the maximum warp, and an in-quadrant distance with a nonzero speed is
             // reset to 0. Otherwise the speed bar is only refreshed.
             if ((diffq && curwarp == 0.0) || (!diffq && curwarp > 0)) {
-                Int32 maxWarpStd = EquipmentItem.GetMaxWarp(Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.WARP_DRIVE));
-                String warp = "0.0" + maxWarpStd.ToString();
-                this.spdScrollBar.SetThumbValue(diffq ? warp : "0");
+                Int32 maxWarp = EquipmentItem.GetMaxWarp(Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.WARP_DRIVE));
+                String maxWarpThumb = "0.0" + maxWarp.ToString();
+                this.spdScrollBar.SetThumbValue(diffq ? maxWarpThumb : "0");
             } else {
                 this.spdScrollBar.UpdateValues(diffq);
             }
@@ -261,7 +259,7 @@ namespace ClassicTrek {
         private void FillTimeEnergyLabels(Int32 aWarpFactor) {
             // A missing distance falls back to 0.1, the same default SetData uses. The distance is
             // scaled by ten, so 0.5 is passed as 5.
-            Double distance = this.DestDistance == null ? 0.1 : (Double)this.DestDistance.Value;
+            Double distance = this.DestDistance == null ? 0.1 : this.DestDistance.Value;
             Int32 energy;
             Int32 time;
             SrScanControl.BasicEnergyTimeCost(aWarpFactor, distance * 10.0, out energy, out time);
@@ -416,7 +414,7 @@ namespace ClassicTrek {
             // come after it.
             if (Quadrant.IsDifferentQuad(curQuad, this.DestQuad)) {
                 // The wreckage is explored only after a move that reports success.
-                if (mDoWarpMovement((Quadrant)this.DestQuad, (Sector)this.DestSec, aWarp) && DestSec.HasWreck()) {
+                if (mDoWarpMovement(this.DestQuad, this.DestSec, aWarp) && DestSec.HasWreck()) {
                     this.mSrScan.ExploreWreckage(this.DestSec, "wreckage", "survivor");
                 }
             } else {
@@ -440,15 +438,15 @@ namespace ClassicTrek {
             // A destination sector that is already set is used unchanged. One is worked out from
             // course and distance only when DestSec is null.
             if (this.DestSec == null) {
-                Quadrant pcur;
-                Sector curSec = Work.GalaxyMap.GetEnterpriseSector(out pcur);
+                Quadrant entQuad;
+                Sector curSec = Work.GalaxyMap.GetEnterpriseSector(out entQuad);
                 if (this.DestCourse == null || this.DestDistance == null) {
                     return false;
                 }
                 String errmsg;
                 Quadrant destq;
                 Sector dests;
-                Boolean success = Course.SetDestFromCourse(pcur, curSec, (Double)this.DestCourse, (Double)this.DestDistance, aIsImpulse, aGiveWarning, out destq, out dests, out errmsg);
+                Boolean success = Course.SetDestFromCourse(entQuad, curSec, (Double)this.DestCourse, (Double)this.DestDistance, aIsImpulse, aGiveWarning, out destq, out dests, out errmsg);
                 if (success == false) {
                     if (errmsg != null) {
                         ResultBox.ShowError(errmsg);
@@ -459,7 +457,7 @@ namespace ClassicTrek {
                 }
                 // A course that ends on the ship's own quadrant and sector leaves DestSec and
                 // DestQuad unset and stops the move.
-                if ((destq.Col == pcur.Col && destq.Row == pcur.Row) && (dests.Col == curSec.Col && dests.Row == curSec.Row)) {
+                if ((destq.Col == entQuad.Col && destq.Row == entQuad.Row) && (dests.Col == curSec.Col && dests.Row == curSec.Row)) {
                     return false; // so if latest settings result in no change, refuse to do anything
                 }
                 this.DestSec = dests;
@@ -474,8 +472,7 @@ namespace ClassicTrek {
         private void SetMoveBtnsFromAngle() { 
             Boolean? isDiffQuad;
             Quadrant curQuad;
-            // destSec here holds the Enterprise's current sector, not the destination.
-            Sector destSec = Work.GalaxyMap.GetEnterpriseSector(out curQuad);
+            Sector curSec = Work.GalaxyMap.GetEnterpriseSector(out curQuad);
             Double course;
             Double distance;
             String errmsg;
@@ -487,7 +484,7 @@ namespace ClassicTrek {
                 }
                 // A sector-only destination is converted into the course and distance that the
                 // buttons need.
-                if(!Course.CalcAngleDistFromDestLoc(curQuad, destSec, this.DestQuad, this.DestSec, out course, out distance, out errmsg)) {
+                if(!Course.CalcAngleDistFromDestLoc(curQuad, curSec, this.DestQuad, this.DestSec, out course, out distance, out errmsg)) {
                     this.SetMoveBtns(false, 0.0);
                     ResultBox.ShowError("Unable to calculate course");
                     return;
@@ -544,7 +541,7 @@ namespace ClassicTrek {
                 this.DisableAll(true, true);
                 return;
             }
-            EquipmentItem equip = Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.IMPULSE_DRIVE);
+            EquipmentItem impulseequip = Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.IMPULSE_DRIVE);
             EquipmentItem warpequip = Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.WARP_DRIVE);
             Int32 warp = EquipmentItem.GetMaxWarp(warpequip);
             this.wstatusLbl2.Content = EquipmentItem.ToLevelString(warpequip.EquipLevelValue);
@@ -560,9 +557,9 @@ namespace ClassicTrek {
                 this.wstatusLbl2.Foreground = Brushes.Black;
             }
             this.wstatusLbl3.Content = "Max Warp Factor " + warp;
-            this.istatusLbl2.Content = EquipmentItem.ToLevelString(equip.EquipLevelValue);
-            if (equip.EquipLevelValue < equip.EquipMaxLevelValue) {
-                if (equip.EquipLevelValue == EquipmentItem.EquipLevelType.INOPERATIVE) {
+            this.istatusLbl2.Content = EquipmentItem.ToLevelString(impulseequip.EquipLevelValue);
+            if (impulseequip.EquipLevelValue < impulseequip.EquipMaxLevelValue) {
+                if (impulseequip.EquipLevelValue == EquipmentItem.EquipLevelType.INOPERATIVE) {
                     this.istatusLbl2.Foreground = Brushes.DarkRed;
                 } else {
                     this.istatusLbl2.Foreground = Brushes.DarkKhaki;

@@ -37,8 +37,8 @@ namespace ClassicTrek
         static private Action<String, Brush> mAddMessage;
 
         static private Action<Char, ControlArea, Quadrant, Sector, Double?, Double?> mSelectRightSide;
-        //                                                               ^ Course       ^ Distance
-        //                   ^ r | l  ^ which area? used by 'r' ^ Quad override for repeat w/enter ^ ^ Sector Override
+        // The side is 's' to show this panel or 'l' to return to the long-range scan, followed by
+        // the control area, the destination quadrant and sector, and the course and distance.
         static private Action mRepairBtnRtn;
         static private Func<Sector, Boolean>           mDoMovement;
         static private Func<Quadrant, Sector ,Int32, Boolean>   mDoWarpMovement;
@@ -138,15 +138,15 @@ namespace ClassicTrek
 
             Double thumb = spdScrollBar.GetThumbValue();
 
-            Boolean? isDifferentQadrant = ShipMoveControl.IsDifferentQuad(DestCourse, DestDistance);
+            Boolean? isDifferentQuadrant = ShipMoveControl.IsDifferentQuad(DestCourse, DestDistance);
             // Leaves the thumb untouched when it can't be told whether the destination is in
             // another quadrant.
-            if (isDifferentQadrant == null)
+            if (isDifferentQuadrant == null)
             {
                 return;
             }
 
-            Boolean isDiffQuad = isDifferentQadrant.Value;
+            Boolean isDiffQuad = isDifferentQuadrant.Value;
 
             // A thumb of 0 means impulse. The thumb is reset only when it disagrees with the
             // destination: a jump to another quadrant gets "0.0" plus the max warp (max 9 gives
@@ -154,9 +154,9 @@ namespace ClassicTrek
             if ((isDiffQuad && thumb==0) || (isDiffQuad==false && thumb>0))
             {
                 Int32 max = EquipmentItem.GetMaxWarp(Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.WARP_DRIVE));
-                String slow = "0.0" + max.ToString();
+                String maxWarpThumb = "0.0" + max.ToString();
 
-                spdScrollBar.SetThumbValue((isDiffQuad) ? slow : "0");
+                spdScrollBar.SetThumbValue((isDiffQuad) ? maxWarpThumb : "0");
 
             }
             else
@@ -227,13 +227,13 @@ namespace ClassicTrek
             ShipItem e = Work.Ships.GetEnterprise();
             Int32 kc = Work.GalaxyMap.GetEnterpriseLocation().GetKlingonCount();
 
-            Boolean? isDifferentQadrant = ShipMoveControl.IsDifferentQuad(DestCourse, DestDistance);
-            if (isDifferentQadrant != null)
+            Boolean? isDifferentQuadrant = ShipMoveControl.IsDifferentQuad(DestCourse, DestDistance);
+            if (isDifferentQuadrant != null)
             {
                 Int32 max = EquipmentItem.GetMaxWarp(Work.GetEnterpriseEquipment(EquipmentItem.EquipmentType.WARP_DRIVE));
-                String slow = "0.0" + max.ToString();
+                String maxWarpThumb = "0.0" + max.ToString();
 
-                spdScrollBar.SetThumbValue((isDifferentQadrant.Value) ? slow : "0");
+                spdScrollBar.SetThumbValue((isDifferentQuadrant.Value) ? maxWarpThumb : "0");
             }
 
             // A missing distance is shown as "0.00".
@@ -261,7 +261,7 @@ namespace ClassicTrek
             }
             else if (DestCourse.HasValue && DestDistance.HasValue)
             {
-                labelmDest.Content = "Angle " + Course.GetDegreeAngleString((Double)DestCourse.Value) + ", Distance " + ((Double)DestDistance.Value).ToString("0.00");
+                labelmDest.Content = "Angle " + Course.GetDegreeAngleString(DestCourse.Value) + ", Distance " + DestDistance.Value.ToString("0.00");
             }
             else
             {
@@ -308,7 +308,7 @@ namespace ClassicTrek
 
             // A course/distance-only target is turned into DestQuad/DestSec here, so this must run
             // before DestQuad is compared below.
-            if (_SuccessCourseToDestination(curQuad, (aWarp == 0)) == false)
+            if (SuccessCourseToDestination(curQuad, (aWarp == 0)) == false)
             {
                 return;
             }
@@ -334,7 +334,7 @@ namespace ClassicTrek
             }
         }
 
-        private Boolean _SuccessCourseToDestination(Quadrant curQuad, Boolean aIsImpulse)
+        private Boolean SuccessCourseToDestination(Quadrant curQuad, Boolean aIsImpulse)
         {
             if (DestSec == null)
             {
