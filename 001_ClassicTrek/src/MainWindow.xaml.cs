@@ -70,66 +70,66 @@ namespace ClassicTrek
 				case WaitState.HDETONATEPHASERWEAPONLIST:
 					{
 						var bc = wa.OtherArg1 as SrScanControl;
-						var gsL = ( wa.OtherArg2 as List<SourceTarget> );
+						var sourceTargetL = ( wa.OtherArg2 as List<SourceTarget> );
 						// A value that is missing or of another boxed type falls back to 1 damage,
-						// a direct hit and the weapon named by the case.
+						// a NORMAL hit and the weapon named by the case.
 						int? damgN = wa.OtherArg3 as int?;
 						HitType? hitType = wa.OtherArg4 as HitType?;
 						EquipmentItem.EquipmentType? eType = wa.OtherArg5 as EquipmentItem.EquipmentType?;
 
-						HDetonatePhaserWeaponList( bc, gsL, damgN ?? 1, hitType ?? HitType.NORMAL, eType ?? EquipmentItem.EquipmentType.PHASERS );
+						HDetonatePhaserWeaponList( bc, sourceTargetL, damgN ?? 1, hitType ?? HitType.NORMAL, eType ?? EquipmentItem.EquipmentType.PHASERS );
 						break;
 					}
 
 				case WaitState.HDETONATETORPEDOWEAPONLIST:
 					{
 						var bc = wa.OtherArg1 as SrScanControl;
-						var gsL = ( wa.OtherArg2 as List<SourceTarget> );
+						var sourceTargetL = ( wa.OtherArg2 as List<SourceTarget> );
 
 						int? damgN = wa.OtherArg3 as int?;
 						HitType? hitType = wa.OtherArg4 as HitType?;
 						EquipmentItem.EquipmentType? eType = wa.OtherArg5 as EquipmentItem.EquipmentType?;
 
-						HDetonateTorpedoWeaponList( bc, gsL, damgN ?? 1, hitType ?? HitType.NORMAL, eType ?? EquipmentItem.EquipmentType.TORPEDOES );
+						HDetonateTorpedoWeaponList( bc, sourceTargetL, damgN ?? 1, hitType ?? HitType.NORMAL, eType ?? EquipmentItem.EquipmentType.TORPEDOES );
 						break;
 					}
 
 				case WaitState.CDETONATEPHASERWEAPONLIST:
 					{
 						var bc = wa.OtherArg1 as SrScanControl;
-						var gsL = ( wa.OtherArg2 as List<SourceTarget> );
+						var sourceTargetL = ( wa.OtherArg2 as List<SourceTarget> );
 
 						int? damgN = wa.OtherArg3 as int?;
 						HitType? hitType = wa.OtherArg4 as HitType?;
 						EquipmentItem.EquipmentType? eType = wa.OtherArg5 as EquipmentItem.EquipmentType?;
 
-						CDetonatePhaserWeaponList( bc, gsL, damgN ?? 1, hitType ?? HitType.NORMAL, eType ?? EquipmentItem.EquipmentType.PHASERS );
+						CDetonatePhaserWeaponList( bc, sourceTargetL, damgN ?? 1, hitType ?? HitType.NORMAL, eType ?? EquipmentItem.EquipmentType.PHASERS );
 						break;
 					}
 
 				case WaitState.CDETONATEDISRUPTORWEAPONLIST:
 					{
 						var bc = wa.OtherArg1 as SrScanControl;
-						var gsL = ( wa.OtherArg2 as List<SourceTarget> );
+						var sourceTargetL = ( wa.OtherArg2 as List<SourceTarget> );
 
 						int? damgN = wa.OtherArg3 as int?;
 						HitType? hitType = wa.OtherArg4 as HitType?;
 						EquipmentItem.EquipmentType? eType = wa.OtherArg5 as EquipmentItem.EquipmentType?;
 
-						CDetonateDisruptorWeaponList( bc, gsL, damgN ?? 1, hitType ?? HitType.NORMAL, eType ?? EquipmentItem.EquipmentType.DISRUPTOR );
+						CDetonateDisruptorWeaponList( bc, sourceTargetL, damgN ?? 1, hitType ?? HitType.NORMAL, eType ?? EquipmentItem.EquipmentType.DISRUPTOR );
 						break;
 					}
 
 				case WaitState.CDETONATEGRAVITYLIST:
 					{
 						var bc = wa.OtherArg1 as SrScanControl;
-						var gsL = ( wa.OtherArg2 as List<SourceTarget> );
+						var sourceTargetL = ( wa.OtherArg2 as List<SourceTarget> );
 
 						int? damgN = wa.OtherArg3 as int?;
 						HitType? hitType = wa.OtherArg4 as HitType?;
 						EquipmentItem.EquipmentType? eType = wa.OtherArg5 as EquipmentItem.EquipmentType?;
 
-						CDetonateGravityList( bc, gsL, damgN ?? 1, hitType ?? HitType.NORMAL, eType ?? EquipmentItem.EquipmentType.GRAVITY );
+						CDetonateGravityList( bc, sourceTargetL, damgN ?? 1, hitType ?? HitType.NORMAL, eType ?? EquipmentItem.EquipmentType.GRAVITY );
 						break;
 					}
 
@@ -137,8 +137,8 @@ namespace ClassicTrek
 					{
 						var bc = wa.OtherArg1 as SrScanControl;
 						var gsList = wa.OtherArg2 as List<Sector>;
-						string aCost = wa.OtherArg3 as string;
-						HMoveList( bc, gsList, aCost );
+						string cost = wa.OtherArg3 as string;
+						HMoveList( bc, gsList, cost );
 						break;
 					}
 
@@ -345,22 +345,21 @@ namespace ClassicTrek
 		/// </summary>
 		void EndGameList()
 		{
-			ShipItem mEnterprise = Utility.Work.Ships.GetEnterprise();
-			bool isNull = ( mEnterprise == null || mEnterprise.EnergyValue < 1 );
+			ShipItem enterprise = Utility.Work.Ships.GetEnterprise();
+			bool noEnterprise = ( enterprise == null || enterprise.EnergyValue < 1 );
 			WaitStateWithArgList arg = new WaitStateWithArgList(
 				new WaitStateWithArg( WaitState.FLASHLABEL ),
-				isNull ? new WaitStateWithArg( WaitState.LOSE_GAMEOVERMESSAGE ) : new WaitStateWithArg( WaitState.GAMEOVERMESSAGE ),
+				noEnterprise ? new WaitStateWithArg( WaitState.LOSE_GAMEOVERMESSAGE ) : new WaitStateWithArg( WaitState.GAMEOVERMESSAGE ),
 				new WaitStateWithArg( WaitState.ENDGAME ),
 				new WaitStateWithArg( WaitState.PREGAME ),
-				new WaitStateWithArg( WaitState.END_TURN ),
-				null, null, null, null, null // needed for compile
+				new WaitStateWithArg( WaitState.END_TURN )
 			);
 			HandleWaitState( arg );
 		}
 
 		/// <summary>
 		/// Player sublight move. gameSquareListArg must hold at least one sector, and only the
-		/// first is used. moveShip animates from the current sector, teleportShip commits the new
+		/// first is used. HMoveShip animates from the current sector, HTeleportShip commits the new
 		/// position, and enemy fire runs before victory is checked.
 		/// </summary>
 		private void HMoveList( SrScanControl boardUcArg, List<Sector> gameSquareListArg, string aCost )
@@ -445,7 +444,7 @@ namespace ClassicTrek
 		/// <summary>
 		/// Galaxy-map warp. Unlike HLrWarpList, only a single Quadrant and a single Sector are
 		/// accepted. The animation runs through galMap, and the arrival uses the same
-		/// teleWarpShipQuadrant step.
+		/// HTeleWarpShipQuadrant step.
 		/// </summary>
 		private void HGalWarpList( SrScanControl boardUcArg, object aQuadrantArg, object aSectorArg, string aCost )
 		{
@@ -490,19 +489,19 @@ namespace ClassicTrek
 		}
 		/// <summary>
 		/// Player phaser shot. The SourceTarget is rebuilt from the first entry with the damage,
-		/// hit type and weapon type given here. The same st object goes to firePhaserWeapon and
-		/// detonateWeapons, so a target moved by FirePhaserWeapon is where the detonation plays.
-		/// enterpriseFire then takes the next queued Enterprise shot, if any, before the Klingons
+		/// hit type and weapon type given here. The same st object goes to FirePhaserWeapon and
+		/// DetonateWeapons, so a target moved by FirePhaserWeapon is where the detonation plays.
+		/// EnterpriseFire then takes the next queued Enterprise shot, if any, before the Klingons
 		/// reply.
 		/// </summary>
-		private void HDetonatePhaserWeaponList( SrScanControl boardUcArg, List<SourceTarget> gameSquareListArg, int aDmg, HitType aHType, EquipmentItem.EquipmentType aEType )
+		private void HDetonatePhaserWeaponList( SrScanControl boardUcArg, List<SourceTarget> sourceTargetListArg, int aDmg, HitType aHType, EquipmentItem.EquipmentType aEType )
 		{
 			if ( Utility.Work.GalaxyMap.GetEnterpriseLocation()?.GetEnterpriseLocation() == null )
 			{
 				ResultBox.ShowError( "HDetonatePhaserWeaponList: Can't find Enterprise" );
 				return;
 			}
-			SourceTarget st = new SourceTarget( gameSquareListArg[ 0 ].From, gameSquareListArg[ 0 ].To, aHType, aDmg, aEType );
+			SourceTarget st = new SourceTarget( sourceTargetListArg[ 0 ].From, sourceTargetListArg[ 0 ].To, aHType, aDmg, aEType );
 			WaitStateWithArgList arg = new WaitStateWithArgList(
 				new WaitStateWithArg( WaitState.FIREPHASERWEAPON, boardUcArg, st ),
 				new WaitStateWithArg( WaitState.DETONATEWEAPONS, boardUcArg, st ),
@@ -517,7 +516,7 @@ namespace ClassicTrek
 
 		/// <summary>
 		/// Starts an Enterprise attack from its current sector at the first sector of OtherArg2. A
-		/// missing damage defaults to 0, hit type to Direct and weapon to Torpedo. Returns true
+		/// missing damage defaults to 0, hit type to NORMAL and weapon to Torpedo. Returns true
 		/// because the new list now carries the turn; the list it was called from is not resumed.
 		/// </summary>
 		private bool EnterpriseSetupList( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
@@ -537,15 +536,15 @@ namespace ClassicTrek
 			EquipmentItem.EquipmentType? eType = wa.OtherArg5 as EquipmentItem.EquipmentType?;
 			EquipmentItem.EquipmentType equipType = eType != null ? eType.Value : EquipmentItem.EquipmentType.TORPEDOES;
 
-			Sector mEnterpriseLocation = Utility.Work.GalaxyMap.GetEnterpriseLocation()?.GetEnterpriseLocation();
-			if ( mEnterpriseLocation == null )
+			Sector enterpriseSec = Utility.Work.GalaxyMap.GetEnterpriseLocation()?.GetEnterpriseLocation();
+			if ( enterpriseSec == null )
 			{
 				ResultBox.ShowError( "EnterpriseSetupList: Can't find Enterprise" );
 				return false;
 			}
 
 			// targetL must be a non-empty List<Sector>.
-			SourceTarget sourceTarget = new SourceTarget( mEnterpriseLocation, targetL[ 0 ], hitType, damg, equipType );
+			SourceTarget sourceTarget = new SourceTarget( enterpriseSec, targetL[ 0 ], hitType, damg, equipType );
 			WaitStateWithArgList arg = new WaitStateWithArgList(
 				new WaitStateWithArg( WaitState.ENTERPRISE_SETUP, sourceTarget ),
 				new WaitStateWithArg( WaitState.ENTERPRISE_FIRE, boardUcArg ),
@@ -558,7 +557,7 @@ namespace ClassicTrek
 			return true;
 		}
 
-		private void HDetonateTorpedoWeaponList( SrScanControl boardUcArg, List<SourceTarget> gameSquareListArg,
+		private void HDetonateTorpedoWeaponList( SrScanControl boardUcArg, List<SourceTarget> sourceTargetListArg,
 																								int aDmg, HitType aHType, EquipmentItem.EquipmentType aEType )
 		{
 			if ( Utility.Work.GalaxyMap.GetEnterpriseLocation()?.GetEnterpriseLocation() == null )
@@ -566,7 +565,7 @@ namespace ClassicTrek
 				ResultBox.ShowError( "HDetonateTorpedoWeaponList: Can't find Enterprise" );
 				return;
 			}
-			SourceTarget st = new SourceTarget( gameSquareListArg[ 0 ].From, gameSquareListArg[ 0 ].To, aHType, aDmg, aEType );
+			SourceTarget st = new SourceTarget( sourceTargetListArg[ 0 ].From, sourceTargetListArg[ 0 ].To, aHType, aDmg, aEType );
 			WaitStateWithArgList arg = new WaitStateWithArgList(
 				new WaitStateWithArg( WaitState.FIRETORPEDOWEAPON, boardUcArg, st ),
 				new WaitStateWithArg( WaitState.DETONATEWEAPONS, boardUcArg, st ),
@@ -583,15 +582,15 @@ namespace ClassicTrek
 		/// Enemy phaser-type shot, whose animation step depends on the shooter. A black hole uses
 		/// FIREBLACKHOLEWEAPON (FireGravityWeapon returns false, so detonation follows at once);
 		/// a Klingon and anything else (the Federation scout) use FIREKLINGONPHASERWEAPON, so
-		/// ShipDamaged knows the shot as part of the enemy round. No klingonSetup follows, so
-		/// klingonFire keeps taking entries from the queue KlingonsSetup already built.
+		/// ShipDamaged knows the shot as part of the enemy round. No KlingonsSetup follows, so
+		/// KlingonsFire keeps taking entries from the queue KlingonsSetup already built.
 		/// </summary>
-		private void CDetonatePhaserWeaponList( SrScanControl boardUcArg, List<SourceTarget> gameSquareListArg,
+		private void CDetonatePhaserWeaponList( SrScanControl boardUcArg, List<SourceTarget> sourceTargetListArg,
 																								int aDmg, HitType aHType, EquipmentItem.EquipmentType aEType )
 		{
 			// from must not be null; only to is checked here.
-			Sector from = gameSquareListArg[ 0 ].From;
-			Sector to = gameSquareListArg[ 0 ].To;
+			Sector from = sourceTargetListArg[ 0 ].From;
+			Sector to = sourceTargetListArg[ 0 ].To;
 			if ( to == null )
 			{
 				ResultBox.ShowError( "CDetonatePhaserWeaponList: Can't find Enterprise" );
@@ -622,16 +621,16 @@ namespace ClassicTrek
 		/// Enemy disruptor shot. The incoming SourceTarget is used as it stands and animated
 		/// through the torpedo path.
 		/// </summary>
-		private void CDetonateDisruptorWeaponList( SrScanControl boardUcArg, List<SourceTarget> gameSquareListArg,
+		private void CDetonateDisruptorWeaponList( SrScanControl boardUcArg, List<SourceTarget> sourceTargetListArg,
 																								int aDmg, HitType aHType, EquipmentItem.EquipmentType aEType )
 		{
-			Sector to = gameSquareListArg[ 0 ].To;
+			Sector to = sourceTargetListArg[ 0 ].To;
 			if ( to == null )
 			{
 				ResultBox.ShowError( "CDetonateDisruptorWeaponList: Can't find target" );
 				return;
 			}
-			SourceTarget st = gameSquareListArg[0];
+			SourceTarget st = sourceTargetListArg[0];
 			WaitStateWithArg wa = new WaitStateWithArg( WaitState.FIREKLINGONTORPEDOWEAPON, boardUcArg, st );
 			WaitStateWithArgList arg = new WaitStateWithArgList(
 				 wa,
@@ -644,19 +643,19 @@ namespace ClassicTrek
 		}
 
 		/// <summary>
-		/// Gravity shot. fireGravityWeapon does nothing and returns false, so the sequence goes
+		/// Gravity shot. FireGravityWeapon does nothing and returns false, so the sequence goes
 		/// straight to detonation.
 		/// </summary>
-		private void CDetonateGravityList( SrScanControl boardUcArg, List<SourceTarget> gameSquareListArg,
+		private void CDetonateGravityList( SrScanControl boardUcArg, List<SourceTarget> sourceTargetListArg,
 																								int aDmg, HitType aHType, EquipmentItem.EquipmentType aEType )
 		{
-			Sector to = gameSquareListArg[ 0 ].To;
+			Sector to = sourceTargetListArg[ 0 ].To;
 			if ( to == null )
 			{
 				ResultBox.ShowError( "CDetonateGravityList: Can't find target" );
 				return;
 			}
-			SourceTarget st = gameSquareListArg[ 0 ];
+			SourceTarget st = sourceTargetListArg[ 0 ];
 			WaitStateWithArg wa = new WaitStateWithArg( WaitState.FIREBLACKHOLEWEAPON, boardUcArg, st );
 			WaitStateWithArgList arg = new WaitStateWithArgList(
 				 wa,
@@ -716,7 +715,7 @@ namespace ClassicTrek
 			{
 				FillMissionLb();
 
-				SoundManager.StartSound( "bridge" );
+				SoundManager.StartSound( SOUND_BRIDGE );
 				string title = "Message from Starfleet Command";
 				if ( returnLineL.Count > 1 )
 				{
@@ -782,43 +781,43 @@ namespace ClassicTrek
 			int mult = Utility.Work.mMissionYear;
 
 			bool isFedSaved;
-			List<ResultLine> aMissionOnlyL = new List<ResultLine>();
-			int missionScore = GetMissionScore( aMissionOnlyL, mult, out isFedSaved );
+			List<ResultLine> missionOnlyL = new List<ResultLine>();
+			int missionScore = GetMissionScore( missionOnlyL, mult, out isFedSaved );
 
-			List<ResultLine> aShipCrewOnlyL = new List<ResultLine>();
-			int shipCrewScore = GetShipCrewScore( aShipCrewOnlyL, mult );
+			List<ResultLine> shipCrewOnlyL = new List<ResultLine>();
+			int shipCrewScore = GetShipCrewScore( shipCrewOnlyL, mult );
 			int finalScore = shipCrewScore + missionScore;
 
 			// missions
-			List<ResultLine> aFinalLineL = new List<ResultLine>();
-			aFinalLineL.Add( new ResultLine( "It is stardate " + Utility.GetStardateString() + ".", System.Drawing.Brushes.Blue, ResultBox.CenterState.Center ) );
-			aFinalLineL.Add( new ResultLine( "", ResultBox.CenterState.Left ) );
+			List<ResultLine> finalLineL = new List<ResultLine>();
+			finalLineL.Add( new ResultLine( "It is stardate " + Utility.GetStardateString() + ".", System.Drawing.Brushes.Blue, ResultBox.CenterState.Center ) );
+			finalLineL.Add( new ResultLine( "", ResultBox.CenterState.Left ) );
 			if ( isFedSaved )
 			{
-				SoundManager.StartSound( "fedfullvic" );
-				aFinalLineL.Add( new ResultLine( "*** You have destroyed all the Klingons ***", System.Drawing.Brushes.Green, ResultBox.CenterState.Center ) );
-				aFinalLineL.Add( new ResultLine( "Starfleet commends you.", System.Drawing.Brushes.DarkGreen, ResultBox.CenterState.Center ) );
+				SoundManager.StartSound( SOUND_FEDVIC );
+				finalLineL.Add( new ResultLine( "*** You have destroyed all the Klingons ***", System.Drawing.Brushes.Green, ResultBox.CenterState.Center ) );
+				finalLineL.Add( new ResultLine( "Starfleet commends you.", System.Drawing.Brushes.DarkGreen, ResultBox.CenterState.Center ) );
 			}
 			else
 			{
-				SoundManager.StartSound( "defeat" );
-				aFinalLineL.Add( new ResultLine( "*** The mission has been aborted ***", System.Drawing.Brushes.Blue, ResultBox.CenterState.Center ) );
+				SoundManager.StartSound( SOUND_DEFEAT );
+				finalLineL.Add( new ResultLine( "*** The mission has been aborted ***", System.Drawing.Brushes.Blue, ResultBox.CenterState.Center ) );
 			}
-			aFinalLineL.Add( new ResultLine( "", ResultBox.CenterState.Left ) );
-			aFinalLineL.Add( new ResultLine( "Missions:", ResultBox.CenterState.Left ) );
-			aFinalLineL.AddRange( aMissionOnlyL );
-			aFinalLineL.Add( new ResultLine( "", ResultBox.CenterState.Left ) );
-			aFinalLineL.Add( new ResultLine( "Ship/Crew Changes:", ResultBox.CenterState.Left ) );
-			aFinalLineL.AddRange(aShipCrewOnlyL);
-			aFinalLineL.Add( new ResultLine( "", ResultBox.CenterState.Left ) );
-			aFinalLineL.Add( new ResultLine( "", ResultBox.CenterState.Left ) );
+			finalLineL.Add( new ResultLine( "", ResultBox.CenterState.Left ) );
+			finalLineL.Add( new ResultLine( "Missions:", ResultBox.CenterState.Left ) );
+			finalLineL.AddRange( missionOnlyL );
+			finalLineL.Add( new ResultLine( "", ResultBox.CenterState.Left ) );
+			finalLineL.Add( new ResultLine( "Ship/Crew Changes:", ResultBox.CenterState.Left ) );
+			finalLineL.AddRange(shipCrewOnlyL);
+			finalLineL.Add( new ResultLine( "", ResultBox.CenterState.Left ) );
+			finalLineL.Add( new ResultLine( "", ResultBox.CenterState.Left ) );
 			// Courier New is monospaced, which keeps the padded columns from AddScoreLine aligned.
 			System.Drawing.Font font = new System.Drawing.Font( "Courier New", 14, System.Drawing.FontStyle.Bold );
-			aFinalLineL.Add( new ResultLine( "Score (Mission Year " + Utility.Work.mMissionYear + ")", System.Drawing.Brushes.DarkBlue, ResultBox.CenterState.Center ) );
-			aFinalLineL.Add( new ResultLine( "", ResultBox.CenterState.Left ) );
-			aFinalLineL.Add( new ResultLine( finalScore.ToString(), System.Drawing.Brushes.DarkBlue, ResultBox.CenterState.Center ) );
+			finalLineL.Add( new ResultLine( "Score (Mission Year " + Utility.Work.mMissionYear + ")", System.Drawing.Brushes.DarkBlue, ResultBox.CenterState.Center ) );
+			finalLineL.Add( new ResultLine( "", ResultBox.CenterState.Left ) );
+			finalLineL.Add( new ResultLine( finalScore.ToString(), System.Drawing.Brushes.DarkBlue, ResultBox.CenterState.Center ) );
 
-			ResultBox resultBox = new ResultBox( "Game Over", false, 1024, 768, font, aFinalLineL, MessageBoxButtons.OK );
+			ResultBox resultBox = new ResultBox( "Game Over", false, 1024, 768, font, finalLineL, MessageBoxButtons.OK );
 			resultBox.Show();
 
 			return false;
@@ -827,7 +826,7 @@ namespace ClassicTrek
 		/// <summary>
 		/// Each condition adds Score * mult on success, subtracts it on failure and adds 0 while
 		/// unknown. Save the Federation is worth 1000, so in year 3 it moves the total by +3000 or
-		/// -3000. isFedSaved depends on the exact name used in FedFallEvent.
+		/// -3000. isFedSaved depends on the SAVEFEDERATION_CONDITION name used in FedFallEvent.
 		/// </summary>
 		private int GetMissionScore( List<ResultLine> lineL, int mult, out bool isFedSaved )
 		{
@@ -835,21 +834,21 @@ namespace ClassicTrek
 			int ret = 0;
 			foreach ( VictoryConditionItem victoryConditionItem in Utility.Work.Victory.Items )
 			{
-				if ( victoryConditionItem.Name == "Save the Federation" )
+				if ( victoryConditionItem.Name == VictoryCondition.SAVEFEDERATION_CONDITION )
 				{
 					isFedSaved = ( victoryConditionItem.IsSuccess == TriState.SUCCESS );
 				}
-				int ii = 0;
+				int conditionScore = 0;
 				if ( victoryConditionItem.IsSuccess == TriState.SUCCESS )
 				{
-					ii = victoryConditionItem.Score * mult;
+					conditionScore = victoryConditionItem.Score * mult;
 				}
 				else if ( victoryConditionItem.IsSuccess == TriState.FAIL )
 				{
-					ii = - ( victoryConditionItem.Score * mult );
+					conditionScore = - ( victoryConditionItem.Score * mult );
 				}
-				ret += ii;
-				AddScoreLine( lineL, victoryConditionItem.Name + " = ", ii.ToString() );
+				ret += conditionScore;
+				AddScoreLine( lineL, victoryConditionItem.Name + " = ", conditionScore.ToString() );
 			}
 			return ret;
 		}
@@ -904,14 +903,14 @@ namespace ClassicTrek
 		/// </summary>
 		private void AddScoreLine( List<ResultLine> lineL, string aCol1, string aCol2 )
 		{
-			string sss = aCol1.PadRight( 55 );
-			string ttt = aCol2.PadLeft( 8 );
-			lineL.Add( new ResultLine( sss + " " + ttt, ResultBox.CenterState.Center ) );
+			string paddedLabel = aCol1.PadRight( 55 );
+			string paddedValue = aCol2.PadLeft( 8 );
+			lineL.Add( new ResultLine( paddedLabel + " " + paddedValue, ResultBox.CenterState.Center ) );
 		}
 
 		public bool LoseGameOverMessage( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
 		{
-			SoundManager.StartSound( "defeat" );
+			SoundManager.StartSound( SOUND_DEFEAT );
 
 			List<string> messL = new List<string>();
 			messL.Add( "*** The Enterprise has been destroyed ***" );
@@ -965,11 +964,11 @@ namespace ClassicTrek
 				ResultBox.ShowError( "HMoveShip: BoardUcArg not set" );
 				return false;
 			}
-			SoundManager.StartSound( "warp" );
+			SoundManager.StartSound( SOUND_WARP );
 			Sector sOld = wa.OtherArg2 as Sector;
 			Sector sNew = wa.OtherArg3 as Sector;
-			string aCost = wa.OtherArg4 as string ?? "(unknown)";
-			command.AddEntry( "Moving to sector " + sNew.Row + "," + sNew.Col + "   " + aCost, Brushes.Black );
+			string cost = wa.OtherArg4 as string ?? "(unknown)";
+			command.AddEntry( "Moving to sector " + sNew.Row + "," + sNew.Col + "   " + cost, Brushes.Black );
 			boardArg.DoShipMovement( sOld, sNew, aNextStates );
 			return true;
 		}
@@ -1013,7 +1012,7 @@ namespace ClassicTrek
 		private bool HWarpShipGalaxy( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
 		{
 			SrScanControl boardArg = wa.OtherArg1 as SrScanControl;
-			string aCost = wa.OtherArg4 as string ?? "(Unknown)";
+			string cost = wa.OtherArg4 as string ?? "(Unknown)";
 			if ( boardArg == null )
 			{
 				aNextStates.Clear();
@@ -1021,9 +1020,9 @@ namespace ClassicTrek
 				return false;
 			}
 
-			SoundManager.StartSound( "warp" );
-			Quadrant destPtr = wa.OtherArg2 as Quadrant;
-			command.AddEntry( "Moved to quadrant " + destPtr.Row + "," + destPtr.Col + "   " + aCost, Brushes.Black );
+			SoundManager.StartSound( SOUND_WARP );
+			Quadrant destQuad = wa.OtherArg2 as Quadrant;
+			command.AddEntry( "Moved to quadrant " + destQuad.Row + "," + destQuad.Col + "   " + cost, Brushes.Black );
 
 			galMap.DoShipWarpMovement( aNextStates );
 
@@ -1036,7 +1035,7 @@ namespace ClassicTrek
 		private bool HWarpShipQuadrant( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
 		{
 			SrScanControl boardArg = wa.OtherArg1 as SrScanControl;
-			string aCost = wa.OtherArg4 as string ?? "(Unknown)";
+			string cost = wa.OtherArg4 as string ?? "(Unknown)";
 			if ( boardArg == null )
 			{
 				aNextStates.Clear();
@@ -1044,9 +1043,9 @@ namespace ClassicTrek
 				return false;
 			}
 
-			SoundManager.StartSound( "warp" );
-			Quadrant destPtr = wa.OtherArg2 as Quadrant;
-			command.AddEntry( "Moved to quadrant " + destPtr.Row + "," + destPtr.Col + "   " + aCost, Brushes.Black );
+			SoundManager.StartSound( SOUND_WARP );
+			Quadrant destQuad = wa.OtherArg2 as Quadrant;
+			command.AddEntry( "Moved to quadrant " + destQuad.Row + "," + destQuad.Col + "   " + cost, Brushes.Black );
 
 			boardArg.DoShipWarpMovement( aNextStates );
 			return true;
@@ -1071,8 +1070,8 @@ namespace ClassicTrek
 			SetStatusGrid();
 			boardArg.Fill( qd, HandleWaitState );
 
-			Quadrant q2 = wa.OtherArg2 as Quadrant;
-			if ( q2 == null )
+			Quadrant destQuad = wa.OtherArg2 as Quadrant;
+			if ( destQuad == null )
 			{
 				aNextStates.Clear();
 				ResultBox.ShowError( "HTeleWarpShipQuadrant: destination quadrant not set" );
@@ -1088,19 +1087,19 @@ namespace ClassicTrek
 			// An occupied destination is swapped for a random empty sector in the new quadrant.
 			if ( !destSec.IsEmpty() )
 			{
-				destSec = q2.SelectRandomEmptySector();
+				destSec = destQuad.SelectRandomEmptySector();
 			}
 			boardArg.gc.FindImage( Utility.mEnterpriseSequenceImage.TaggedName, true );
 			boardArg.gc.SetPosition( Utility.mEnterpriseSequenceImage, destSec.ColToX(), destSec.RowToY(), 3 );
 			sOld.ContentId = -1;
 			destSec.ContentId = Utility.Work.mEnterpriseId;
-			if ( q2.GetKlingonCount() > 0 )
+			if ( destQuad.GetKlingonCount() > 0 )
 			{
-				SoundManager.StartSound( "alert1" );
+				SoundManager.StartSound( SOUND_ALERT );
 			}
 
 			Utility.Work.GalaxyMap.DoLrScan();
-			boardArg.Fill( q2, HandleWaitState );
+			boardArg.Fill( destQuad, HandleWaitState );
 			FillLrGalaxy();
 			DisplayShieldStrength();
 			SetCurrentTabName( "tabcommand" );
@@ -1124,8 +1123,7 @@ namespace ClassicTrek
 				return false;
 			}
 
-			SoundManager.StartSound( "tos_phaser" );
-			SrScanControl gc = boardArg;
+			SoundManager.StartSound( SOUND_PHASER );
 			Quadrant qd;
 			Utility.Work.GalaxyMap.GetEnterpriseSector( out qd );
 			string err;
@@ -1136,9 +1134,9 @@ namespace ClassicTrek
 				return false;
 			}
 			// st.To is replaced by the sector returned from AdjustTargetForBlock. Later steps
-			// holding this same object, such as detonateWeapons, use the adjusted sector.
+			// holding this same object, such as DetonateWeapons, use the adjusted sector.
 			st.To = sec;
-			gc.DoFirePhaser( st.From, sec, aNextStates );
+			boardArg.DoFirePhaser( st.From, sec, aNextStates );
 
 			return true;
 		}
@@ -1164,8 +1162,7 @@ namespace ClassicTrek
 				ResultBox.ShowError( "FireTorpedoWeapon: OtherArg is not SourceTarget" );
 				return false;
 			}
-			SoundManager.StartSound( "torp2" );
-			SrScanControl gc = boardArg;
+			SoundManager.StartSound( SOUND_TORP );
 			Quadrant qd;
 			Utility.Work.GalaxyMap.GetEnterpriseSector( out qd );
 			string err;
@@ -1176,13 +1173,13 @@ namespace ClassicTrek
 				return false;
 			}
 			st.To = sec;
-			gc.DoFireTorpedo( st.From, sec, st.EType, aNextStates );
+			boardArg.DoFireTorpedo( st.From, sec, st.EType, aNextStates );
 
 			return true;
 		}
 
 		/// <summary>
-		/// Builds the queue of Enterprise shots that EnterpriseFire drains. Chaff targets every
+		/// Builds the queue of Enterprise shots that EnterpriseFire drains. Pulse Disruptor targets every
 		/// Klingon in the quadrant at 300 damage each, so three Klingons give three queued shots.
 		/// Any other weapon queues only st.
 		/// </summary>
@@ -1214,7 +1211,7 @@ namespace ClassicTrek
 		}
 		/// <summary>
 		/// Fires one queued Enterprise shot per call, and an empty or null queue returns false so
-		/// the sequence moves on. The detonate lists end each shot with another enterpriseFire,
+		/// the sequence moves on. The detonate lists end each shot with another EnterpriseFire,
 		/// which drains the queue one entry at a time.
 		/// </summary>
 		private bool EnterpriseFire( WaitStateWithArg wa, WaitStateWithArgList aNextStates )
@@ -1230,10 +1227,9 @@ namespace ClassicTrek
 				ResultBox.ShowError( "EnterpriseFire: BoardUcArg not set" );
 				return false;
 			}
-			SrScanControl gc = boardArg;
 			SourceTarget st = Utility.Work.EnterpriseFiring[ 0 ];
 			Utility.Work.EnterpriseFiring.RemoveAt( 0 );
-			gc.DoEnterpriseFire( st.To, aNextStates );
+			boardArg.DoEnterpriseFire( st.To, aNextStates );
 
 			return true;
 		}
@@ -1270,7 +1266,6 @@ namespace ClassicTrek
 				ResultBox.ShowError( "KlingonsFire: BoardUcArg not set" );
 				return false;
 			}
-			SrScanControl gc = boardArg;
 
 			SourceTarget st = Utility.Work.KlingonsFiring[0];
 			Sector from = Utility.Work.KlingonsFiring[ 0 ].From;
@@ -1283,7 +1278,7 @@ namespace ClassicTrek
 			if ( Utility.InFiringRange( qd.IsNebula, from, to )
 						&& !from.IsWreck() && !to.IsWreck() && !from.IsSupplyShip() )
 			{
-				gc.DoKlingonsFire(st,  aNextStates );
+				boardArg.DoKlingonsFire(st,  aNextStates );
 			}
 			else
 			{
@@ -1316,21 +1311,20 @@ namespace ClassicTrek
 				return false;
 			}
 
-			SrScanControl gc = boardArg;
-			Line line = gc.gc.FindLine( "phaserLine", true );
+			Line line = boardArg.gc.FindLine( SrScanControl.PHASER_LINE, true );
 			if ( line != null )
 			{
-				gc.gc.RemoveLine( line );
+				boardArg.gc.RemoveLine( line );
 			}
 			else
 			{
-				Image image = gc.gc.FindImage( "torpedoImage", true );
+				Image image = boardArg.gc.FindImage( SrScanControl.TORPEDO_IMAGE, true );
 				if ( image != null )
 				{
-					gc.gc.RemoveImage( image );
+					boardArg.gc.RemoveImage( image );
 				}
 			}
-			gc.DoDetonateWeapons(st.To, st.HType, st.Damage, aNextStates );
+			boardArg.DoDetonateWeapons(st.To, st.HType, st.Damage, aNextStates );
 
 			return true;
 		}
@@ -1400,8 +1394,8 @@ namespace ClassicTrek
 				return false;
 			}
 			FillLrGalaxy();
-			Sector sec0 = Utility.Work.GalaxyMap.GetEnterpriseSector();
-			srScan.FillSector( sec0, true, out err );
+			Sector enterpriseSec = Utility.Work.GalaxyMap.GetEnterpriseSector();
+			srScan.FillSector( enterpriseSec, true, out err );
 			logger.Info( "DestroyTargets: squares.Count=" + squares.Count );
 
 			return false;
@@ -1635,18 +1629,18 @@ namespace ClassicTrek
 		}
 
 		/// <summary>
-		/// Year-scaled setup. Frigates are 10..24 plus 7 per year (year 1: 17..31, year 5: 45..59).
-		/// Battlecruisers are 2..3 plus year/2 with integer division (year 5: 4..5). Commanders are
-		/// year + 1.
+		/// Year-scaled setup. Klingons of all kinds are 10..24 plus 7 per year (year 1: 17..31,
+		/// year 5: 45..59). Starbases are 2..3 plus year/2 with integer division (year 5: 4..5).
+		/// The planet count is year + 1, which SetupQuadRandom does not use.
 		/// </summary>
 		public void StartNewGame( int aYear )
 		{
 			srScan.ClearPreviousRectangles();
 			command.Clear();
 			command.AddEntry( "The Federation is under attack.", Brushes.Red );
-			int frigateCount = Utility.rnd.Next( 15 ) + 10 + aYear * 7;
-			int cruiserCount = Utility.rnd.Next( 2 ) + 2 + aYear / 2;
-			int commanderCount = aYear + 1;
+			int klingonCount = Utility.rnd.Next( 15 ) + 10 + aYear * 7;
+			int starbaseCount = Utility.rnd.Next( 2 ) + 2 + aYear / 2;
+			int planetCount = aYear + 1;
 			Utility.Work.GalaxyMap.Reset();
 			Utility.Work.mStardate = 34170;
 			Utility.Work.mMissionYear = aYear;
@@ -1666,7 +1660,7 @@ namespace ClassicTrek
 			// and sets some of them up.
 			Utility.Work.GalaxyMap.CreateEmptyQuadrants();
 			CreateGameEvents( aYear, timeLimit );
-			Utility.Work.GalaxyMap.SetupQuadRandom( frigateCount, cruiserCount, commanderCount, aYear );
+			Utility.Work.GalaxyMap.SetupQuadRandom( klingonCount, starbaseCount, planetCount, aYear );
 			ShipItem enterprise = Utility.Work.Ships.GetEnterprise();
 			// Shields start full at half the Enterprise's maximum energy; e.g. 3000 gives 1500.
 			Utility.Work.mMaxShieldStrength = enterprise.MaxEnergyValue / 2;
@@ -1685,21 +1679,21 @@ namespace ClassicTrek
 			}
 			if ( Utility.Work.GalaxyMap.GetEnterpriseLocation().GetKlingonCount() > 0 )
 			{
-				SoundManager.StartSound( "alert1" );
+				SoundManager.StartSound( SOUND_ALERT );
 			}
 		}
 
 		/// <summary>
 		/// Events and victory conditions are cleared before the new ones are added. From year 2 a
 		/// nebula is placed at least 2 quadrants from every event location. 59 times in 100
-		/// (Next(100) &gt; 40) it holds a supply ship carrying a Cloak, plus 0..2 extra ships.
+		/// (Next(100) &gt; 40) it holds a supply ship carrying alien-device cargo, plus 0..2 extra ships.
 		/// </summary>
-		private void CreateGameEvents( int aYear, int lastStarTick )
+		private void CreateGameEvents( int aYear, int aTimeLimit )
 		{
 			Utility.Work.Events.Reset();
 			Utility.Work.Victory.Items.Clear();
-			FedFallEvent( lastStarTick );
-			List<Tuple<EventItem.SpecEvent, int>> specL = GetSpecEvents( lastStarTick );
+			FedFallEvent( aTimeLimit );
+			List<Tuple<EventItem.SpecEvent, int>> specL = GetSpecEvents( aTimeLimit );
 			SetRandomEvents( specL );
 			if ( aYear > 1 )
 			{
@@ -1805,7 +1799,7 @@ namespace ClassicTrek
 		/// are kept: one in year 1, all four from year 4. The unique events are then added and the
 		/// whole list is re-sorted. Totals are 2, 4, 5, 6 and 7 events for years 1 to 5.
 		/// </summary>
-		private List<Tuple<EventItem.SpecEvent, int>> GetSpecEvents( int lastStarTick )
+		private List<Tuple<EventItem.SpecEvent, int>> GetSpecEvents( int aTimeLimit )
 		{
 			List<Tuple<EventItem.SpecEvent, int>> specL = new List<Tuple<EventItem.SpecEvent, int>>();
 			specL.Add( new Tuple<EventItem.SpecEvent, int>( EventItem.SpecEvent.FOOD, Utility.rnd.Next( 100 ) ) );
@@ -1944,19 +1938,19 @@ namespace ClassicTrek
 		}
 
 		/// <summary>
-		/// The name "Save the Federation" is matched in GetMissionScore. Warnings fall at 60% and
+		/// The name SAVEFEDERATION_CONDITION is matched in GetMissionScore. Warnings fall at 60% and
 		/// 80% of the time limit (truncated), and collapse comes at the limit. Starting at 34170
 		/// with a limit of 800 gives 34650, 34810 and 34970.
 		/// </summary>
 		private void FedFallEvent( int aTimeLimit )
 		{
-			VictoryConditionItem fedItem = new VictoryConditionItem( "Save the Federation", TriState.UNDECIDED, false, "aFigureName", Side.WHITE, 1000, "Destroy every Klingon ship in Galaxy.", Utility.Work.mStardate + aTimeLimit, EventItem.SpecEvent.FALL );
+			VictoryConditionItem fedItem = new VictoryConditionItem( VictoryCondition.SAVEFEDERATION_CONDITION, TriState.UNDECIDED, false, "aFigureName", Side.WHITE, 1000, "Destroy every Klingon ship in Galaxy.", Utility.Work.mStardate + aTimeLimit, EventItem.SpecEvent.FALL );
 			Utility.Work.Victory.Items.Add( fedItem );
-			EventItem warnEvent = new EventItem( EventItem.EType.MESSAGE, Side.WHITE, false, Utility.Work.mStardate + (int)( aTimeLimit * 0.6 ), "fedfall", "Federation morale is sagging.", 33, new LocShipItem(), "Save the Federation", "rescue2", EventItem.SpecEvent.FALL );
+			EventItem warnEvent = new EventItem( EventItem.EType.MESSAGE, Side.WHITE, false, Utility.Work.mStardate + (int)( aTimeLimit * 0.6 ), "fedfall", "Federation morale is sagging.", 33, new LocShipItem(), VictoryCondition.SAVEFEDERATION_CONDITION, "rescue2", EventItem.SpecEvent.FALL );
 			Utility.Work.Events.AddItem( warnEvent );
-			warnEvent = new EventItem( EventItem.EType.MESSAGE, Side.WHITE, false, Utility.Work.mStardate + (int)( aTimeLimit * 0.8 ), "fedfall", "The Federation is teetering on collapse.", 33, new LocShipItem(), "Save the Federation", "rescue2", EventItem.SpecEvent.FALL );
+			warnEvent = new EventItem( EventItem.EType.MESSAGE, Side.WHITE, false, Utility.Work.mStardate + (int)( aTimeLimit * 0.8 ), "fedfall", "The Federation is teetering on collapse.", 33, new LocShipItem(), VictoryCondition.SAVEFEDERATION_CONDITION, "rescue2", EventItem.SpecEvent.FALL );
 			Utility.Work.Events.AddItem( warnEvent );
-			EventItem failEvent = new EventItem( EventItem.EType.REMOVE_OBJECTIVE, Side.WHITE, false, Utility.Work.mStardate + aTimeLimit, "fedfall", "The Federation has collapsed from Klingon pressure!", 33, new LocShipItem(), "Save the Federation", "rescue2", EventItem.SpecEvent.FALL );
+			EventItem failEvent = new EventItem( EventItem.EType.REMOVE_OBJECTIVE, Side.WHITE, false, Utility.Work.mStardate + aTimeLimit, "fedfall", "The Federation has collapsed from Klingon pressure!", 33, new LocShipItem(), VictoryCondition.SAVEFEDERATION_CONDITION, "rescue2", EventItem.SpecEvent.FALL );
 			Utility.Work.Events.AddItem( failEvent );
 		}
 
@@ -2024,7 +2018,7 @@ namespace ClassicTrek
 		/// <summary>
 		/// A full year records 40..49 planets, three officer promotions, a 50% crew promotion and
 		/// two or (80%) three improvements. A partial year records 20..29 planets, one promotion, a
-		/// 20% crew promotion, two improvements and, while sensors are below Enhanced, a 49% sensor
+		/// 20% crew promotion, two improvements and, while sensors are below VETERAN, a 49% sensor
 		/// upgrade.
 		/// </summary>
 		private void ShipLogResults( int year, bool aIsFullYear )
@@ -2046,8 +2040,8 @@ namespace ClassicTrek
 			if ( Utility.rnd.Next( 10 ) < ( aIsFullYear ? 5 : 2 ) )
 			{
 				PersonnelItem crew = enterprise.PersonnelValue.GetPersType( PersonnelItem.PersType.CREW );
-				// -1 from GetNextLevel means there is no higher level, so no promotion is made.
-				if ( (int)crew.SubItems[ 0 ].GetNextLevel() != -1 )
+				// ERROR from GetNextLevel means there is no higher level, so no promotion is made.
+				if ( crew.SubItems[ 0 ].GetNextLevel() != PersonnelItem.PersLevelType.ERROR )
 				{
 					Utility.Work.LogEntries.AddEntry( crew.SubItems.Promote( PersonnelItem.PersType.CREW ), "DarkGreen" );
 				}
@@ -2066,8 +2060,8 @@ namespace ClassicTrek
 		}
 
 		/// <summary>
-		/// Makes up to ten tries, each 60% promotable equipment and 40% alien tech. AlienTech and
-		/// Chaff are added or incremented as items; any other type is promoted. No candidate after
+		/// Makes up to ten tries, each 60% promotable equipment and 40% alien tech. Alien Device and
+		/// Pulse Disruptor are added or incremented as items; any other type is promoted. No candidate after
 		/// ten tries logs nothing.
 		/// </summary>
 		private void LogImprovement()
